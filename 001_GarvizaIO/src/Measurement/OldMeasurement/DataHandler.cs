@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+
+namespace Garviza.IO.Measurement.OldMeasurement
+{
+    /// <summary>
+    /// Holds the registered configs for subclasses that start and stop acquisition. The list is
+    /// locked only for the add, remove and clear; startMeasure and stopMeasure run outside the
+    /// lock.
+    /// </summary>
+    public abstract class DataHandler
+    {
+        protected List<MeasureConfig> regMeasuresConfigs;
+
+        public DataHandler()
+        {
+            regMeasuresConfigs = new List<MeasureConfig>();
+        }
+
+        public void registerMeasureConfig(MeasureConfig mc)
+        {
+            lock (regMeasuresConfigs)
+            {
+                regMeasuresConfigs.Add(mc);
+            }
+            startMeasure(mc);
+        }
+
+        protected abstract void startMeasure(MeasureConfig mc);
+
+        public void unregisterMeasureConfig(MeasureConfig mc)
+        {
+            lock (regMeasuresConfigs)
+            {
+                regMeasuresConfigs.Remove(mc);
+            }
+            stopMeasure(mc);
+        }
+
+        public void unregisterAllMeasureConfigs()
+        {
+            // Every config is stopped before the list is cleared.
+            foreach (var m in regMeasuresConfigs)
+            {
+                stopMeasure(m);
+            }
+            lock (regMeasuresConfigs)
+            {
+                regMeasuresConfigs.Clear();
+            }
+        }
+        protected abstract void stopMeasure(MeasureConfig mc);
+    }
+}

@@ -1,0 +1,10 @@
+namespace MitaTix.Shared.WaterCalculation.Compensation
+{
+    /// <summary>
+    /// Carries no data. The warning is told apart only by WarningType.
+    /// </summary>
+    public class SeparateTimeFrameWarning : CompensationWarning
+    {
+        public override CompensationWarningType WarningType => CompensationWarningType.SeparateTimeFrame;
+    }
+}
