@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Json;
+using System.Text;
 using MathNet.Numerics.Interpolation;
 
 namespace InterpolationExample
@@ -32,7 +33,7 @@ namespace InterpolationExample
             var jsonString = File.ReadAllText("measurementData1.json");
 
             // versuch: 
-            var  waterji = new Rootobject();
+            var  waterji = (Rootobject)new DataContractJsonSerializer(typeof(Rootobject)).ReadObject(new MemoryStream(Encoding.UTF8.GetBytes(jsonString)));
 
             // -> x wird fuer ungleiche abstände mit timestamps: 
             var ji = new List<(double, double)>(waterji.values.Length);
