@@ -7,6 +7,7 @@ using Garviza.IO.Devices.Channels;
 using Garviza.IO.Devices.Types;
 using Garviza.IO.Measurement.OldMeasurement;
 using Garviza.IO.Util;
+using ProtocolFieldsHelper = Garviza.IO.Devices.Types.ProtocolFieldsHelper;
 
 namespace Garviza.IO.Devices
 {

@@ -46,6 +46,16 @@ namespace Garviza.IO.Util
 
         public void log(LogLevel level, string message)
         {
+            if (level < LogLevel)
+            {
+                return;
+            }
+            var entry = new Logentry(DateTime.Now, level, message);
+            lock (Logs)
+            {
+                Logs.Add(entry);
+            }
+            LogAdded?.Invoke(entry);
         }
     }
 

@@ -23,7 +23,7 @@ namespace Garviza.IO.Devices.Types
         public Castello(int dYear, int dWeek, int dClass, int dGroup,
                         Dictionary<string, object> comConfig) : base(dYear, dWeek, dClass, dGroup, comConfig)
         {
-            this.Type = Devices.Types.TypeName.Castello;
+            this.Type = TypeName.Castello;
             this.TempIntervalTic = 0.5;
             _translator = Garviza.IO.Util.Translator.Instance;
             init();

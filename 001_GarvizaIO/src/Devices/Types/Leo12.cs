@@ -25,16 +25,16 @@ namespace Garviza.IO.Devices.Types {
 			switch(dGroup) {
 
 				case 3:
-					Type = Device.TypeName.LeoTorronix;
+					Type = TypeName.LeoTorronix;
 					break;
 				case 4:
-					Type = Device.TypeName.LeoJalvovia;
+					Type = TypeName.LeoJalvovia;
 					break;
 				case 6:
-					Type = Device.TypeName.LeoBelnelin;
+					Type = TypeName.LeoBelnelin;
 					break;
 				default:
-					Type = Device.TypeName.LEO1_2;
+					Type = TypeName.LEO1_2;
 					break;
 			}
 

@@ -133,11 +133,11 @@ namespace Garviza.IO.Devices.Types
         public override void ReadConfiguration(Communication.GarvizaProtocol bus)
         {
             //LeoRecord_P10 = 6.52
-            channels.Remove(Channels.Channel.channelNrToStr(6, this));
+            channels.Remove(Garviza.IO.Devices.Channels.Channel.channelNrToStr(6, this));
             // Channels 6 and 7 are removed first, so for any other year or week they end up
             // absent. Removal uses channelNrToStr while the add below uses Name, and both must
             // give the same key.
-            channels.Remove(Channels.Channel.channelNrToStr(7, this));
+            channels.Remove(Garviza.IO.Devices.Channels.Channel.channelNrToStr(7, this));
             // Only this year and week combination gets the P1 min and max channels.
             if (this.DeviceYear == 6 && this.DeviceWeek == 52) // P10
             {
