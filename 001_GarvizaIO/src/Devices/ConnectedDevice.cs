@@ -26,7 +26,7 @@ namespace Garviza.IO.Devices
                 return $"Name: {Device.Name}" + Environment.NewLine
                        + $"DeviceId: {Device.DeviceId}" + Environment.NewLine
                        + $"ConnectedPort: {Device.ComName} with address {Device.Address}" + Environment.NewLine
-                       + $"Channels:{string.Join(" / ", Device.Channels)}" + Environment.NewLine
+                       + $"Channels:{string.Join(" / ", Device.Channels.Keys)}" + Environment.NewLine
                        + $"ID: {Device.ID}";
 
             }

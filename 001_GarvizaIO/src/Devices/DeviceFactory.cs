@@ -452,7 +452,7 @@ namespace Garviza.IO.Devices
                             var c1 = new ConductivityChannel(trans) {Number = 11, Unit = "ms/cm"};
                             trans.Channels.Add(c1.Name, c1);
                             var c2 = new TChannel(trans) {Number = 3, Unit = "°C"};
-                            trans.Channels.Add(c2.Name, c2);
+                            trans.Channels[c2.Name] = c2;
                         }
                     }
 

@@ -97,8 +97,8 @@ namespace Garviza.IO.FindDevices
 
             foreach (string portName in portNames)
             {
-                // An existing searcher is reused. A new one starts searching inside its
-                // constructor, before the handler below is attached.
+                // An existing searcher is reused. A new one starts searching once the handler
+                // below is attached.
                 if (_findDevicesOnPort.ContainsKey(portName))
                 {
                     _findDevicesOnPort[portName].RestartSearchOnPortIfNeeded();
@@ -108,6 +108,7 @@ namespace Garviza.IO.FindDevices
                     _findDevicesOnPort.Add(portName, new FindDevicesOnPort(portName));
                     _findDevicesOnPort[portName].OnSearchCompletedOnPort +=
                         (state, devices) => ReactOnFinishedSearch((State)state, (List<Device>)devices, portName);
+                    _findDevicesOnPort[portName].RestartSearchOnPortIfNeeded();
                 }
             }
         }

@@ -99,9 +99,10 @@ namespace Garviza.IO.FindDevices
             try
             {
                 var task1 = new Task<List<Device>>(() => findDevices());
-                // The continuation turns the task's result into a Found or NoFound trigger. It
-                // runs on a pool thread, not on the thread that started the search.
-                task1.ContinueWith(t => GetDevicesWhenSearchCompleted(task1.Result));
+                // The continuation turns the task's result into a Found or NoFound trigger (a
+                // faulted task into NoFound). It runs on a pool thread, not on the thread that
+                // started the search.
+                task1.ContinueWith(t => GetDevicesWhenSearchCompleted(t.IsFaulted ? null : t.Result));
                 task1.Start();
             }
             catch (Exception ex)

@@ -39,7 +39,7 @@ namespace Garviza.IO.Measurement
         public void Start()
         {
             _isOkToMeasure = true;
-            DoMeasureConfigStuff(ControlCenter.Instance.CreateMeasureConfig());
+            DoMeasureConfigStuff(_mc);
         }
         
         public void Stop()
@@ -119,6 +119,7 @@ namespace Garviza.IO.Measurement
                 // Devices whose name contains "K114" are left out.
                 if (!t.Name.Contains("K114"))
                 {
+                    AddTransmitter(t);
                     foreach (var d in t.Channels.Values)
                     {
                         measureConfig.addChannel(d);
@@ -161,12 +162,12 @@ namespace Garviza.IO.Measurement
                     {
                         if (ch.Trans.Online)
                         {
-                            chNames.Add(ch.Name);
                             if (measureConfig.Data[ch].Count != 0)
                             {
                                 if (measureConfig.Data[ch][0] == null) continue;
                                 var v = measureConfig.Data[ch][0].Value;
                                 double.IsNaN(v);
+                                chNames.Add(ch.Name);
                                 strList.Add(v.ToString());
                             }
                         }

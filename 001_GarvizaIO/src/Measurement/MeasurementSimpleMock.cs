@@ -51,7 +51,7 @@ namespace Garviza.IO.Measurement
 
         public ConcurrentStack<string> Data { get; }
         public int DataCount => Data.Count;
-        public string MostRecentData { get; }
+        public string MostRecentData => Data.TryPeek(out var result) ? result : string.Empty;
 
         public event EventHandler DataReceived;
     }

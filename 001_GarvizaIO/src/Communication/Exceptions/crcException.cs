@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 namespace Garviza.IO.Communication.Exceptions
 {
@@ -13,9 +14,10 @@ namespace Garviza.IO.Communication.Exceptions
     }
 
     /// <summary>
-    /// The device answered with an error reply (function | 0x80) and this error code.
+    /// The device answered with an error reply (function | 0x80) and this error code: an I/O
+    /// error of that request, the port itself still works.
     /// </summary>
-    public class GarvizaDeviceException : Exception
+    public class GarvizaDeviceException : IOException
     {
         public byte Function { get; }
         public byte ErrorCode { get; }

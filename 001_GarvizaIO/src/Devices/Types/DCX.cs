@@ -128,9 +128,8 @@ namespace Garviza.IO.Devices.Types
 
         foreach (var ch in channels.Values)
         {
-          // An existing channel whose Name equals the new channel's Name makes this Add throw
-          // ArgumentException, outside the try above.
-          tmpChannels.Add(ch.Name, ch);
+          // An existing channel whose Name equals the new channel's Name takes its place.
+          tmpChannels[ch.Name] = ch;
         }
         channels.Clear();
         foreach (var ch in tmpChannels.Values)

@@ -122,9 +122,8 @@ namespace Garviza.IO.Devices.Types
 
         foreach (var ch in channels.Values)
         {
-          // If an existing channel has the same Name as the new channel 0, this Add throws
-          // ArgumentException, which is not caught here.
-          tmpChannels.Add(ch.Name, ch);
+          // An existing channel with the same Name as the new channel 0 takes its place.
+          tmpChannels[ch.Name] = ch;
         }
         channels.Clear();
         foreach (var ch in tmpChannels.Values)

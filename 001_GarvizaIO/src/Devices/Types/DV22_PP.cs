@@ -71,8 +71,6 @@ namespace Garviza.IO.Devices.Types
 
             response = bus.F106(address, 2);
             ConfigurationProtocolFields.Add("pSwitchSN", new FuInt32(106, this, response, 2, 0, 1, 2, 3, SecurityLevel.Normal, SecurityLevel.Normal));
-            response = bus.F106(address, 3);
-            ConfigurationProtocolFields.Add("pSwitchSN", new FuInt32(106, this, response, 2, 0, 1, 2, 3, SecurityLevel.Normal, SecurityLevel.Normal));
 
             response = bus.F106(address, 4);
             ConfigurationProtocolFields.Add("pSwitchAnzByte", new FByte(106, this, response, 4, 0, SecurityLevel.Normal, SecurityLevel.Normal));

@@ -83,11 +83,11 @@ namespace Garviza.IO.Devices.Types
             // adding fields for DiagnosticProtocol
             try
             {
-                // P1 gain and P1 offset both refer to register 65.
+                // P1 gain is register 65, its offset register 64.
                 channels["P1"].ConfigFields.Add("gain", new ProtocolFieldsHelper.F30Double(this, 65, Util.SecurityLevel.Normal, Util.SecurityLevel.Normal));
                 // If there is no P1 channel, the indexer throws and P1 gets neither gain nor
                 // offset.
-                channels["P1"].ConfigFields.Add("offset", new ProtocolFieldsHelper.FZero(this, 65, 0, 1, true, Util.SecurityLevel.Normal, Util.SecurityLevel.Normal));
+                channels["P1"].ConfigFields.Add("offset", new ProtocolFieldsHelper.FZero(this, 64, 0, 1, true, Util.SecurityLevel.Normal, Util.SecurityLevel.Normal));
             }
             catch (KeyNotFoundException)
             {

@@ -103,9 +103,9 @@ namespace Garviza.IO.Devices.Types
                 // A missing P1 is skipped by this check, so the catch below is not reached for P1.
                 if (channels.ContainsKey("P1"))
                 {
-                    // P1 gain and P1 offset both refer to register 65.
+                    // P1 gain is register 65, its offset register 64.
                     channels["P1"].ConfigFields.Add("gain", new ProtocolFieldsHelper.F30Double(this, 65, SecurityLevel.Normal, SecurityLevel.Normal));
-                    channels["P1"].ConfigFields.Add("offset", new ProtocolFieldsHelper.FZero(this, 65, 0, 1, true, SecurityLevel.Normal, SecurityLevel.Normal));
+                    channels["P1"].ConfigFields.Add("offset", new ProtocolFieldsHelper.FZero(this, 64, 0, 1, true, SecurityLevel.Normal, SecurityLevel.Normal));
                 }
             }
             catch (KeyNotFoundException)

@@ -27,9 +27,8 @@ namespace Garviza.IO.Measurement.OldMeasurement
         private BinaryWriter bw;
         private string fileName;
 
-        public CcsMeasurePersistent(string fileName)
+        public CcsMeasurePersistent(string fileName) : this(OpenMeasureConfig(fileName))
         {
-            lastSave = new Dictionary<IConnection, int>();
         }
 
         public CcsMeasurePersistent(MeasureConfig mc)
@@ -230,7 +229,8 @@ namespace Garviza.IO.Measurement.OldMeasurement
             mc.prepareXmlSerialisation();
             var strWtr = new StringWriter(CultureInfo.InvariantCulture);
             var xmlSrzr = new XmlSerializer(typeof(MeasureConfig));
-            xmlSrzr.Serialize(strWtr, mc);
+            // no declaration: a StringWriter would declare utf-16, but the header is written as UTF-8
+            xmlSrzr.Serialize(XmlWriter.Create(strWtr, new XmlWriterSettings { OmitXmlDeclaration = true, Indent = true }), mc);
             return strWtr.ToString();
         }
 

@@ -29,6 +29,7 @@ namespace Garviza.IO.Measurement.OldMeasurement
     [XmlInclude(typeof(Types.K114_BT))]
     [XmlInclude(typeof(Types.Leo5))]
     [XmlInclude(typeof(Types.DCX_CTD))]
+    [XmlInclude(typeof(Types.DV22_PP))]
     [XmlInclude(typeof(Device))]
     [XmlInclude(typeof(Channel))]
     [XmlInclude(typeof(PChannel))]
@@ -50,6 +51,7 @@ namespace Garviza.IO.Measurement.OldMeasurement
     [XmlInclude(typeof(Types.ProtocolFieldsHelper.FByte))]
     [XmlInclude(typeof(Types.ProtocolFieldsHelper.FuInt16))]
     [XmlInclude(typeof(Types.ProtocolFieldsHelper.F100String))]
+    [XmlInclude(typeof(Types.ProtocolFieldsHelper.FuInt32))]
     public class MeasureConfig
     {
         #region Private Fields
@@ -221,6 +223,8 @@ namespace Garviza.IO.Measurement.OldMeasurement
                             StartMeasureTime= DateTime.Now;
                         Running = true;
                         dc.registerMeasureConfig(this);
+                        DataPersistent.Instance.addSaver(this, new CcsMeasurePersistent(this));
+                        DataPersistent.Instance.registerMeasureConfig(this);
                     }
                 }
             });
@@ -238,6 +242,8 @@ namespace Garviza.IO.Measurement.OldMeasurement
                     {
                         Running = false;
                         dc.unregisterMeasureConfig(this);
+                        DataPersistent.Instance.unregisterMeasureConfig(this);
+                        DataPersistent.Instance.removeSaver(this);
                     }
                 }
             });

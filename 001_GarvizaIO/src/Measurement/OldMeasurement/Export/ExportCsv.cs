@@ -7,8 +7,8 @@ namespace Garviza.IO.Measurement.OldMeasurement.Export
     public class ExportCsv
     {
         /// <summary>
-        /// Replaces any existing file. Row j holds each channel's j-th reading in Connections
-        /// order, not readings taken at the same moment.
+        /// Replaces any existing file. Row j holds each channel's j-th reading in device and
+        /// channel order, not readings taken at the same moment.
         /// </summary>
         public static void Export(string fileName, MeasureConfig mc)
         {
@@ -44,7 +44,7 @@ namespace Garviza.IO.Measurement.OldMeasurement.Export
             line = "";
 
             //write the header line for channel names
-            foreach (IConnection c in mc.Connections)
+            foreach (IConnection c in tList)
             {
                 line += "Time SerialNumber:" + c.MeasureDevice.Name + ":" + c.Name + ';' + "SerialNumber:" + c.MeasureDevice.Name + ":" + c.Name + " " + c.Unit + ';';
             }
@@ -53,7 +53,7 @@ namespace Garviza.IO.Measurement.OldMeasurement.Export
             //Write Values
             int maxCount2 = 0;
             Dictionary<IConnection, int> countDict = new Dictionary<IConnection, int>();
-            foreach (IConnection c in mc.Connections)
+            foreach (IConnection c in tList)
             {
                 countDict.Add(c, mc.Data[c].Count);
                 maxCount2 = Math.Max(maxCount2, mc.Data[c].Count);
@@ -65,9 +65,9 @@ namespace Garviza.IO.Measurement.OldMeasurement.Export
             {
                 line = "";
                 // iterates through the lines of every measuredata
-                for (int i = 0; i < mc.Connections.Count; i++)
+                for (int i = 0; i < tList.Count; i++)
                 {
-                    var con = mc.Connections[i];
+                    var con = tList[i];
                     if (countDict[con] > j)
                     {
                         MeasureData d = mc.Data[con][j];

@@ -44,7 +44,7 @@ namespace Garviza.IO.Measurement.OldMeasurement.Export
 
             //Header
             line = "";
-            foreach (IConnection c in mc.Connections)
+            foreach (IConnection c in tList)
             {
                 // Only channels named P1, P2 or P1-P2 get UnitCalculator's selected unit in the
                 // header; all others use their own unit.
@@ -52,7 +52,7 @@ namespace Garviza.IO.Measurement.OldMeasurement.Export
                 {
                     line += "Time SerialNumber:" + c.MeasureDevice.Name + ":" + c.Name +
                             '\t' + "SerialNumber:" + c.MeasureDevice.Name + ":" + c.Name + " " +
-                            excelHelper.SelectedUnit + '\t';
+                            excelHelper.SelectedUnit.Name + '\t';
                 }
                 else
                 {
@@ -65,7 +65,7 @@ namespace Garviza.IO.Measurement.OldMeasurement.Export
             line = "";
             int maxCount2 = 0;
             Dictionary<IConnection, int> countDict = new Dictionary<IConnection, int>();
-            foreach (IConnection c in mc.Connections)
+            foreach (IConnection c in tList)
             {
                 countDict.Add(c, mc.Data[c].Count);
                 maxCount2 = Math.Max(maxCount2, mc.Data[c].Count);
@@ -75,9 +75,9 @@ namespace Garviza.IO.Measurement.OldMeasurement.Export
             for (int j = 0; j < maxCount2; j++)
             {
                 line = "";
-                for (int i = 0; i < mc.Connections.Count; i++)
+                for (int i = 0; i < tList.Count; i++)
                 {
-                    var con = mc.Connections[i];
+                    var con = tList[i];
                     if (countDict[con] > j)
                     {
                         MeasureData d = mc.Data[con][j];
@@ -100,7 +100,7 @@ namespace Garviza.IO.Measurement.OldMeasurement.Export
                             // NaN gaps are written as "#NV".
                             line += "#NV" + '\t';
                         }
-                        else if (mc.Connections[i].Unit == "bar")
+                        else if (tList[i].Unit == "bar")
                         {
                             // Conversion is chosen by the channel's unit, regardless of its name.
                             // Any channel whose unit is "bar" is written through barToValue.
