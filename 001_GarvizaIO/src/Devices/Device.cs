@@ -133,7 +133,7 @@ namespace Garviza.IO.Devices
         public double TempIntervalTic { get; set; }
 
         //specific type of transmitter e.g, T31
-        public TypeName Type { get; protected set; }
+        public TypeName Type { get; set; }
 
         [System.Xml.Serialization.XmlIgnore]
         public string Name

@@ -281,7 +281,8 @@ namespace Garviza.IO.Measurement.OldMeasurement
                 //search end of header
                 while (end < 4)
                 {
-                    trd.Read(c, 0, 1);
+                    // a file without the marker is broken: recovered below
+                    if (trd.Read(c, 0, 1) == 0) throw new EndOfStreamException(path);
                     if (c[0] == 0xFFFD)
                     {
                         end++;

@@ -1,0 +1,133 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Garviza.IO.Measurement;
+using Garviza.IO.Measurement.OldMeasurement;
+using Garviza.IO.Measurement.OldMeasurement.Export;
+using Garviza.IO.UserSystem;
+using Xunit;
+
+namespace Garviza.IO.Tests
+{
+    public class MeasurementTests
+    {
+        private static void WaitFor(Func<bool> condition)
+        {
+            for (var i = 0; i < 100 && !condition(); i++)
+            {
+                Thread.Sleep(50);
+            }
+            Assert.True(condition());
+        }
+
+        private static MeasureConfig TryOpen(string file)
+        {
+            try
+            {
+                return CcsMeasurePersistent.OpenMeasureConfig(file);
+            }
+            catch (IOException)
+            {
+                return null;
+            }
+        }
+
+        [Fact]
+        public void CurrentValuesMeasurementStartsAndStops()
+        {
+            using (var bus = new DemoBus(DemoBus.Device("DemoLeoRecordMemory.txt")))
+            {
+                var device = DeviceTests.Build(bus);
+                var userSystem = new WindowsPCUserSystem();
+                userSystem.ConnectedDevices[device.ID] = device;
+                var measurement = new Measurement.Measurement(userSystem);
+                var configs = ControlCenter.Instance.MeasureConfigs.Count;
+                var received = new ManualResetEventSlim();
+                measurement.DataReceived += (s, e) => received.Set();
+
+                measurement.Start();
+
+                Assert.True(received.Wait(6000));
+                Assert.Equal(configs, ControlCenter.Instance.MeasureConfigs.Count);
+                Assert.StartsWith("P1 : 1.01", measurement.MostRecentData);
+                Assert.Contains("T : 21.", measurement.MostRecentData);
+                Assert.Same(device, measurement.ConnectedDevice.Device);
+
+                measurement.Stop();
+
+                var mc = ControlCenter.Instance.MeasureConfigs.Last();
+                WaitFor(() => !mc.Running && mc.Data.Values.All(d => double.IsNaN(d.Last().Value)));
+            }
+        }
+
+        [Fact]
+        public void SimpleMockShowsItsNewestValue()
+        {
+            var mock = new MeasurementSimpleMock();
+            var received = new ManualResetEventSlim();
+            mock.DataReceived += (s, e) => received.Set();
+
+            mock.Start();
+            Assert.True(received.Wait(3000));
+            mock.Stop();
+
+            Assert.True(mock.Data.TryPeek(out var newest));
+            Assert.Equal(newest, mock.MostRecentData);
+        }
+
+        [Fact]
+        public void MeasurementIsSavedReopenedRecoveredAndExported()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cc3");
+            MeasureConfig mc;
+            string deviceId;
+            using (var bus = new DemoBus(DemoBus.Device("DemoLeoRecordMemory.txt")))
+            {
+                var device = DeviceTests.Build(bus);
+                deviceId = device.ID;
+                mc = new MeasureConfig { Name = "demo", MeasureInterval = TimeSpan.FromMilliseconds(20) };
+                mc.addChannel(device.Channels["T"]);
+                mc.addChannel(device.Channels["P1"]);
+                mc.Settings.Set("SavePath", file);
+                mc.Settings.Set("EnableSaving", true);
+
+                mc.StartMeasure();
+                WaitFor(() => mc.countMeasures() >= 6);
+                mc.StopMeasure();
+                WaitFor(() => TryOpen(file)?.countMeasures() == mc.countMeasures());
+            }
+
+            var reopened = CcsMeasurePersistent.OpenMeasureConfig(file);
+            Assert.Equal(new[] { "T", "P1" }, reopened.Connections.Select(c => c.Name));
+            Assert.Equal(deviceId, reopened.MeasureDevices.Single().ID);
+            Assert.Equal(mc.Data[mc.Connections[1]].Select(d => d.Value), reopened.Data[reopened.Connections[1]].Select(d => d.Value));
+
+            // a measurement opened by its file name saves itself again
+            var copy = Path.ChangeExtension(file, ".copy.cc3");
+            File.Copy(file, copy);
+            var persistent = new CcsMeasurePersistent(copy);
+            File.Delete(copy);
+            persistent.Save();
+            Assert.Equal(mc.countMeasures(), CcsMeasurePersistent.OpenMeasureConfig(copy).countMeasures());
+
+            // the UTF-8 header reads as .mes and in recovery
+            var mes = Path.ChangeExtension(file, ".mes");
+            File.Copy(file, mes);
+            Assert.Equal(mc.countMeasures(), CcsMeasurePersistent.OpenMeasureConfig(mes).countMeasures());
+            var recovered = CcsMeasurePersistent.recoverMeasureConfig(file);
+            Assert.Equal(2, recovered.Connections.Count);
+            Assert.Equal(mc.countMeasures(), recovered.countMeasures());
+
+            // export, in device and channel order
+            var csv = Path.ChangeExtension(file, ".csv");
+            ExportCsv.Export(csv, reopened);
+            var lines = File.ReadAllLines(csv);
+            Assert.StartsWith("Time SerialNumber:LEO Record:P1;SerialNumber:LEO Record:P1 bar;Time SerialNumber:LEO Record:T;", lines[5]);
+            var first = lines[6].Split(';');
+            Assert.Equal(reopened.Data[reopened.Connections[1]][0].Value, double.Parse(first[1], CultureInfo.CurrentCulture), 5);
+            Assert.Equal(21.3, double.Parse(first[3], CultureInfo.CurrentCulture), 5);
+        }
+    }
+}
