@@ -48,6 +48,7 @@ namespace Datasuite.Views.Navigation
         public UserControl EventRecordingConfigurationControl { get; }
         public UserControl CalibrationControl { get; }
         public UserControl ConductivityConfigurationControl { get; }
+        public UserControl ConvertControl { get; }
 
 
         #endregion data controls
@@ -76,6 +77,7 @@ namespace Datasuite.Views.Navigation
             EventRecordingConfigurationControl = new EventRecordingConfiguration();
             CalibrationControl = new DeviceCalibration();
             ConductivityConfigurationControl = new ConductivityConfiguration();
+            ConvertControl = new Convert();
 
             // This must run after every control above is created, because Configure receives these
             // property values and would otherwise get nulls.
@@ -112,6 +114,7 @@ namespace Datasuite.Views.Navigation
             NavigationService.Configure(ViewTypes.EventRecordingConfiguration, EventRecordingConfigurationControl);
             NavigationService.Configure(ViewTypes.ConductivityConfiguration, ConductivityConfigurationControl);
             NavigationService.Configure(ViewTypes.CalibrationConfiguration, CalibrationControl);
+            NavigationService.Configure(ViewTypes.Convert, ConvertControl);
         }
 
         #endregion construction

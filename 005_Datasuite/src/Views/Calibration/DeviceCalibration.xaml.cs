@@ -1,0 +1,10 @@
+namespace Datasuite.Views.Calibration
+{
+    public partial class DeviceCalibration
+    {
+        public DeviceCalibration()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Datasuite.Views
+{
+    public partial class Convert
+    {
+        public Convert()
+        {
+            InitializeComponent();
+        }
+    }
+}

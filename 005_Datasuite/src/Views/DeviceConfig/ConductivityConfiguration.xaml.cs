@@ -1,0 +1,10 @@
+namespace Datasuite.Views.DeviceConfig
+{
+    public partial class ConductivityConfiguration
+    {
+        public ConductivityConfiguration()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Datasuite.Views.DeviceConfig
+{
+    public partial class WaterConfiguration
+    {
+        public WaterConfiguration()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Datasuite.Views.Dialogs
+{
+    public partial class SyncDeviceTimeDialog
+    {
+        public SyncDeviceTimeDialog()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Datasuite.Views
+{
+    public partial class LiveData
+    {
+        public LiveData()
+        {
+            InitializeComponent();
+        }
+    }
+}

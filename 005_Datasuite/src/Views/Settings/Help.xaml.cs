@@ -1,0 +1,10 @@
+namespace Datasuite.Views.Settings
+{
+    public partial class Help
+    {
+        public Help()
+        {
+            InitializeComponent();
+        }
+    }
+}

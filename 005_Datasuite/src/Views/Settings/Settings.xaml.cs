@@ -1,0 +1,10 @@
+namespace Datasuite.Views.Settings
+{
+    public partial class Settings
+    {
+        public Settings()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Datasuite.Views
+{
+    public partial class Start
+    {
+        public Start()
+        {
+            InitializeComponent();
+        }
+    }
+}
