@@ -1,5 +1,6 @@
 using System.Windows;
 using Datasuite.ViewModels;
+using Datasuite.Views.Navigation;
 
 namespace Datasuite.Views
 {
@@ -13,6 +14,7 @@ namespace Datasuite.Views
             viewModel.Initialize();
             Loaded += (sender, e) => viewModel.OnLoaded();
             Unloaded += (sender, e) => viewModel.OnUnloaded();
+            ((ViewsNavigation)FindResource("Navigation")).SwitchCommand.Execute(ViewTypes.Start);
         }
 
         /// <summary>
