@@ -32,7 +32,6 @@ using MitaTix.Shared.WaterCalculation.Compensation;
 using MaterialDesignThemes.Wpf;
 using NLog;
 using MeasurementFileFormatAuxiliaryType = Datasuite.Models.DataRecord.MeasurementFileFormatAuxiliaryType;
-using DevicesType = MitaTix.Shared.Entities.MeasurementDevices.DevicesType;
 using Datasuite.ViewModels.Dialogs;
 using MitaTix.Shared.Entities.Calculations;
 using System.Windows.Forms;

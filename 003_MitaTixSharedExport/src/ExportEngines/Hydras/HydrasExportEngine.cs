@@ -8,7 +8,6 @@ using Force.DeepCloner;
 using MitaTix.Shared.Export.FileManagement;
 using MitaTix.Shared.Export.Exceptions;
 using MitaTix.Shared.Export.Parameters;
-using MitaTix.Shared.Entities.Measurement;
 using MitaTix.Shared.Entities.FileFormat;
 using MitaTix.Shared.Entities.Channel;
 

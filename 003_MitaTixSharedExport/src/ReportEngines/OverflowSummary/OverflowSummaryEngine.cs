@@ -1,6 +1,5 @@
 using MitaTix.Shared.Entities;
 using MitaTix.Shared.Entities.Calculations;
-using MitaTix.Shared.Entities.CalculationTemplate;
 using MitaTix.Shared.Entities.Channel;
 using MitaTix.Shared.Entities.Device;
 using MitaTix.Shared.Entities.FileFormat;

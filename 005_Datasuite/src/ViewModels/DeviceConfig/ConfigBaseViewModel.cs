@@ -15,9 +15,7 @@ using Datasuite.ViewModels.Dialogs;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Threading;
-using MitaTix.Shared.Entities.Models;
 using MitaTix.Shared.Entities.Localization;
-using MitaTix.Shared.Entities.Interfaces;
 using MitaTix.Shared.DeviceCommunication.Exceptions;
 
 using Microsoft.Extensions.Logging.Abstractions;

@@ -12,7 +12,6 @@ using Datasuite.Models.DataRecord;
 using Datasuite.Models.Visualize;
 using GalaSoft.MvvmLight.Command;
 using MitaTix.Shared.Entities.Channel;
-using MitaTix.Shared.Entities.Extensions;
 using MitaTix.Shared.Entities.FileFormat;
 using MitaTix.Shared.Entities.Units;
 using MitaTix.Shared.WaterCalculation.Compensation;
