@@ -14,7 +14,7 @@ namespace MitaTix.Shared.DeviceCommunication.ReadDeviceStatus
             var waitingStart = (Convert.ToInt16(deviceState[0x01]) & Convert.ToInt16(0x40)) > 0;
             var recordingStatus = RecordingStatus.NotRecording;
 
-            if (!recording && waitingStart)
+            if (recording && !waitingStart)
             {
                 recordingStatus = RecordingStatus.Recording;
             }

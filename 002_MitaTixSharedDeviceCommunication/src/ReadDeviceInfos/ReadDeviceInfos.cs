@@ -1,0 +1,62 @@
+using System;
+using System.Linq;
+using MitaTix.Shared.DeviceCommunication.Protocol;
+using MitaTix.Shared.Entities.Device;
+
+namespace MitaTix.Shared.DeviceCommunication.ReadDeviceInfos
+{
+    /// <summary>
+    /// Identity of a device from F48 (class, group, firmware), F69 (serial), F92 (clock, EUI) and
+    /// the name text register F110.
+    /// </summary>
+    public class ReadDeviceInfos : IReadDeviceInfos
+    {
+        public DateTime ReadDeviceTime(IDevice device)
+        {
+            return GarvizaProtocol.ToDateTime(GarvizaProtocol.F92(device.Communication, device.Address, 0x03), 0);
+        }
+
+        public string ReadUniqueSerialNumber(IDevice device)
+        {
+            var info = DeviceInfo.GetInfo(ReadDeviceClass(device), ReadDeviceGroup(device)) ?? device.DeviceInfo;
+            return DeviceHelper.GenerateUniqueSerialNumber(info, ReadSerialNumber(device), string.Empty);
+        }
+
+        public string ReadSerialNumber(IDevice device)
+        {
+            return GarvizaProtocol.F69(device.Communication, device.Address).ToString();
+        }
+
+        public string ReadDeviceName(IDevice device)
+        {
+            return new DeviceConfiguration.GeneralDeviceConfiguration().ReadDeviceName(device);
+        }
+
+        public string ReadDeviceType(IDevice device)
+        {
+            var identification = GarvizaProtocol.F48(device.Communication, device.Address);
+            return $"{identification[0]}.{identification[1]}";
+        }
+
+        public int ReadDeviceClass(IDevice device)
+        {
+            return GarvizaProtocol.F48(device.Communication, device.Address)[0];
+        }
+
+        public int ReadDeviceGroup(IDevice device)
+        {
+            return GarvizaProtocol.F48(device.Communication, device.Address)[1];
+        }
+
+        public string ReadDeviceFirmwareVersion(IDevice device)
+        {
+            var identification = GarvizaProtocol.F48(device.Communication, device.Address);
+            return $"{identification[2]}.{identification[3]}";
+        }
+
+        public string ReadEui(IDevice device)
+        {
+            return string.Concat(GarvizaProtocol.F92(device.Communication, device.Address, 0x0A).Select(x => x.ToString("X2")));
+        }
+    }
+}

@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading;
+using Microsoft.Extensions.Logging;
+using MitaTix.Shared.DeviceCommunication.Protocol;
+using MitaTix.Shared.Entities.Device;
+using MitaTix.Shared.Entities.FileFormat;
+
+namespace MitaTix.Shared.DeviceCommunication.ReadMeasurement
+{
+    /// <summary>
+    /// Reads the record table of contents (F96) and the memory pages of one record (F97), see the
+    /// register map in GarvizaProtocol. Device times are converted to UTC with the given IANA time
+    /// zone (UTC when none is given). A record's id is generated from its table-of-contents
+    /// header, so the ids of both reads match.
+    /// </summary>
+    public class ReadMeasurement : IReadMeasurement
+    {
+        private const int SlotsPerPage = 14;
+
+        private readonly ILogger _logger;
+
+        public ReadMeasurement(ILogger logger)
+        {
+            _logger = logger;
+        }
+
+        public event EventHandler<int> ProgressChanged;
+
+        public ObservableCollection<MeasurementFileFormatHeader> ReadTableOfContent(IDevice device)
+        {
+            return ReadTableOfContent(device, null);
+        }
+
+        public ObservableCollection<MeasurementFileFormatHeader> ReadTableOfContent(IDevice device, string ianaTimeZoneName)
+        {
+            return new ObservableCollection<MeasurementFileFormatHeader>(ReadEntries(device, ianaTimeZoneName).Select(x => x.Header));
+        }
+
+        public MeasurementFileFormat ReadSingleMeasurement(IDevice device, MeasurementFileFormatHeader header, CancellationToken cancellationToken = default)
+        {
+            return ReadSingleMeasurement(device, header, null, cancellationToken);
+        }
+
+        public MeasurementFileFormat ReadSingleMeasurement(IDevice device, MeasurementFileFormatHeader header, string ianaTimeZoneName, CancellationToken cancellationToken = default)
+        {
+            var entry = ReadEntries(device, ianaTimeZoneName).FirstOrDefault(x => x.Header.RecordId == header.RecordId)
+                        ?? throw new ArgumentException("The record is not on the device: " + header.RecordId, nameof(header));
+            var body = new List<Measurements>();
+            for (var page = 0; page < entry.PageCount; page++)
+            {
+                cancellationToken.ThrowIfCancellationRequested();
+                body.AddRange(ReadPage(device, entry, entry.FirstPage + page));
+                ProgressChanged?.Invoke(this, 100 * (page + 1) / entry.PageCount);
+            }
+
+            return new MeasurementFileFormat { Header = entry.Header, Body = body };
+        }
+
+        private List<RecordEntry> ReadEntries(IDevice device, string ianaTimeZoneName)
+        {
+            var zone = TimeZones.Find(ianaTimeZoneName);
+            var infos = new ReadDeviceInfos.ReadDeviceInfos();
+            var channels = new ChannelProvider.ChannelProvider().ReadAvailableChannelsFromDevice(device);
+            var deviceType = infos.ReadDeviceType(device);
+            var serialNumber = infos.ReadSerialNumber(device);
+            var uniqueSerialNumber = infos.ReadUniqueSerialNumber(device);
+            var deviceName = infos.ReadDeviceName(device);
+            var deviceTime = infos.ReadDeviceTime(device);
+
+            var entries = new List<RecordEntry>();
+            var count = GarvizaProtocol.F96(device.Communication, device.Address, 0)[0];
+            for (var n = 1; n <= count; n++)
+            {
+                var data = GarvizaProtocol.F96(device.Communication, device.Address, (byte)n);
+                var mask = GarvizaProtocol.ToUInt16(data, 16);
+                var entry = new RecordEntry
+                {
+                    FirstPage = GarvizaProtocol.ToUInt16(data, 0),
+                    PageCount = GarvizaProtocol.ToUInt16(data, 2),
+                    Interval = TimeSpan.FromMilliseconds(GarvizaProtocol.ToUInt32(data, 12)),
+                    ChannelCount = Enumerable.Range(0, channels.Length).Count(k => (mask & 1 << k) > 0),
+                    Zone = zone
+                };
+                entry.Header = new MeasurementFileFormatHeader
+                {
+                    DeviceType = deviceType,
+                    SerialNumber = serialNumber,
+                    UniqueSerialNumber = uniqueSerialNumber,
+                    DeviceName = deviceName,
+                    IanaTimeZoneName = ianaTimeZoneName,
+                    FirstMeasurementUTC = TimeZoneInfo.ConvertTimeToUtc(GarvizaProtocol.ToDateTime(data, 4), zone),
+                    LastMeasurementUTC = TimeZoneInfo.ConvertTimeToUtc(GarvizaProtocol.ToDateTime(data, 8), zone),
+                    MeasurementDefinitionsInBody = channels.Where((x, k) => (mask & 1 << k) > 0).Select(x => (int)x).ToArray()
+                };
+                entry.Header.RecordId = MeasurementFileFormatHelper.GenerateRecordId(entry.Header);
+                entry.Header.CreationDateTimeUTC = DateTime.UtcNow;
+                entry.Header.CreationDateTimeDeviceTime = deviceTime;
+                entries.Add(entry);
+            }
+
+            return entries;
+        }
+
+        private List<Measurements> ReadPage(IDevice device, RecordEntry entry, int page)
+        {
+            var data = GarvizaProtocol.F97(device.Communication, device.Address, page);
+            var type = (GarvizaDataPackageType)data[0];
+            var measurements = new List<Measurements>();
+            if (type == GarvizaDataPackageType.DataPackageError)
+                _logger.LogWarning($"Memory page {page} of record {entry.Header.RecordId} reports an error");
+            if (type != GarvizaDataPackageType.DataPackage && type != GarvizaDataPackageType.DataPackageWithDeltaTime || entry.ChannelCount == 0)
+                return measurements;
+
+            var slots = Math.Min((int)data[1], SlotsPerPage);
+            var pageTime = GarvizaProtocol.ToDateTime(data, 4);
+            var slot = 0;
+            while (true)
+            {
+                var time = pageTime + TimeSpan.FromTicks(entry.Interval.Ticks * measurements.Count);
+                if (type == GarvizaDataPackageType.DataPackageWithDeltaTime && measurements.Count > 0)
+                {
+                    if (slot >= slots)
+                        break;
+                    time = pageTime.AddSeconds(GarvizaProtocol.ToUInt32(data, 8 + 4 * slot++));
+                }
+
+                if (slot + entry.ChannelCount > slots)
+                    break;
+                var values = Enumerable.Range(slot, entry.ChannelCount)
+                    .Select(x => GarvizaProtocol.ToValue(GarvizaProtocol.ToFloat(data, 8 + 4 * x))).ToArray();
+                slot += entry.ChannelCount;
+                measurements.Add(new Measurements { Time = TimeZoneInfo.ConvertTimeToUtc(time, entry.Zone), Values = values });
+            }
+
+            return measurements;
+        }
+
+        private class RecordEntry
+        {
+            public int FirstPage { get; set; }
+            public int PageCount { get; set; }
+            public TimeSpan Interval { get; set; }
+            public int ChannelCount { get; set; }
+            public TimeZoneInfo Zone { get; set; }
+            public MeasurementFileFormatHeader Header { get; set; }
+        }
+    }
+}
