@@ -7,14 +7,15 @@ using Microsoft.Extensions.Logging;
 using MitaTix.Shared.DeviceCommunication.Protocol;
 using MitaTix.Shared.Entities.Device;
 using MitaTix.Shared.Entities.FileFormat;
+using MitaTix.Shared.Entities.Localization;
 
 namespace MitaTix.Shared.DeviceCommunication.ReadMeasurement
 {
     /// <summary>
     /// Reads the record table of contents (F96) and the memory pages of one record (F97), see the
     /// register map in GarvizaProtocol. Device times are converted to UTC with the given IANA time
-    /// zone (UTC when none is given). A record's id is generated from its table-of-contents
-    /// header, so the ids of both reads match.
+    /// zone (the computer's zone when none is given). A record's id is generated from its
+    /// table-of-contents header, so the ids of both reads match.
     /// </summary>
     public class ReadMeasurement : IReadMeasurement
     {
@@ -61,7 +62,7 @@ namespace MitaTix.Shared.DeviceCommunication.ReadMeasurement
 
         private List<RecordEntry> ReadEntries(IDevice device, string ianaTimeZoneName)
         {
-            var zone = TimeZones.Find(ianaTimeZoneName);
+            var zone = new DateTimeHelper(ianaTimeZoneName);
             var infos = new ReadDeviceInfos.ReadDeviceInfos();
             var channels = new ChannelProvider.ChannelProvider().ReadAvailableChannelsFromDevice(device);
             var deviceType = infos.ReadDeviceType(device);
@@ -91,8 +92,8 @@ namespace MitaTix.Shared.DeviceCommunication.ReadMeasurement
                     UniqueSerialNumber = uniqueSerialNumber,
                     DeviceName = deviceName,
                     IanaTimeZoneName = ianaTimeZoneName,
-                    FirstMeasurementUTC = TimeZoneInfo.ConvertTimeToUtc(GarvizaProtocol.ToDateTime(data, 4), zone),
-                    LastMeasurementUTC = TimeZoneInfo.ConvertTimeToUtc(GarvizaProtocol.ToDateTime(data, 8), zone),
+                    FirstMeasurementUTC = zone.ToUtcDateTime(GarvizaProtocol.ToDateTime(data, 4)),
+                    LastMeasurementUTC = zone.ToUtcDateTime(GarvizaProtocol.ToDateTime(data, 8)),
                     MeasurementDefinitionsInBody = channels.Where((x, k) => (mask & 1 << k) > 0).Select(x => (int)x).ToArray()
                 };
                 entry.Header.RecordId = MeasurementFileFormatHelper.GenerateRecordId(entry.Header);
@@ -132,7 +133,7 @@ namespace MitaTix.Shared.DeviceCommunication.ReadMeasurement
                 var values = Enumerable.Range(slot, entry.ChannelCount)
                     .Select(x => GarvizaProtocol.ToValue(GarvizaProtocol.ToFloat(data, 8 + 4 * x))).ToArray();
                 slot += entry.ChannelCount;
-                measurements.Add(new Measurements { Time = TimeZoneInfo.ConvertTimeToUtc(time, entry.Zone), Values = values });
+                measurements.Add(new Measurements { Time = entry.Zone.ToUtcDateTime(time), Values = values });
             }
 
             return measurements;
@@ -144,7 +145,7 @@ namespace MitaTix.Shared.DeviceCommunication.ReadMeasurement
             public int PageCount { get; set; }
             public TimeSpan Interval { get; set; }
             public int ChannelCount { get; set; }
-            public TimeZoneInfo Zone { get; set; }
+            public DateTimeHelper Zone { get; set; }
             public MeasurementFileFormatHeader Header { get; set; }
         }
     }

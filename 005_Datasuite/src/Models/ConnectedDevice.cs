@@ -295,7 +295,7 @@ namespace Datasuite.Models
         public bool IsRecording => RecordingStatus == ReadDeviceStatus.RecordingStatus.Recording;
 
         public bool IsPreparedToRecord => RecordingStatus == ReadDeviceStatus.RecordingStatus.WaitingForEvent ||
-                                          RecordingStatus == ReadDeviceStatus.RecordingStatus.WaitingForEvent;
+                                          RecordingStatus == ReadDeviceStatus.RecordingStatus.WaitingForStartTime;
 
         public ReadDeviceStatus.RecordingStatus RecordingStatus
         {

@@ -148,6 +148,7 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
             // Fires at once and then every second on a thread-pool thread, so the notifications
             // from TimerTick arrive off the UI thread. ComputerTime starts at the default DateTime
             // and only moves forward by ticks until UpdateComputerTime sets it.
+            _timer?.Dispose();
             _timer = new Timer(TimerTick, null, 0, 1000);
             _readChannels = _recordingConfiguration.ReadAvailableAndActivRecordChannels(Device);
             _readMemoryMode = _recordingConfiguration.ReadMemoryMode(Device);

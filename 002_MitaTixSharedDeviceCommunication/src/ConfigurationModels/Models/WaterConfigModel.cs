@@ -51,6 +51,7 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
 		private double _gravity;
 		private double _formFactor;
 		private double _formWidth;
+		private double _formAngle;
 		private double _wallHeight;
 
 		private ChannelInfo _selectedHydrostaticPressure;
@@ -70,6 +71,7 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
 		private double _readGravity;
 		private double _readFormFactor;
 		private double _readFormWidth;
+		private double _readFormAngle;
 		private double _readWallHeight;
 
 		#endregion
@@ -126,19 +128,19 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
 			{
 				// Dirty is only reported after a load. Doubles compare within ComparisonTolerance,
 				// so 1.00005 against a read 1.0 counts as unchanged. The barometric channel counts
-				// as changed only when it differs from the read one, is now NoChannel, and the
-				// device had pressure compensation on.
+				// as changed when it differs from the read one, which is NoChannel when the device
+				// had pressure compensation off.
 				if (HasLoaded
 					&& (IsWaterConfigActive != _readIsWaterConfigActive
 						|| CalculationType != _readCalculationType
 						|| SelectedHydrostaticPressure?.ChannelType != _readSelectedHydrostaticPressure
-						|| (SelectedBarometricPressure?.ChannelType != _readSelectedBarometricPressure
-							&& SelectedBarometricPressure?.ChannelType == ChannelType.NoChannel && _readCompensatePressure)
+						|| SelectedBarometricPressure?.ChannelType != (_readCompensatePressure ? _readSelectedBarometricPressure : ChannelType.NoChannel)
 						|| (Math.Abs(InstallationLength - _readInstallationLength) > ComparisonTolerance)
 						|| (Math.Abs(HeightOfWellheadAboveSeaLevel - _readHeightOfWellheadAboveSeaLevel) > ComparisonTolerance)
 						|| (Math.Abs(Offset - _readOffset) > ComparisonTolerance)
 						|| (Math.Abs(FormFactor - _readFormFactor) > ComparisonTolerance)
 						|| (Math.Abs(FormWidth - _readFormWidth) > ComparisonTolerance)
+						|| (Math.Abs(FormAngle - _readFormAngle) > ComparisonTolerance)
 						|| (Math.Abs(WallHeight - _readWallHeight) > ComparisonTolerance)
 						|| (Math.Abs(Density - _readDensity) > ComparisonTolerance)
 						|| (Math.Abs(Gravity - _readGravity) > ComparisonTolerance))
@@ -250,16 +252,12 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
 			}
 		}
 
-		/// <summary>
-		/// FormAngle reads and writes the same field as FormWidth, so the two always hold the same
-		/// value, and either setter notifies both.
-		/// </summary>
 		public double FormAngle
 		{
-			get => _formWidth;
+			get => _formAngle;
 			set
 			{
-				_formWidth = value;
+				_formAngle = value;
 				OnPropertyChanged(nameof(FormWidth));
 				OnPropertyChanged(nameof(FormAngle));
 			}
@@ -353,6 +351,7 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
 			_readGravity = _waterConfiguration.ReadGravity(Device);
 			_readFormFactor = _waterConfiguration.ReadFormFactor(Device);
 			_readFormWidth = _waterConfiguration.ReadFormWidth(Device);
+			_readFormAngle = _waterConfiguration.ReadFormAngle(Device);
 			_readWallHeight = _waterConfiguration.ReadRelativeWallHeight(Device);
 			_readCompensatePressure = _waterConfiguration.ReadCompensatePressure(Device);
 
@@ -515,6 +514,7 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
 
 			FormFactor = _readFormFactor;
 			FormWidth = _readFormWidth;
+			FormAngle = _readFormAngle;
 			WallHeight = _readWallHeight;
 
 			ResetWaterLevelAttributes();

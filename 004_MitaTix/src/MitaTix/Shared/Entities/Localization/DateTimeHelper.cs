@@ -21,6 +21,10 @@ namespace MitaTix.Shared.Entities.Localization
         public DateTime LocalizeDateTime(DateTime utcDateTime) =>
             Instant.FromDateTimeUtc(DateTime.SpecifyKind(utcDateTime, DateTimeKind.Utc)).InZone(_zone).ToDateTimeUnspecified();
 
+        /// <summary>The UTC time of a wall-clock time in the zone (leniently across clock changes).</summary>
+        public DateTime ToUtcDateTime(DateTime localDateTime) =>
+            LocalDateTime.FromDateTime(localDateTime).InZoneLeniently(_zone).ToDateTimeUtc();
+
         /// <summary>All IANA zone names, sorted.</summary>
         public static ICollection<string> GetIanaTimeZoneNames() => DateTimeZoneProviders.Tzdb.Ids.OrderBy(x => x).ToList();
 
