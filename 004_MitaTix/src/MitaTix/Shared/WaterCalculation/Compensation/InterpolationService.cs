@@ -16,8 +16,11 @@ namespace MitaTix.Shared.WaterCalculation.Compensation
         {
             var measurementsNotNull = measurements.Where(x => x.value.HasValue).ToList();
 
-            var model = CubicSpline.InterpolatePchip(measurementsNotNull.Select(x => x.time.Ticks / 10000.0).ToArray(),
-                measurementsNotNull.Select(x => x.value.GetValueOrDefault()).ToArray());
+            var times = measurementsNotNull.Select(m => m.time.Ticks / 10000.0).ToArray();
+            var values = measurementsNotNull.Select(m => m.value.GetValueOrDefault()).ToArray();
+            // PCHIP needs three points and a line two; with fewer, every date falls on one of
+            // the ends below.
+            var model = times.Length >= 3 ? CubicSpline.InterpolatePchip(times, values) : times.Length == 2 ? LinearSpline.Interpolate(times, values) : (IInterpolation)null;
 
             var result = new List<(DateTime time, double? value)>();
 

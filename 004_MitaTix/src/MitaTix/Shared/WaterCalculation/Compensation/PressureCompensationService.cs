@@ -17,9 +17,12 @@ namespace MitaTix.Shared.WaterCalculation.Compensation
 
         public CompensationResult PreviewCompensation(MeasurementFileFormat measurement1, MeasurementFileFormat measurement2, ChannelType channel1, ChannelType channel2)
         {
-            // A channel missing from the header gives -1 here, and indexing Values with -1 throws.
             var channelIndex1 = Array.IndexOf(measurement1.Header.MeasurementDefinitionsInBody, (int)channel1);
             var channelIndex2 = Array.IndexOf(measurement2.Header.MeasurementDefinitionsInBody, (int)channel2);
+            if (channelIndex1 < 0 || channelIndex2 < 0)
+            {
+                throw new ArgumentException($"Channel {(channelIndex1 < 0 ? channel1 : channel2)} is not in the record.");
+            }
 
             // The result holds one point per row of measurement1, in body order, and
             // InsertResultToMeasurement depends on that order.
@@ -27,6 +30,13 @@ namespace MitaTix.Shared.WaterCalculation.Compensation
                 measurement1.Body.Select(x => (x.Time, x.Values[channelIndex1])).ToList(),
                 measurement2.Body.Select(x => (x.Time, x.Values[channelIndex2])).ToList());
             result.Warnings = this.GenerateWarnings(measurement1, measurement2, channelIndex1, channelIndex2);
+
+            //water pressure below air pressure
+            if (result.CompensationValues.Any(x => x.CompensatedBaro < 0))
+            {
+                result.Warnings.Add(new PressureRangeWarning());
+            }
+
             return result;
         }
         
@@ -70,6 +80,9 @@ namespace MitaTix.Shared.WaterCalculation.Compensation
             // Compensation runs before any column is appended, so the channel lookups see only the
             // original definitions.
             this.InsertResultToMeasurement(measurement1, result, importBaro, calculatePd);
+
+            // A new id, so the compensated record is stored beside the original file.
+            measurement1.Header.RecordId = $"{MeasurementFileFormatHelper.GenerateRecordId(measurement1.Header)}_{compensationInfo.CompensationDateUTC:yyyyMMdd'T'HHmmss}";
 
             return measurement1;
         }

@@ -24,7 +24,7 @@ namespace MitaTix.Shared.WaterCalculation.RecordCalculation
 
             // if interval is less than required, real measurements are done, equidistant pressures cannot reach 
             // every page and we have to calculate pressures per page
-            if (interval.TotalSeconds > 15)
+            if (interval.TotalSeconds < 15)
             {
                 var page = 0;
                 var p = 0;
@@ -78,7 +78,8 @@ namespace MitaTix.Shared.WaterCalculation.RecordCalculation
                 possibleMeasurementCycles = dataSetsAvailable / channels;
             }
 
-            var durationTicks = interval.Ticks * (possibleMeasurementCycles - 1);
+            // Less than one cycle fits: zero, not a negative duration.
+            var durationTicks = interval.Ticks * Math.Max(possibleMeasurementCycles - 1, 0);
             var duration = TimeSpan.FromTicks(durationTicks);
 
             return duration;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MitaTix.Shared.Entities.Calculations;
 using MitaTix.Shared.Entities.Channel;
-using MitaTix.Shared.Entities.Measurements;
 using MitaTix.Shared.WaterCalculation.WaterCalculation;
 
 namespace MitaTix.Shared.WaterCalculation.WaterCalculation

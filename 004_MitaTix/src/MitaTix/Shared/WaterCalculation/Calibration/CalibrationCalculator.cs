@@ -1,0 +1,6 @@
+namespace MitaTix.Shared.WaterCalculation.Calibration
+{
+    public class CalibrationCalculator : ICalibrationCalculator
+    {
+    }
+}

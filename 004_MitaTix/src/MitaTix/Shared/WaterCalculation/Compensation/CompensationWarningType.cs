@@ -1,0 +1,9 @@
+namespace MitaTix.Shared.WaterCalculation.Compensation
+{
+    public enum CompensationWarningType
+    {
+        SeparateTimeFrame,
+        UnrealisticAirPressure,
+        PressureRange
+    }
+}
