@@ -43,6 +43,7 @@ namespace MitaTix.Shared.WaterCalculation.Tests
             var record = Record(new double?[] { 1.1, 1.2, 1.1, 1.1 }, new double?[] { 1.0, 1.0, null, 1.0 });
             var height = Pressure(new HeightOfWaterChannelCalculationModel(Channels), true);
             height.Offset = 0.5;
+            height.ToDate = Records.Start.AddHours(2);
             var aboveSea = Pressure(new HeightOfWaterAboveSeaChannelCalculationModel(Channels), false);
             aboveSea.AbsoluteHeight = 500;
             aboveSea.InstallationLength = 10;
@@ -52,8 +53,8 @@ namespace MitaTix.Shared.WaterCalculation.Tests
 
             var result = ChannelCalculationEngine.CalculateChannels(record, UnitInfo.CurrentUnits()).Values.ToList();
 
-            // The row without air pressure has no level.
-            AssertValues(new double?[] { MetresPerDeciBar + 0.5, 2 * MetresPerDeciBar + 0.5, null, MetresPerDeciBar + 0.5 }, result[0]);
+            // The row without air pressure has no level; the row after ToDate none at all.
+            AssertValues(new double?[] { MetresPerDeciBar + 0.5, 2 * MetresPerDeciBar + 0.5, null }, result[0]);
             AssertValues(new double?[] { 490 + 11 * MetresPerDeciBar, 490 + 12 * MetresPerDeciBar, 490 + 11 * MetresPerDeciBar, 490 + 11 * MetresPerDeciBar }, result[1]);
             AssertValues(new double?[] { 10 - MetresPerDeciBar, 10 - 2 * MetresPerDeciBar, null, 10 - MetresPerDeciBar }, result[2]);
         }
