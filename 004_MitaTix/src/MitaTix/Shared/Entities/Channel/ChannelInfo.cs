@@ -64,7 +64,7 @@ namespace MitaTix.Shared.Entities.Channel
         /// <summary>Colour of the channel's series ("#RRGGBB"), null for the default.</summary>
         public string ColorCode { get; set; }
 
-        public ChannelInfo Copy() => (ChannelInfo)MemberwiseClone();
+        private ChannelInfo Copy() => (ChannelInfo)MemberwiseClone();
 
         private static ChannelInfo Entry(ChannelType type, UnitType unitType, string description) =>
             new ChannelInfo { ChannelType = type, UnitType = unitType, Name = type.ToString(), Description = description };
