@@ -85,7 +85,7 @@ namespace MitaTix.Shared.Export
                 Export(request, preferences);
             }
 
-            var fullZipPath = Path.ChangeExtension(folder.FullName, FileExtensionHelper.GetFileExtension(archiveFileInfo.FileType));
+            var fullZipPath = folder.FullName + FileExtensionHelper.GetFileExtension(archiveFileInfo.FileType);
             // ZipFile.CreateFromDirectory throws if the archive already exists.
             // GetUniqueArchivePath has already checked that both the folder name and the archive
             // name are free.
@@ -169,7 +169,7 @@ namespace MitaTix.Shared.Export
                 Report(exportRequest, templateInfo, preferences);
             }
 
-            var fullZipPath = Path.ChangeExtension(folder.FullName, FileExtensionHelper.GetFileExtension(archiveFileInfo.FileType));
+            var fullZipPath = folder.FullName + FileExtensionHelper.GetFileExtension(archiveFileInfo.FileType);
             ZipFile.CreateFromDirectory(folder.FullName, fullZipPath);
 
             folder.Delete(true);

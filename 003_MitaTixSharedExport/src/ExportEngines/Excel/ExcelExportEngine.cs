@@ -146,13 +146,13 @@ namespace MitaTix.Shared.Export.ExportEngines.Excel
             // add comment to channels with an calculation
             if (addExplanationSheet)
             {
-                // Calculated-channel columns follow the measured ones, and the note is attached in
-                // row 7. Example: with 2 measured channels, the first calculation gets index 5,
-                // which is "F7".
+                // Calculated-channel columns follow the measured ones, and the note is attached to
+                // the header in row 10. Example: with 2 measured channels, the first calculation
+                // gets index 5, which is "F10".
                 for (int i = 0; i < request.ChannelCalculations.Count(); i++)
                 {
                     var cellReference =
-                        GetColumnName(3 + i + request.Channels.Count()) + 7;
+                        GetColumnName(3 + i + request.Channels.Count()) + 10;
                     ExportHelper
                         .CreateComment(worksheet, cellReference,
                             "Used Calculation Formula can be found on the second Sheet.");
@@ -176,8 +176,8 @@ namespace MitaTix.Shared.Export.ExportEngines.Excel
             var rows = dataTable.GetLength(0);
             var column = dataTable.GetLength(1);
 
-            // Styles from row 11 down. Example: 4 columns and 100 array rows give "A11:D110".
-            string cellRange = $"A{11}:{GetColumnName(column - 1)}{9 + rows + 1}";
+            // Styles from row 11 down. Example: 4 columns and 100 array rows give "A11:D109".
+            string cellRange = $"A{11}:{GetColumnName(column - 1)}{9 + rows}";
             worksheet[cellRange].CellStyle = dataRowColorStyle;
 
             // Zero-based here too: A is widened, B gets the local pattern and C the UTC pattern.

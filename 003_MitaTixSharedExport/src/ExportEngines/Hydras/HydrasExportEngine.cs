@@ -5,9 +5,7 @@ using System.Text;
 using System.IO;
 using System.IO.Compression;
 using Force.DeepCloner;
-using MitaTix.Shared.Export.FileManagement;
 using MitaTix.Shared.Export.Exceptions;
-using MitaTix.Shared.Export.Parameters;
 using MitaTix.Shared.Entities.Measurement;
 using MitaTix.Shared.Entities.FileFormat;
 using MitaTix.Shared.Entities.Channel;
@@ -44,9 +42,11 @@ namespace MitaTix.Shared.Export.ExportEngines.Hydras
             }
 
             // Set a fixed timezone (UTC+1) to have a constant timezone even if PC timezone changes
+            var ianaTimeZoneName = request.Measurement.Header.IanaTimeZoneName;
             request.Measurement.Header.IanaTimeZoneName = "Etc/GMT-1";
 
             object[,] dataTable = ExportHelper.CreateDataTable(request, preferences, true);
+            request.Measurement.Header.IanaTimeZoneName = ianaTimeZoneName;
             // texteditor contains the txt-lines to be written into a file
             int channelColumnIndex = 1;
             // Order must match the data table columns: measured channels first, then calculated

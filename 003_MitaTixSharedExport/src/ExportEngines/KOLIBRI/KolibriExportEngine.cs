@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using MitaTix.Shared.Export.Exceptions;
-using MitaTix.Shared.Export.Parameters;
 using MitaTix.Shared.Entities.Measurement;
 using MitaTix.Shared.Entities.FileFormat;
 using MitaTix.Shared.Entities.Channel;

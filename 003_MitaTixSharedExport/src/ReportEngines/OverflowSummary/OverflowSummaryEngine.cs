@@ -136,7 +136,7 @@ namespace MitaTix.Shared.Export.ReportEngines.OverflowSummary
 				((WTextBody)table[i + 1, 0]).AddParagraph().AppendText((i + 1).ToString());
 				((WTextBody)table[i + 1, 1]).AddParagraph().AppendText(dateFormatHelper.LocalizeDateTime(calculatedEvents[i].StartTime).ToString(GeneralDateTimeFormat));
 				((WTextBody)table[i + 1, 2]).AddParagraph().AppendText(dateFormatHelper.LocalizeDateTime(calculatedEvents[i].EndTime).ToString(GeneralDateTimeFormat));
-				((WTextBody)table[i + 1, 3]).AddParagraph().AppendText(calculatedEvents[i].Duration.ToString(@"hh\:mm\:ss"));
+				((WTextBody)table[i + 1, 3]).AddParagraph().AppendText(((int)calculatedEvents[i].Duration.TotalHours).ToString("00") + calculatedEvents[i].Duration.ToString(@"\:mm\:ss"));
 				((WTextBody)table[i + 1, 4]).AddParagraph().AppendText(flowUnit.FromBase(calculatedEvents[i].AverageOverflow).ToString(flowFormat, preferences.NumbersFormatCulture));
 				((WTextBody)table[i + 1, 5]).AddParagraph().AppendText(volumeUnit.FromBase(calculatedEvents[i].TotalVolume).ToString(volumeFormat, preferences.NumbersFormatCulture));
 			}
@@ -247,8 +247,9 @@ namespace MitaTix.Shared.Export.ReportEngines.OverflowSummary
 					range.TotalVolume += avgY * diffX;
 				}
 
-				// The average is the integrated volume divided by the event's span in seconds.
-				range.AverageOverflow = range.TotalVolume / range.Duration.TotalSeconds;
+				// The average is the integrated volume divided by the event's span in seconds; an
+				// event of one sample has no span, its average is that sample.
+				range.AverageOverflow = range.Duration.TotalSeconds > 0 ? range.TotalVolume / range.Duration.TotalSeconds : item.Values.Average();
 				result.Add(range);
 			}
 			return result;
