@@ -84,13 +84,13 @@ namespace Syncfusion.XlsIO.Implementation
         public IRange this[string address] => new Range(_sheet.Range(address));
         public IRange Range => new Range(UsedRange());
 
-        /// <summary>One range per column of the used range, counted from its first column.</summary>
+        /// <summary>One range per column of the used range (formatted cells included), counted from its first column.</summary>
         public IRange[] Columns => UsedRange().Columns().Select(c => (IRange)new Range(c.AsRange())).ToArray();
 
         /// <summary>One range per row of the used range, counted from its first row.</summary>
         public IRange[] Rows => UsedRange().Rows().Select(r => (IRange)new Range(r.AsRange())).ToArray();
 
-        private IXLRange UsedRange() => _sheet.RangeUsed() ?? _sheet.Range("A1");
+        private IXLRange UsedRange() => _sheet.RangeUsed(XLCellsUsedOptions.All) ?? _sheet.Range("A1");
 
         public int ImportArray(object[,] data, int firstRow, int firstColumn)
         {
