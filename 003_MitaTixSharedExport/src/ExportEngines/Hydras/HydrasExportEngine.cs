@@ -6,7 +6,6 @@ using System.IO;
 using System.IO.Compression;
 using Force.DeepCloner;
 using MitaTix.Shared.Export.Exceptions;
-using MitaTix.Shared.Entities.Measurement;
 using MitaTix.Shared.Entities.FileFormat;
 using MitaTix.Shared.Entities.Channel;
 
