@@ -41,7 +41,7 @@ namespace MitaTix.Shared.Export.Tests
             Assert.Equal(Path.Combine(_folder, "a_b (1).csv"), second);
             Assert.Equal(new[]
             {
-                "No;Time (Europe/Zurich);Time (UTC);Pressure 1 [bar] - LEO-5;Temperature [°C] - LEO-5",
+                "No;Time (Europe/Zurich);Time (UTC);P1 [bar] - LEO-5;T [°C] - LEO-5",
                 "1;2024-03-05 15:05:09.000;2024-03-05T14:05:09.000Z;0.98765;12.5",
                 "2;2024-03-05 15:05:19.000;2024-03-05T14:05:19.000Z;1.5;"
             }, File.ReadAllLines(path));
@@ -61,7 +61,7 @@ namespace MitaTix.Shared.Export.Tests
                 Assert.Equal("LEO-5", data.Cell("D6").GetString());
                 Assert.Equal("LEO 5 (30.1)", data.Cell("D8").GetString());
                 Assert.Equal("Well 7", data.Cell("D9").GetString());
-                Assert.Equal("Pressure 1\n[bar]", data.Cell("D10").GetString());
+                Assert.Equal("P1\n[bar]", data.Cell("D10").GetString());
                 Assert.Equal(0.2, data.Cell("D11").GetDouble());
                 Assert.Equal(new DateTime(2024, 3, 5, 15, 5, 9), data.Cell("B11").GetDateTime());
                 Assert.Equal(new DateTime(2024, 3, 5, 14, 5, 9), data.Cell("C11").GetDateTime());
@@ -73,8 +73,8 @@ namespace MitaTix.Shared.Export.Tests
                 Assert.Equal(XLFillPatternValues.None, data.Cell("A14").Style.Fill.PatternType);
 
                 var settings = book.Worksheet("Calculation Settings");
-                Assert.StartsWith("Water level - using mH20 E", settings.Cell("A5").GetString());
-                Assert.Equal("Pressure 1", settings.Cell("C6").GetString());
+                Assert.StartsWith("WaterLevel - using mH20 E", settings.Cell("A5").GetString());
+                Assert.Equal("P1", settings.Cell("C6").GetString());
             }
         }
 
@@ -83,7 +83,7 @@ namespace MitaTix.Shared.Export.Tests
         {
             var path = _service.Export(Request(Records.Record(new[] { 0.98765 }), Filetype.AquaInfo), _preferences);
 
-            Assert.Equal(new[] { "MEST_ID;date;time;Pressure 1;Temperature", "LEO-5;05.03.2024;15:05:09;0.98765;12.5" }, File.ReadAllLines(path));
+            Assert.Equal(new[] { "MEST_ID;date;time;P1;T", "LEO-5;05.03.2024;15:05:09;0.98765;12.5" }, File.ReadAllLines(path));
         }
 
         [Fact]
@@ -97,11 +97,11 @@ namespace MitaTix.Shared.Export.Tests
             Assert.Equal("America/New_York", record.Header.IanaTimeZoneName);
             using (var zip = ZipFile.OpenRead(path))
             {
-                var entry = zip.GetEntry($"rec-Temperature-{DateTime.Today:dd.MM.yyyy}.txt");
+                var entry = zip.GetEntry($"rec-T-{DateTime.Today:dd.MM.yyyy}.txt");
                 Assert.Equal(2, zip.Entries.Count);
                 using (var reader = new StreamReader(entry.Open(), Encoding.UTF8))
                 {
-                    Assert.Equal("<STATION>LEO-5</STATION><SENSOR>Temperature</SENSOR>", reader.ReadLine());
+                    Assert.Equal("<STATION>LEO-5</STATION><SENSOR>T</SENSOR>", reader.ReadLine());
                     Assert.Equal("05.03.2024\t15:05:09\t12.5", reader.ReadLine());
                     Assert.Null(reader.ReadLine());
                 }

@@ -18,6 +18,7 @@ namespace MitaTix.Shared.Entities.Filetypes
                 case Filetype.Zip: return ".zip";
                 case Filetype.GarvizaMeasurementFileFormat: return ".json";
                 case Filetype.Hydras: return ".zip";
+                case Filetype.AquaInfo: return ".csv";
                 default: throw new ArgumentOutOfRangeException(nameof(fileType), fileType, null);
             }
         }

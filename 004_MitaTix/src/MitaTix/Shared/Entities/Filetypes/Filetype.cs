@@ -17,6 +17,9 @@ namespace MitaTix.Shared.Entities.Filetypes
         /// <summary>Files for HYDRAS, packed in one archive.</summary>
         Hydras = 8,
 
+        /// <summary>Semicolon-separated text for AquaInfo (.csv).</summary>
+        AquaInfo = 9,
+
         /// <summary>A Word document; same as <see cref="Docx"/>.</summary>
         Word = Docx
     }
