@@ -48,4 +48,12 @@ namespace Datasuite.Annotations
     public sealed class ImplicitNotNullAttribute : Attribute
     {
     }
+
+    /// <summary>
+    /// Marks the method that raises PropertyChanged for the property name it is given.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+    {
+    }
 }

@@ -14,7 +14,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using Datasuite.Services.EnumJsonConverter;
 
 namespace Datasuite.Services
 {

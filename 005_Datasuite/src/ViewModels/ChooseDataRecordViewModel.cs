@@ -787,6 +787,13 @@ namespace Datasuite.ViewModels
 
         #endregion
 
+        /// <summary>Keeps the records recorded in the last given number of days.</summary>
+        private void SelectTimeDuration(double days)
+        {
+            RecordedBefore = null;
+            RecordedAfter = DateTime.Now.AddDays(-days);
+        }
+
         #region IViewModel
 
         public void NavigatedFrom()

@@ -136,6 +136,7 @@ namespace Datasuite.ViewModels
             SimpleIoc.Default.Register<IDeviceCalibration, DeviceCalibration>();
             SimpleIoc.Default.Register<ICalibrationCalculator, CalibrationCalculator>();
             SimpleIoc.Default.Register<IExportService, ExportService>();
+            SimpleIoc.Default.Register<IEnvironment, AppEnvironment>();
 
             if (!SimpleIoc.Default.IsRegistered<INotificationService>()) {
                 // The notification service is built here rather than on first request. This

@@ -1,0 +1,26 @@
+using System;
+using System.Windows.Input;
+
+namespace Datasuite.Interfaces
+{
+    /// <summary>
+    /// A record list filtered by text and by recording time.
+    /// </summary>
+    public interface IMeasurementFilter
+    {
+        string RecordFilterText { get; set; }
+        DateTime? RecordedAfter { get; set; }
+        DateTime? RecordedBefore { get; set; }
+
+        /// <summary>Keeps the records of the last given number of days.</summary>
+        ICommand SelectTimeDurationCommand { get; }
+    }
+
+    /// <summary>
+    /// A form that offers preset form factors for an overflow calculation.
+    /// </summary>
+    public interface ISetFormFactor
+    {
+        ICommand SetFormFactorCommand { get; }
+    }
+}

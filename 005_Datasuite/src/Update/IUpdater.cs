@@ -1,0 +1,8 @@
+namespace Datasuite.Update
+{
+    public interface IUpdater
+    {
+        bool IsUpdateAvailable();
+        void InstallUpdate();
+    }
+}
