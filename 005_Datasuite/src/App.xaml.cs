@@ -131,7 +131,7 @@ namespace Datasuite
             Logger.Info("KOLIBRI Desktop started");
 
             var notificator = SimpleIoc.Default.GetInstance<INotificationService>();
-            notificator.ShowInformation(Resources.Notificaion_Welcome);
+            notificator.ShowInformation(Datasuite.Properties.Resources.Notificaion_Welcome);
 
             // Create channel name configuration
             IChannelNameService channelNameService = SimpleIoc.Default.GetInstance<IChannelNameService>();
@@ -196,7 +196,7 @@ namespace Datasuite
                 var updater = SimpleIoc.Default.GetInstance<IUpdater>();
                 // The install only runs when the user clicks the pushed notification.
                 if (updater.IsUpdateAvailable())
-                    notificator.PushUpdate(Resources.Update_NewUpdateFound, Resources.Update_ClickToInstall,
+                    notificator.PushUpdate(Datasuite.Properties.Resources.Update_NewUpdateFound, Datasuite.Properties.Resources.Update_ClickToInstall,
                         x => UpdateKolibriDesktop(updater, notificator));
             }
             catch (Exception exception)

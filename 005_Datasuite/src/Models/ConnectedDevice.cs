@@ -11,6 +11,7 @@ using MitaTix.Shared.DeviceCommunication;
 using MitaTix.Shared.Entities.Channel;
 using MitaTix.Shared.Entities.Device;
 using MitaTix.Shared.Entities.Localization;
+using ReadDeviceStatus = MitaTix.Shared.DeviceCommunication.ReadDeviceStatus;
 
 namespace Datasuite.Models
 {

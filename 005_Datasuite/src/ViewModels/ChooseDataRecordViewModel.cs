@@ -37,7 +37,6 @@ using Datasuite.ViewModels.Dialogs;
 using MitaTix.Shared.Entities.Calculations;
 using System.Windows.Forms;
 using Datasuite.Mapping;
-using Syncfusion.Windows.Chart;
 
 namespace Datasuite.ViewModels
 {

@@ -35,6 +35,7 @@ using Microsoft.Win32;
 using NLog;
 using Force.DeepCloner;
 using Datasuite.ViewModels.Dialogs;
+using ReportParameters = Datasuite.Report.ReportParameters;
 
 namespace Datasuite.ViewModels
 {

@@ -20,6 +20,7 @@ using ChartSettings = Datasuite.Models.ChartSettings.ChartSettings;
 using GraphSettings = Datasuite.Models.ChartSettings.GraphSettings;
 using ChartSerieCollection = System.Collections.ObjectModel.ObservableCollection<Datasuite.Models.Visualize.DataSerie>;
 using Datasuite.Models.Legend;
+using ChartLegend = Datasuite.Models.Legend.ChartLegend;
 
 namespace Datasuite.ViewModels
 {

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Datasuite.Annotations;
 using MitaTix.Shared.Entities.Units;
-using Syncfusion.SfChart.WPF;
 
 namespace Datasuite.Models.ChartSettings
 {

@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 using Datasuite.Annotations;
 using MitaTix.Shared.Entities.Units;
-using Syncfusion.SfChart.WPF;
 
 namespace Datasuite.Models.ChartSettings
 {

@@ -65,9 +65,10 @@ namespace Datasuite.Models.DataRecord
                 }
 
                 this._header = value;
+                base.Header = value;
                 // ThumbnailPath and AmountOfChannels are derived from Header, so a new header
                 // announces both. With RecordId 42 the path ends in Thumbnails\thmb_42.png under
-                // the roaming application data folder. AmountOfChannels is 0 when no definitions
+                // the documents folder, where ChartImageService writes it. AmountOfChannels is 0 when no definitions
                 // are set.
                 this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(this.ThumbnailPath)));
                 this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(this.AmountOfChannels)));
@@ -89,8 +90,8 @@ namespace Datasuite.Models.DataRecord
         ///     location of the file containing the thumbnail for this Record
         /// </summary>
         public string ThumbnailPath => Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-            "Garviza",
+            Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
+            "GARVIZA",
             "KolibriDesktop",
             "Thumbnails",
             $"thmb_{this.Header.RecordId}.png");
@@ -158,6 +159,7 @@ namespace Datasuite.Models.DataRecord
                 }
 
                 this._customAttributes = value;
+                base.CustomAttributes = value;
                 this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(this.CustomAttributes)));
             }
         }

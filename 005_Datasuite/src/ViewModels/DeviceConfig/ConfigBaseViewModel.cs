@@ -273,6 +273,7 @@ namespace Datasuite.ViewModels.DeviceConfig
 
         public void NavigatedFrom()
         {
+            Dispose();
         }
 
         #endregion Public Methods

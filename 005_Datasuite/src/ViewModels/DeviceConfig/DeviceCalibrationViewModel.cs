@@ -66,7 +66,7 @@ namespace Datasuite.ViewModels.DeviceConfig
             base.Dispose();
             // _updateTimer is assigned only in AfterModelLoaded. A callback that is already queued
             // can still run after this.
-            _updateTimer.Dispose();
+            _updateTimer?.Dispose();
         }
 
         private void UpdatePressureValues(object state)
