@@ -680,7 +680,7 @@ namespace Datasuite.ViewModels
                 }
                 catch (Exception e)
                 {
-                    _notificationService.ShowError(Resources.Message_ChangesSaved);
+                    _notificationService.ShowError(Resources.Notification_ErrorWhileWritingMeasurementToFile);
                     Logger.Error(e, "Record changes could not be saved");
                 }
 
@@ -696,7 +696,7 @@ namespace Datasuite.ViewModels
                 }
                 catch (Exception e)
                 {
-                    _notificationService.ShowError(Resources.Message_ChangesSaved);
+                    _notificationService.ShowError(Resources.Notification_ErrorWhileWritingMeasurementToFile);
                     Logger.Error(e, "Record changes could not be saved");
                 }
 

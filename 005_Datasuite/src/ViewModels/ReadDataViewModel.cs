@@ -249,6 +249,7 @@ namespace Datasuite.ViewModels
                         // Runs whether the batch finished, failed or was cancelled, so
                         // LocalRecordsOnDevice includes records written before a stop.
                         LocalRecordIds = new ObservableCollection<string>(_fileService.ReadAllRecordIds());
+                        dispatcher.Invoke(() => GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(headersList.Count, Globals.MessengerDataRecordsChanged));
                         // Swaps out the spent source so the next batch and its dialog start with a
                         // token that is not cancelled.
                         _cancellationTokenSource.Dispose();
