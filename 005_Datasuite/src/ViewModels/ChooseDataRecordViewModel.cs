@@ -31,7 +31,6 @@ using MitaTix.Shared.WaterCalculation.Calculations;
 using MitaTix.Shared.WaterCalculation.Compensation;
 using MaterialDesignThemes.Wpf;
 using NLog;
-using MeasurementFileFormatAuxiliaryType = Datasuite.Models.DataRecord.MeasurementFileFormatAuxiliaryType;
 using Datasuite.ViewModels.Dialogs;
 using MitaTix.Shared.Entities.Calculations;
 using System.Windows.Forms;

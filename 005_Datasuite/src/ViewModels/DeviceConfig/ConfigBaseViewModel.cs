@@ -2,7 +2,6 @@ using System;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
 using Datasuite.Models;
-using Datasuite.Services.DeviceService;
 using Datasuite.Services.NotificationService;
 using Datasuite.Views.Dialogs;
 using Datasuite.Views.Navigation;
@@ -20,7 +19,6 @@ using MitaTix.Shared.DeviceCommunication.Exceptions;
 
 using Microsoft.Extensions.Logging.Abstractions;
 using System.ComponentModel;
-using Datasuite.Exceptions;
 
 using NLog.Extensions.Logging;
 
