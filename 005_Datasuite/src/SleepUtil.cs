@@ -14,7 +14,15 @@ namespace Datasuite
 
     internal static class SleepUtil
     {
-        [DllImport("kernel32.dll", CharSet = CharSet.Auto, SetLastError = true)]
-        public static extern EXECUTION_STATE SetThreadExecutionState(EXECUTION_STATE esFlags);
+        /// <summary>
+        /// Tells Windows whether the system and display must stay awake. Returns the previous state,
+        /// or 0 when the call failed; elsewhere than on Windows there is nothing to call and 0 is
+        /// returned.
+        /// </summary>
+        public static EXECUTION_STATE SetThreadExecutionState(EXECUTION_STATE esFlags) =>
+            Environment.OSVersion.Platform == PlatformID.Win32NT ? NativeSetThreadExecutionState(esFlags) : 0;
+
+        [DllImport("kernel32.dll", EntryPoint = "SetThreadExecutionState", SetLastError = true)]
+        private static extern EXECUTION_STATE NativeSetThreadExecutionState(EXECUTION_STATE esFlags);
     }
 }

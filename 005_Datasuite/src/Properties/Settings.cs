@@ -43,63 +43,63 @@ namespace Datasuite.Properties
             set => this[nameof(LanguageCulture)] = value;
         }
 
-        [UserScopedSetting][DefaultSettingValue("")]
+        [UserScopedSetting][DefaultSettingValue("Bar")]
         public string PressureUnit
         {
             get => (string)this[nameof(PressureUnit)];
             set => this[nameof(PressureUnit)] = value;
         }
 
-        [UserScopedSetting][DefaultSettingValue("")]
+        [UserScopedSetting][DefaultSettingValue("Degree Celsius")]
         public string TemperatureUnit
         {
             get => (string)this[nameof(TemperatureUnit)];
             set => this[nameof(TemperatureUnit)] = value;
         }
 
-        [UserScopedSetting][DefaultSettingValue("")]
+        [UserScopedSetting][DefaultSettingValue("Meter")]
         public string LengthUnit
         {
             get => (string)this[nameof(LengthUnit)];
             set => this[nameof(LengthUnit)] = value;
         }
 
-        [UserScopedSetting][DefaultSettingValue("")]
+        [UserScopedSetting][DefaultSettingValue("Millisiemens per centimeter")]
         public string ConductivityUnit
         {
             get => (string)this[nameof(ConductivityUnit)];
             set => this[nameof(ConductivityUnit)] = value;
         }
 
-        [UserScopedSetting][DefaultSettingValue("")]
+        [UserScopedSetting][DefaultSettingValue("Cubic meter per second")]
         public string FlowUnit
         {
             get => (string)this[nameof(FlowUnit)];
             set => this[nameof(FlowUnit)] = value;
         }
 
-        [UserScopedSetting][DefaultSettingValue("")]
+        [UserScopedSetting][DefaultSettingValue("Volt")]
         public string VoltageUnit
         {
             get => (string)this[nameof(VoltageUnit)];
             set => this[nameof(VoltageUnit)] = value;
         }
 
-        [UserScopedSetting][DefaultSettingValue("")]
+        [UserScopedSetting][DefaultSettingValue("Newton")]
         public string ForceUnit
         {
             get => (string)this[nameof(ForceUnit)];
             set => this[nameof(ForceUnit)] = value;
         }
 
-        [UserScopedSetting][DefaultSettingValue("")]
+        [UserScopedSetting][DefaultSettingValue("Cubic meter")]
         public string VolumeUnit
         {
             get => (string)this[nameof(VolumeUnit)];
             set => this[nameof(VolumeUnit)] = value;
         }
 
-        [UserScopedSetting][DefaultSettingValue("")]
+        [UserScopedSetting][DefaultSettingValue("Square meter")]
         public string AreaUnit
         {
             get => (string)this[nameof(AreaUnit)];
