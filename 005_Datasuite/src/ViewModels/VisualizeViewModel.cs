@@ -21,6 +21,7 @@ using GraphSettings = Datasuite.Models.ChartSettings.GraphSettings;
 using ChartSerieCollection = System.Collections.ObjectModel.ObservableCollection<Datasuite.Models.Visualize.DataSerie>;
 using Datasuite.Models.Legend;
 using ChartLegend = Datasuite.Models.Legend.ChartLegend;
+using Settings = Datasuite.Properties.Settings;
 
 namespace Datasuite.ViewModels
 {
