@@ -26,7 +26,6 @@ namespace Syncfusion.DocIORenderer
         private PdfDocumentBuilder.AddedFont _bold;
         private PdfPageBuilder _page;
         private double _y;
-        private readonly Dictionary<char, bool> _printable = new Dictionary<char, bool>();
 
         public Pdf.PdfDocument ConvertToPDF(WordDocument document)
         {
@@ -135,31 +134,18 @@ namespace Syncfusion.DocIORenderer
         }
 
         /// <summary>
-        /// The standard PDF fonts lack many letters: an accented one loses its accent, any other
-        /// missing character becomes '?'.
+        /// The standard PDF fonts are written here with ASCII only: other letters are folded to
+        /// their ASCII form (ä to a, ³ to 3, ° to deg, µ to u), what has none becomes '?'.
         /// </summary>
-        private string Clean(string text)
+        private static string Clean(string text)
         {
-            return new string(text.Select(c => Printable(c) ? c
-                : c.ToString().Normalize(NormalizationForm.FormD).Select(d => (char?)d).FirstOrDefault(Printable) ?? '?').ToArray());
-        }
-
-        private bool Printable(char? c)
-        {
-            if (!_printable.TryGetValue(c.Value, out var printable))
+            var ascii = new StringBuilder();
+            foreach (var c in text.Replace('\t', ' ').Replace("°", "deg").Replace('µ', 'u'))
             {
-                try
-                {
-                    printable = c >= ' ' && _page.MeasureText(c.ToString(), TextSize, new PdfPoint(0, 0), _bold).Count > 0
-                        && _page.MeasureText(c.ToString(), TextSize, new PdfPoint(0, 0), _regular).Count > 0;
-                }
-                catch (InvalidOperationException)
-                {
-                    printable = false;
-                }
-                _printable[c.Value] = printable;
+                var folded = c < 127 ? c.ToString() : new string(c.ToString().Normalize(NormalizationForm.FormKD).Where(d => d >= ' ' && d < 127).ToArray());
+                ascii.Append(c < ' ' || folded.Length == 0 ? "?" : folded);
             }
-            return printable;
+            return ascii.ToString();
         }
     }
 }
