@@ -31,12 +31,10 @@ using MitaTix.Shared.WaterCalculation.Calculations;
 using MitaTix.Shared.WaterCalculation.Compensation;
 using MaterialDesignThemes.Wpf;
 using NLog;
-using MeasurementFileFormatAuxiliaryType = Datasuite.Models.DataRecord.MeasurementFileFormatAuxiliaryType;
 using Datasuite.ViewModels.Dialogs;
 using MitaTix.Shared.Entities.Calculations;
 using System.Windows.Forms;
 using Datasuite.Mapping;
-using Syncfusion.Windows.Chart;
 
 namespace Datasuite.ViewModels
 {
@@ -680,7 +678,7 @@ namespace Datasuite.ViewModels
                 }
                 catch (Exception e)
                 {
-                    _notificationService.ShowError(Resources.Message_ChangesSaved);
+                    _notificationService.ShowError(Resources.Notification_ErrorWhileWritingMeasurementToFile);
                     Logger.Error(e, "Record changes could not be saved");
                 }
 
@@ -696,7 +694,7 @@ namespace Datasuite.ViewModels
                 }
                 catch (Exception e)
                 {
-                    _notificationService.ShowError(Resources.Message_ChangesSaved);
+                    _notificationService.ShowError(Resources.Notification_ErrorWhileWritingMeasurementToFile);
                     Logger.Error(e, "Record changes could not be saved");
                 }
 
@@ -785,6 +783,13 @@ namespace Datasuite.ViewModels
         public bool HasSelected => SelectedRecord != null;
 
         #endregion
+
+        /// <summary>Keeps the records recorded in the last given number of days.</summary>
+        private void SelectTimeDuration(double days)
+        {
+            RecordedBefore = null;
+            RecordedAfter = DateTime.Now.AddDays(-days);
+        }
 
         #region IViewModel
 
