@@ -11,6 +11,7 @@ using MitaTix.Shared.DeviceCommunication;
 using MitaTix.Shared.Entities.Channel;
 using MitaTix.Shared.Entities.Device;
 using MitaTix.Shared.Entities.Localization;
+using ReadDeviceStatus = MitaTix.Shared.DeviceCommunication.ReadDeviceStatus;
 
 namespace Datasuite.Models
 {
@@ -295,7 +296,7 @@ namespace Datasuite.Models
         public bool IsRecording => RecordingStatus == ReadDeviceStatus.RecordingStatus.Recording;
 
         public bool IsPreparedToRecord => RecordingStatus == ReadDeviceStatus.RecordingStatus.WaitingForEvent ||
-                                          RecordingStatus == ReadDeviceStatus.RecordingStatus.WaitingForEvent;
+                                          RecordingStatus == ReadDeviceStatus.RecordingStatus.WaitingForStartTime;
 
         public ReadDeviceStatus.RecordingStatus RecordingStatus
         {

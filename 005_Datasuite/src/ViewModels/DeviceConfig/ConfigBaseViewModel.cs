@@ -2,7 +2,6 @@ using System;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
 using Datasuite.Models;
-using Datasuite.Services.DeviceService;
 using Datasuite.Services.NotificationService;
 using Datasuite.Views.Dialogs;
 using Datasuite.Views.Navigation;
@@ -15,14 +14,11 @@ using Datasuite.ViewModels.Dialogs;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Threading;
-using MitaTix.Shared.Entities.Models;
 using MitaTix.Shared.Entities.Localization;
-using MitaTix.Shared.Entities.Interfaces;
 using MitaTix.Shared.DeviceCommunication.Exceptions;
 
 using Microsoft.Extensions.Logging.Abstractions;
 using System.ComponentModel;
-using Datasuite.Exceptions;
 
 using NLog.Extensions.Logging;
 
@@ -273,6 +269,7 @@ namespace Datasuite.ViewModels.DeviceConfig
 
         public void NavigatedFrom()
         {
+            Dispose();
         }
 
         #endregion Public Methods
