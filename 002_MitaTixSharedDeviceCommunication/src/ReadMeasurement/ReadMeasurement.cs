@@ -91,6 +91,7 @@ namespace MitaTix.Shared.DeviceCommunication.ReadMeasurement
                     SerialNumber = serialNumber,
                     UniqueSerialNumber = uniqueSerialNumber,
                     DeviceName = deviceName,
+                    CustomAttributes = new MeasurementFileFormatCustomAttributes { RecordName = deviceName },
                     IanaTimeZoneName = ianaTimeZoneName,
                     FirstMeasurementUTC = zone.ToUtcDateTime(GarvizaProtocol.ToDateTime(data, 4)),
                     LastMeasurementUTC = zone.ToUtcDateTime(GarvizaProtocol.ToDateTime(data, 8)),
