@@ -26,7 +26,7 @@ namespace Datasuite
         public static readonly string LogFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Datasuite", "Logs");
         public const string LogFileName = "Datasuite.log";
         public static readonly string LogoPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "Logo.jpg");
-        public static readonly string OverflowReportTemplate = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "OverflowReportTemplate.docx");
+        public static readonly string OverflowReportTemplate = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "OverflowSummaryReportTemplate.docx");
         public const string PngFileExtension = ".png";
 
         // Devices
