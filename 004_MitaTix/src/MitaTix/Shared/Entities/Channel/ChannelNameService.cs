@@ -1,16 +1,42 @@
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using MitaTix.Shared.Entities.Device;
 
 namespace MitaTix.Shared.Entities.Channel
 {
-    public class ChannelNameService : IChannelNameService
+    /// <summary>
+    /// Raises PropertyChanged when a name table is replaced, so the program can store the names.
+    /// </summary>
+    public class ChannelNameService : IChannelNameService, INotifyPropertyChanged
     {
-        public Dictionary<string, Dictionary<ChannelType, string>> DeviceSpecificNames { get; set; } = new Dictionary<string, Dictionary<ChannelType, string>>();
+        private Dictionary<string, Dictionary<ChannelType, string>> _deviceSpecificNames = new Dictionary<string, Dictionary<ChannelType, string>>();
+        private Dictionary<DeviceType, Dictionary<ChannelType, string>> _deviceTypeSpecificNames = new Dictionary<DeviceType, Dictionary<ChannelType, string>>();
+        private Dictionary<ChannelType, string> _globalNames = new Dictionary<ChannelType, string>();
 
-        public Dictionary<DeviceType, Dictionary<ChannelType, string>> DeviceTypeSpecificNames { get; set; } = new Dictionary<DeviceType, Dictionary<ChannelType, string>>();
+        public event PropertyChangedEventHandler PropertyChanged;
 
-        public Dictionary<ChannelType, string> GlobalNames { get; set; } = new Dictionary<ChannelType, string>();
+        public Dictionary<string, Dictionary<ChannelType, string>> DeviceSpecificNames
+        {
+            get => _deviceSpecificNames;
+            set { _deviceSpecificNames = value; OnPropertyChanged(); }
+        }
+
+        public Dictionary<DeviceType, Dictionary<ChannelType, string>> DeviceTypeSpecificNames
+        {
+            get => _deviceTypeSpecificNames;
+            set { _deviceTypeSpecificNames = value; OnPropertyChanged(); }
+        }
+
+        public Dictionary<ChannelType, string> GlobalNames
+        {
+            get => _globalNames;
+            set { _globalNames = value; OnPropertyChanged(); }
+        }
+
+        private void OnPropertyChanged([CallerMemberName] string propertyName = null) =>
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 
         public IEnumerable<ChannelInfo> GetChannelsWithNames(IDevice device) =>
             GetChannelsWithNames(device?.Id, device?.DeviceInfo?.DeviceType ?? DeviceType.Unknown);
