@@ -137,8 +137,8 @@ namespace MitaTix.Shared.Export
             IEnumerable<MeasurementFileFormatChannelCalculation> calculations)
         {
             return calculations.Where(calc =>
-                    calc.CalculationTypeId == (int) CalculationType.OverflowTriangularPoleni ||
-                    calc.CalculationTypeId == (int) CalculationType.OverflowTriangularThomson ||
+                    calc.CalculationTypeId == (int) CalculationType.OverflowPoleni ||
+                    calc.CalculationTypeId == (int) CalculationType.OverflowThomson ||
                     calc.CalculationTypeId == (int) CalculationType.OverflowVenturi)
                 .ToList();
         }

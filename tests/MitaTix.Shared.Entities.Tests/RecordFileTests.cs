@@ -55,7 +55,7 @@ namespace MitaTix.Shared.Entities.Tests
         [Fact]
         public void ParametersReadFromNumberKeysAndUnknownKeysAreSkipped()
         {
-            const string json = "{\"CalculationTypeId\":5,\"CalculationParameters\":{\"9\":\"0.25\",\"FormularWidth\":\"2\",\"NotAParameter\":\"x\",\"999\":\"y\"}}";
+            const string json = "{\"CalculationTypeId\":5,\"CalculationParameters\":{\"9\":\"0.25\",\"FormWidth\":\"2\",\"NotAParameter\":\"x\",\"999\":\"y\"}}";
 
             var calculation = JsonConvert.DeserializeObject<MeasurementFileFormatChannelCalculation>(json, new CalculationParameterJsonConverter());
 

@@ -70,7 +70,7 @@ namespace MitaTix.Shared.WaterCalculation.Tests
             poleni.FormFactor = 0.6;
             var stored = poleni.GetBase();
             // The overflow report asks for it under its own name of the calculation.
-            stored.CalculationTypeId = (int)CalculationType.HummelPoleni;
+            stored.CalculationTypeId = (int)CalculationType.OverflowPoleni;
 
             var flow = ChannelCalculationEngine.CalculateChannel(record, stored, UnitInfo.CurrentUnits());
 

@@ -99,7 +99,7 @@ namespace MitaTix.Shared.Export.ExportEngines
             // string.
             switch (calculation.CalculationTypeId)
             {
-                case (int)CalculationType.OverflowTriangularPoleni:
+                case (int)CalculationType.OverflowPoleni:
                     var modelPoleni = new OverflowPoleniChannelCalculationModel(calculation);
                     switch (parameter)
                     {
@@ -123,7 +123,7 @@ namespace MitaTix.Shared.Export.ExportEngines
                             break;
                     }
                     break;
-                case (int)CalculationType.OverflowTriangularThomson:
+                case (int)CalculationType.OverflowThomson:
                     var modelThomson = new OverflowThomsonChannelCalculationModel(calculation);
                     switch (parameter)
                     {

@@ -50,7 +50,7 @@ namespace MitaTix.Shared.Export.ReportEngines
                 // Only Word and Pdf are written. Any other type throws
                 // InvalidEnumArgumentException, which the general catch below wraps in
                 // ExportFailedException.
-                if (request.ExportFileInfo.FileType == Entities.Filetypes.Filetype.Word)
+                if (request.ExportFileInfo.FileType == Entities.Filetypes.Filetype.Docx)
                 {
                     using (var stream = new FileStream(request.ExportFileInfo.FullFilePath, FileMode.Create, FileAccess.Write))
                     {
@@ -110,7 +110,7 @@ namespace MitaTix.Shared.Export.ReportEngines
             var numbersCulture = preferences.NumbersFormatCulture;
             switch (calculation.CalculationTypeId)
             {
-                case (int)Entities.Calculations.CalculationType.OverflowTriangularPoleni:
+                case (int)Entities.Calculations.CalculationType.OverflowPoleni:
                     var modelPoleni = new OverflowPoleniChannelCalculationModel(calculation);
                     switch (parameter)
                     {
@@ -134,7 +134,7 @@ namespace MitaTix.Shared.Export.ReportEngines
                             break;
                     }
                     break;
-                case (int)Entities.Calculations.CalculationType.OverflowTriangularThomson:
+                case (int)Entities.Calculations.CalculationType.OverflowThomson:
                     var modelThomson = new OverflowThomsonChannelCalculationModel(calculation);
                     switch (parameter)
                     {

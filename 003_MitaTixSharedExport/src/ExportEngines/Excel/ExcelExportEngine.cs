@@ -357,21 +357,21 @@ namespace MitaTix.Shared.Export.ExportEngines.Excel
             {
                 // Salinity, Temperature and Latitude also trigger this sheet, but they get no
                 // block here.
-                if (calculationSetting.CalculationTypeId == (int)CalculationType.WaterDepth ||
-                    calculationSetting.CalculationTypeId == (int)CalculationType.WaterLevel ||
-                    calculationSetting.CalculationTypeId == (int)CalculationType.WaterHeightAbsolute)
+                if (calculationSetting.CalculationTypeId == (int)CalculationType.DepthToWater ||
+                    calculationSetting.CalculationTypeId == (int)CalculationType.HeightOfWater ||
+                    calculationSetting.CalculationTypeId == (int)CalculationType.HeightOfWaterAboveSea)
                 {
                     IRange equationDescriptionCell = worksheet["A" + index];
                     equationDescriptionCell.Text = calculationSetting.ChannelInfo.Name + " - using ";
                     switch ((CalculationType)calculationSetting.CalculationTypeId)
                     {
-                        case CalculationType.WaterLevel:
+                        case CalculationType.HeightOfWater:
                             equationDescriptionCell.Text += "mH20 E [\"Water Level\"] = (Pressure1 - Pressure2) / (Density * Gravitation) + Offset";
                             break;
-                        case CalculationType.WaterDepth:
+                        case CalculationType.DepthToWater:
                             equationDescriptionCell.Text += "mH20 F [\"Water Depth\"] = B - (Pressure1 - Pressure2) / (Density * Gravitation) + Offset";
                             break;
-                        case CalculationType.WaterHeightAbsolute:
+                        case CalculationType.HeightOfWaterAboveSea:
                             equationDescriptionCell.Text += "mH20 G [\"Height of water above sea level\"] = A - B + (Pressure1 - Pressure2) / (Density * Gravitation) + Offset";
                             break;
                     }
@@ -421,7 +421,7 @@ namespace MitaTix.Shared.Export.ExportEngines.Excel
                     index++;
                     // A is written only for height above sea level, and B for depth and height
                     // above sea level, matching the equations written above.
-                    if (calculationSetting.CalculationTypeId == (int)CalculationType.WaterHeightAbsolute)
+                    if (calculationSetting.CalculationTypeId == (int)CalculationType.HeightOfWaterAboveSea)
                     {
                         worksheet["B" + index].Text = "A";
                         worksheet["C" + index].Text =
@@ -430,8 +430,8 @@ namespace MitaTix.Shared.Export.ExportEngines.Excel
                         index++;
                     }
 
-                    if (calculationSetting.CalculationTypeId == (int)CalculationType.WaterDepth ||
-                        calculationSetting.CalculationTypeId == (int)CalculationType.WaterHeightAbsolute)
+                    if (calculationSetting.CalculationTypeId == (int)CalculationType.DepthToWater ||
+                        calculationSetting.CalculationTypeId == (int)CalculationType.HeightOfWaterAboveSea)
                     {
                         worksheet["B" + index].Text = "B";
                         worksheet["C" + index].Text =
@@ -460,9 +460,9 @@ namespace MitaTix.Shared.Export.ExportEngines.Excel
             // Any of these types makes the explanation sheet appear.
             switch ((CalculationType)setting.CalculationTypeId)
             {
-                case CalculationType.WaterLevel:
-                case CalculationType.WaterDepth:
-                case CalculationType.WaterHeightAbsolute:
+                case CalculationType.HeightOfWater:
+                case CalculationType.DepthToWater:
+                case CalculationType.HeightOfWaterAboveSea:
                 case CalculationType.Salinity:
                 case CalculationType.Temperature:
                 case CalculationType.Latitude:

@@ -48,9 +48,9 @@ namespace MitaTix.Shared.Export.ReportEngines.OverflowSummary
 			ReplacePlaceholderTag(document, ReportTags.CalculationName, calc?.ChannelInfo?.Name);
 			ReplacePlaceholderTag(document, ReportTags.CalculationDescription, calc?.ChannelInfo?.Description);
 			ReplacePlaceholderTag(document, ReportTags.CalculationFormFactor, GetCalculationParameterWithUnit(calc, CalculationParameter.FormularFactor, preferences));
-			ReplacePlaceholderTag(document, ReportTags.CalculationFormWidth, GetCalculationParameterWithUnit(calc, CalculationParameter.FormularWidth, preferences));
-			ReplacePlaceholderTag(document, ReportTags.CalculationFormAngle, GetCalculationParameterWithUnit(calc, CalculationParameter.FormularAngle, preferences));
-			ReplacePlaceholderTag(document, ReportTags.CalculationWallHeight, GetCalculationParameterWithUnit(calc, CalculationParameter.HeightOfTriangle, preferences));
+			ReplacePlaceholderTag(document, ReportTags.CalculationFormWidth, GetCalculationParameterWithUnit(calc, CalculationParameter.FormWidth, preferences));
+			ReplacePlaceholderTag(document, ReportTags.CalculationFormAngle, GetCalculationParameterWithUnit(calc, CalculationParameter.FormAngle, preferences));
+			ReplacePlaceholderTag(document, ReportTags.CalculationWallHeight, GetCalculationParameterWithUnit(calc, CalculationParameter.Height, preferences));
 			ReplacePlaceholderTag(document, ReportTags.CalculationGravity, GetCalculationParameterWithUnit(calc, CalculationParameter.Gravity, preferences));
 			ReplacePlaceholderTag(document, ReportTags.CalculationDensity, GetCalculationParameterWithUnit(calc, CalculationParameter.Density, preferences));
 			ReplacePlaceholderTag(document, ReportTags.CalculationOffset, GetCalculationParameterWithUnit(calc, CalculationParameter.Offset, preferences));
@@ -58,9 +58,9 @@ namespace MitaTix.Shared.Export.ReportEngines.OverflowSummary
 			// calculation that passed the filter gets a name here.
 			var overflowType = calc.CalculationTypeId switch
 			{
-				(int)CalculationType.HummelPoleni => "Poleni",
-				(int)CalculationType.ThomsonTriangle => "Thomson",
-				(int)CalculationType.Venturi => "Venturi",
+				(int)CalculationType.OverflowPoleni => "Poleni",
+				(int)CalculationType.OverflowThomson => "Thomson",
+				(int)CalculationType.OverflowVenturi => "Venturi",
 				_ => string.Empty,
 			};
 			ReplacePlaceholderTag(document, ReportTags.OverflowType, overflowType);
@@ -101,9 +101,9 @@ namespace MitaTix.Shared.Export.ReportEngines.OverflowSummary
 		/// </summary>
 		private List<MeasurementFileFormatChannelCalculation> FilterForOverflowCalculations(IEnumerable<MeasurementFileFormatChannelCalculation> calculations)
 		{
-			return calculations.Where(calc => calc.CalculationTypeId == (int)CalculationType.HummelPoleni
-				|| calc.CalculationTypeId == (int)CalculationType.ThomsonTriangle
-				|| calc.CalculationTypeId == (int)CalculationType.Venturi).ToList();
+			return calculations.Where(calc => calc.CalculationTypeId == (int)CalculationType.OverflowPoleni
+				|| calc.CalculationTypeId == (int)CalculationType.OverflowThomson
+				|| calc.CalculationTypeId == (int)CalculationType.OverflowVenturi).ToList();
 		}
 
 		private WordDocument BuildOverflowSummaryTable(MeasurementFileFormat measurement,
@@ -111,10 +111,10 @@ namespace MitaTix.Shared.Export.ReportEngines.OverflowSummary
 		{
 			var calculatedEvents = CalculateOverflowRanges(measurement, calculation, preferences.CustomUnits.ToArray());
 
-			var volumeUnit = FilterUnits(preferences.CustomUnits, UnitType.VoulmeUnit);
-			var volumeFormat = GetDecimalsFormat(FilterDecimals(preferences.DecimalPlaces, UnitType.VoulmeUnit));
-			var flowUnit = FilterUnits(preferences.CustomUnits, UnitType.FlowRate);
-			var flowFormat = GetDecimalsFormat(FilterDecimals(preferences.DecimalPlaces, UnitType.FlowRate));
+			var volumeUnit = FilterUnits(preferences.CustomUnits, UnitType.Volume);
+			var volumeFormat = GetDecimalsFormat(FilterDecimals(preferences.DecimalPlaces, UnitType.Volume));
+			var flowUnit = FilterUnits(preferences.CustomUnits, UnitType.Flow);
+			var flowFormat = GetDecimalsFormat(FilterDecimals(preferences.DecimalPlaces, UnitType.Flow));
 
 			var dateFormatHelper = new DateTimeHelper(measurement.Header.IanaTimeZoneName);
 			var doc = new WordDocument();

@@ -52,10 +52,6 @@ namespace MitaTix.Shared.Entities.Calculations
         FromDate = 15,
 
         /// <summary>End of the calculated time span (inclusive).</summary>
-        ToDate = 16,
-
-        HeightOfTriangle = Height,
-        FormularWidth = FormWidth,
-        FormularAngle = FormAngle
+        ToDate = 16
     }
 }

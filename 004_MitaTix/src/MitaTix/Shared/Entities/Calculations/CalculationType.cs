@@ -1,8 +1,7 @@
 namespace MitaTix.Shared.Entities.Calculations
 {
     /// <summary>
-    /// A channel calculation; the number is the CalculationTypeId stored in records. The parts
-    /// spell some calculations differently; those spellings are second names of one member.
+    /// A channel calculation; the number is the CalculationTypeId stored in records.
     /// </summary>
     public enum CalculationType
     {
@@ -18,17 +17,6 @@ namespace MitaTix.Shared.Entities.Calculations
         Tank = 9,
         Salinity = 10,
         Temperature = 11,
-        Latitude = 12,
-
-        WaterLevel = HeightOfWater,
-        WaterDepth = DepthToWater,
-        WaterHeightAbsolute = HeightOfWaterAboveSea,
-        Polleni = OverflowPoleni,
-        OverflowTriangularPoleni = OverflowPoleni,
-        HummelPoleni = OverflowPoleni,
-        Thomson = OverflowThomson,
-        OverflowTriangularThomson = OverflowThomson,
-        ThomsonTriangle = OverflowThomson,
-        Venturi = OverflowVenturi
+        Latitude = 12
     }
 }

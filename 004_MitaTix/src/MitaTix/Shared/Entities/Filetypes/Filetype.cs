@@ -18,9 +18,6 @@ namespace MitaTix.Shared.Entities.Filetypes
         Hydras = 8,
 
         /// <summary>Semicolon-separated text for AquaInfo (.csv).</summary>
-        AquaInfo = 9,
-
-        /// <summary>A Word document; same as <see cref="Docx"/>.</summary>
-        Word = Docx
+        AquaInfo = 9
     }
 }

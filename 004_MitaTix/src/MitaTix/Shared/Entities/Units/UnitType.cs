@@ -21,12 +21,6 @@ namespace MitaTix.Shared.Entities.Units
         Gravity = 10,
         MediumDensity = 11,
         Angle = 12,
-        WaterLevel = 13,
-
-        /// <summary>Same quantity as <see cref="Flow"/>.</summary>
-        FlowRate = Flow,
-
-        /// <summary>Same quantity as <see cref="Volume"/>.</summary>
-        VoulmeUnit = Volume
+        WaterLevel = 13
     }
 }

@@ -40,13 +40,13 @@ namespace MitaTix.Shared.WaterCalculation.ChannelCalculation
                     var offsetCalc = new OffsetChannelCalculationModel(calculation);
                     // Passes null when no current unit matches the channel's unit type.
                     return OffsetCalculator.Calculate(measurement, offsetCalc, currentUnitInfos.FirstOrDefault(x => x.UnitType == offsetCalc.ChannelInfo.UnitType));
-                case CalculationType.Polleni:
+                case CalculationType.OverflowPoleni:
                     var calcOverflowPleni = new OverflowPoleniChannelCalculationModel(calculation);
                     return OverflowPoleniCalculator.Calculate(measurement, calcOverflowPleni);
-                case CalculationType.Thomson:
+                case CalculationType.OverflowThomson:
                     var calcOverflowThomson = new OverflowThomsonChannelCalculationModel(calculation);
                     return OverflowThomsonCalculator.Calculate(measurement, calcOverflowThomson);
-                case CalculationType.Venturi:
+                case CalculationType.OverflowVenturi:
                     var calcOverflowVenturi = new OverflowVenturiChannelCalculationModel(calculation);
                     return OverflowVenturiCalculator.Calculate(measurement, calcOverflowVenturi);
                 case CalculationType.Force:
@@ -90,15 +90,15 @@ namespace MitaTix.Shared.WaterCalculation.ChannelCalculation
                         var offsetCalc = new OffsetChannelCalculationModel(calc);
                         retVal.Add(offsetCalc, OffsetCalculator.Calculate(measurement, offsetCalc, currentUnitInfos.FirstOrDefault(x => x.UnitType == offsetCalc.ChannelInfo.UnitType)));
                         break;
-                    case CalculationType.Polleni:
+                    case CalculationType.OverflowPoleni:
                         var calcOverflowPleni = new OverflowPoleniChannelCalculationModel(calc);
                         retVal.Add(calcOverflowPleni, OverflowPoleniCalculator.Calculate(measurement, calcOverflowPleni));
                         break;
-                    case CalculationType.Thomson:
+                    case CalculationType.OverflowThomson:
                         var calcOverflowThomson = new OverflowThomsonChannelCalculationModel(calc);
                         retVal.Add(calcOverflowThomson, OverflowThomsonCalculator.Calculate(measurement, calcOverflowThomson));
                         break;
-                    case CalculationType.Venturi:
+                    case CalculationType.OverflowVenturi:
                         var calcOverflowVenturi = new OverflowVenturiChannelCalculationModel(calc);
                         retVal.Add(calcOverflowVenturi, OverflowVenturiCalculator.Calculate(measurement, calcOverflowVenturi));
                         break;
