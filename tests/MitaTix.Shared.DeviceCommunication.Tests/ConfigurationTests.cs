@@ -70,14 +70,14 @@ namespace MitaTix.Shared.DeviceCommunication.Tests
             var configuration = new EventRecordingConfiguration(new ChannelNameService());
             var ev = new Event
             {
-                EventType = RecordingEvent.High, DetectionInterval = TimeSpan.FromSeconds(30), MeasureInterval = TimeSpan.FromSeconds(5),
+                EventType = RecordingEvent.ChBiggerThan, DetectionInterval = TimeSpan.FromSeconds(30), MeasureInterval = TimeSpan.FromSeconds(5),
                 MeasurementsForAverage = 3, PrimaryValue = 25.5, TriggerChannel = ChannelInfo.GetChannelInfo((int)ChannelType.T)
             };
 
             configuration.WriteEvent(device, ev);
             var read = configuration.ReadEvent(device);
 
-            Assert.Equal(RecordingEvent.High, read.EventType);
+            Assert.Equal(RecordingEvent.ChBiggerThan, read.EventType);
             Assert.Equal(ChannelType.T, read.TriggerChannel.ChannelType);
             Assert.Equal(TimeSpan.FromSeconds(30), read.DetectionInterval);
             Assert.Equal(3, read.MeasurementsForAverage);

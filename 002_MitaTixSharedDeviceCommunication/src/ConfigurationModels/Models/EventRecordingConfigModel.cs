@@ -198,7 +198,7 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
                              x.TriggerChannel == ev.TriggerChannel);
                 case RecordingEvent.Wet:
                 case RecordingEvent.Low:
-                case RecordingEvent.High:
+                case RecordingEvent.ChBiggerThan:
                     return RecordingEvents.Any(
                         x => x.EventType == ev.EventType &&
                              x.DetectionInterval == ev.DetectionInterval &&

@@ -11,16 +11,13 @@ namespace MitaTix.Shared.Entities.EventTrigger
         /// <summary>Records when the channel changes by more than PrimaryValue.</summary>
         Absolute = 2,
 
-        /// <summary>Records while the channel is above PrimaryValue.</summary>
-        High = 3,
+        /// <summary>Records while the channel is bigger than PrimaryValue.</summary>
+        ChBiggerThan = 3,
 
         /// <summary>Records while the channel is below PrimaryValue.</summary>
         Low = 4,
 
         /// <summary>Records while the sensor is wet.</summary>
-        Wet = 5,
-
-        /// <summary>Records while the channel is bigger than PrimaryValue.</summary>
-        ChBiggerThan = High
+        Wet = 5
     }
 }
