@@ -21,7 +21,7 @@ namespace Datasuite.Tests
     public class LiveMeasurementTests
     {
         [Fact]
-        public void LiveMeasurementOfTheDemoDeviceCollectsValuesAndKeepsOneSavedRecord()
+        public void LiveMeasurementOfTheDemoDeviceCollectsValuesPausesAndKeepsOneSavedRecord()
         {
             var folder = Path.Combine(Path.GetTempPath(), "DatasuiteLive" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -37,6 +37,12 @@ namespace Datasuite.Tests
             {
                 Thread.Sleep(50);
             }
+            // A pause stops the device readings and marks the gap with a point without values.
+            live.Pause();
+            Assert.True(live.IsPaused);
+            Assert.All(live.Record.Body.Last().Values, value => Assert.Null(value));
+            live.Pause();
+            Assert.False(live.IsPaused);
             live.Stop();
 
             var saved = files.ReadRecord(live.Record.Header.RecordId);
