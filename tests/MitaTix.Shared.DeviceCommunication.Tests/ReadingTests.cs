@@ -156,7 +156,17 @@ namespace MitaTix.Shared.DeviceCommunication.Tests
 
             Assert.True(waterLevel.IsWaterLevelAvailable(device));
             Assert.Equal(WaterLevelCalculationType.HeightOfWater, waterLevel.ReadCalculationType(device));
-            Assert.Equal(1.013 * 100000 / (998.2 * 9.80665), waterLevel.ReadCalculatedValue(device, values), 3);
+            var height = 1.013 * 100000 / (998.2 * 9.80665);
+            Assert.Equal(height, waterLevel.ReadCalculatedValue(device, values), 3);
+
+            // installation length 10 m, wellhead 350 m above sea level
+            var water = new DeviceConfiguration.WaterConfiguration();
+            water.WriteCalculationType(device, DeviceCalculationType.Level);
+            Assert.Equal(WaterLevelCalculationType.DepthToWater, waterLevel.ReadCalculationType(device));
+            Assert.Equal(10 - height, waterLevel.ReadCalculatedValue(device, values), 3);
+            water.WriteCalculationType(device, DeviceCalculationType.LevelFlow);
+            Assert.Equal(WaterLevelCalculationType.HeightOfWaterAboveSea, waterLevel.ReadCalculationType(device));
+            Assert.Equal(340 + height, waterLevel.ReadCalculatedValue(device, values), 3);
         }
 
         [Fact]

@@ -43,7 +43,7 @@ namespace MitaTix.Shared.DeviceCommunication.Protocol
     ///      [06]      1   memory mode: 0 stops when full, 1 endless
     ///      [07]      2   trigger, byte 1: 0x01 primary interval active, 0x02 secondary interval
     ///                    active (TEmin), bits 0x3C the trigger event (TE1) as its RecordingEvent
-    ///                    value (2 absolute, 3 high, 4 low, 5 wet; 0 none)
+    ///                    value (2 absolute, 3 bigger than, 4 low, 5 wet; 0 none)
     ///      [08]      4   primary (measurement) interval in milliseconds
     ///      [09]      2   recorded channels: bit k = channel position k
     ///      [0A]      8   EUI (IoT devices)

@@ -13,7 +13,7 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
     /// Edits memory mode, active channels and how recording starts. It also keeps a computer clock
     /// that can be written to the device when recording is scheduled.
     /// </summary>
-    public class GeneralRecordingConfigModel : ConfigModel, IUseComputerTime
+    public class GeneralRecordingConfigModel : ConfigModel, IUseComputerTime, IDisposable
     {
         private readonly IRecordingConfiguration _recordingConfiguration;
         private readonly IValidationErrorMessages _errorMessages;
@@ -138,6 +138,14 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
         public void UpdateComputerTime(DateTime time)
         {
             ComputerTime = time;
+        }
+
+        /// <summary>
+        /// Stops the computer clock; the page calls it when it is left.
+        /// </summary>
+        public void Dispose()
+        {
+            _timer?.Dispose();
         }
 
         protected override void ReadAttributesFromDevice()

@@ -20,7 +20,6 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.TileModels
         protected override void ReadSummary()
         {
             MeasuringRange = _conductivityConfiguration.ReadConductivityMeasuringRange(Device);
-            OnPropertyChanged(nameof(MeasuringRange));
         }
     }
 }

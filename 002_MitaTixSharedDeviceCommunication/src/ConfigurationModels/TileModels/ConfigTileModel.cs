@@ -65,6 +65,8 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.TileModels
             }
 
             HasLoaded = true;
+            // One change for all the values the tile read.
+            OnPropertyChanged(string.Empty);
             Loaded?.Invoke(this, EventArgs.Empty);
             return Task.FromResult(0);
         }
@@ -76,7 +78,7 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.TileModels
         }
 
         /// <summary>
-        /// Reads the values the tile shows and raises their changes.
+        /// Reads the values the tile shows; Load raises their change.
         /// </summary>
         protected abstract void ReadSummary();
 

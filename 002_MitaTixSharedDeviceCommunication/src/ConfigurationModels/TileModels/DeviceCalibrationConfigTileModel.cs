@@ -32,9 +32,6 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.TileModels
             Channels = _channelProvider.ReadAvailableChannelsFromDevice(Device).Where(x => GarvizaProtocol.ChannelSlots.Contains(x)).ToArray();
             Offsets = Channels.Select(x => _deviceCalibration.ReadOffset(Device, x)).ToArray();
             Gains = Channels.Select(x => _deviceCalibration.ReadGain(Device, x)).ToArray();
-            OnPropertyChanged(nameof(Channels));
-            OnPropertyChanged(nameof(Offsets));
-            OnPropertyChanged(nameof(Gains));
         }
     }
 }

@@ -22,8 +22,6 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.TileModels
         {
             DeviceName = _generalDeviceConfiguration.ReadDeviceName(Device);
             DeviceComment = _generalDeviceConfiguration.ReadDeviceComment(Device);
-            OnPropertyChanged(nameof(DeviceName));
-            OnPropertyChanged(nameof(DeviceComment));
         }
     }
 }

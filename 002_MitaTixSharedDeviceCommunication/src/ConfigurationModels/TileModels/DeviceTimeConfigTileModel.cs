@@ -35,8 +35,6 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.TileModels
         protected override void ReadSummary()
         {
             DeviceTime = _recordingConfiguration.ReadDeviceTime(Device);
-            OnPropertyChanged(nameof(DeviceTime));
-            OnPropertyChanged(nameof(Deviation));
         }
     }
 }

@@ -21,7 +21,6 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.TileModels
         protected override void ReadSummary()
         {
             ActiveEvent = _eventRecordingConfiguration.ReadEvent(Device);
-            OnPropertyChanged(nameof(ActiveEvent));
         }
     }
 }

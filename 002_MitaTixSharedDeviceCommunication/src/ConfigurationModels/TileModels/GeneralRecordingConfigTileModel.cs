@@ -32,10 +32,6 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.TileModels
                 .Where(x => x.IsChannelActive).Select(x => x.RecordChannelName).ToArray();
             RecordStartTime = _recordingConfiguration.ReadRecordStartTime(Device);
             IsPreparedToRecord = _recordingConfiguration.IsPreparedToRecord(Device);
-            OnPropertyChanged(nameof(MemoryMode));
-            OnPropertyChanged(nameof(RecordedChannels));
-            OnPropertyChanged(nameof(RecordStartTime));
-            OnPropertyChanged(nameof(IsPreparedToRecord));
         }
     }
 }

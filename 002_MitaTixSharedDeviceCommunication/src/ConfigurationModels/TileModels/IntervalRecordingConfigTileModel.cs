@@ -35,11 +35,6 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.TileModels
             SecondaryIntervalActive = _recordingConfiguration.SecondaryIntervalActive(Device);
             SecondaryInterval = _eventRecordingConfiguration.ReadEventTriggeredInterval(Device);
             MeasurementsForAverage = _eventRecordingConfiguration.ReadMeasurementAmountForAverage(Device);
-            OnPropertyChanged(nameof(PrimaryIntervalActive));
-            OnPropertyChanged(nameof(PrimaryInterval));
-            OnPropertyChanged(nameof(SecondaryIntervalActive));
-            OnPropertyChanged(nameof(SecondaryInterval));
-            OnPropertyChanged(nameof(MeasurementsForAverage));
         }
     }
 }

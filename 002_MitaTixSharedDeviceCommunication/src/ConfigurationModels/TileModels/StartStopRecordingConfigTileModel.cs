@@ -54,8 +54,6 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.TileModels
                 : (TimeSpan?)null;
             if (IntervalStartIn.HasValue)
                 _countdown = new Timer(CountDown, null, 1000, 1000);
-            OnPropertyChanged(nameof(RecordingStatus));
-            OnPropertyChanged(nameof(IntervalStartIn));
         }
 
         private void CountDown(object state)

@@ -38,10 +38,6 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.TileModels
             CalculationType = _waterConfiguration.ReadWaterCalculationType(Device);
             HydrostaticChannel = Named(channels, _waterConfiguration.ReadHydrostaticChannel(Device));
             BarometricChannel = _waterConfiguration.ReadCompensatePressure(Device) ? Named(channels, _waterConfiguration.ReadBarometricChannel(Device)) : null;
-            OnPropertyChanged(nameof(IsWaterActive));
-            OnPropertyChanged(nameof(CalculationType));
-            OnPropertyChanged(nameof(HydrostaticChannel));
-            OnPropertyChanged(nameof(BarometricChannel));
         }
 
         private ChannelInfo Named(ChannelType[] channels, int position)

@@ -322,6 +322,7 @@ namespace Datasuite.ViewModels.DeviceConfig
 
         public virtual void Dispose()
         {
+            (ConfigModel as IDisposable)?.Dispose();
         }
         #endregion IDisposable
     }
