@@ -106,11 +106,10 @@ namespace MaterialDesignThemes.Wpf
 
             var session = new DialogSession(host, content, closingEventHandler);
             host._session = session;
-            if (content is UIElement element)
-            {
-                element.CommandBindings.Add(new CommandBinding(CloseDialogCommand, (s, e) => session.Close(e.Parameter)));
-            }
-            host._popup.Child = new Border { Child = content as UIElement ?? new ContentPresenter { Content = content } };
+            // The close binding sits on this show's own border, so a dialog shown again gets no second binding.
+            var border = new Border { Child = content as UIElement ?? new ContentPresenter { Content = content } };
+            border.CommandBindings.Add(new CommandBinding(CloseDialogCommand, (s, e) => session.Close(e.Parameter)));
+            host._popup.Child = border;
             host._popup.IsOpen = true;
             openedEventHandler?.Invoke(host, new DialogOpenedEventArgs(session));
             return session.Task;
@@ -119,6 +118,8 @@ namespace MaterialDesignThemes.Wpf
         internal void Hide()
         {
             _popup.IsOpen = false;
+            // The dialog leaves its border, so the same dialog object can be shown again.
+            if (_popup.Child is Border border) border.Child = null;
             _popup.Child = null;
         }
     }
