@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MitaTix.Shared.Entities.Calculations;
 using MitaTix.Shared.Entities.Calculations.CalculationModels;
 using MitaTix.Shared.Entities.Channel;
 using MitaTix.Shared.Entities.FileFormat;
@@ -68,11 +67,8 @@ namespace MitaTix.Shared.WaterCalculation.Tests
             poleni.WallHeight = 0.1;
             poleni.FormWidth = 2;
             poleni.FormFactor = 0.6;
-            var stored = poleni.GetBase();
-            // The overflow report asks for it under its own name of the calculation.
-            stored.CalculationTypeId = (int)CalculationType.OverflowPoleni;
 
-            var flow = ChannelCalculationEngine.CalculateChannel(record, stored, UnitInfo.CurrentUnits());
+            var flow = ChannelCalculationEngine.CalculateChannel(record, poleni.GetBase(), UnitInfo.CurrentUnits());
 
             // Q = 2/3 × 0.6 × 2 m × √(2g) × (0.5108 m)^1.5
             AssertValues(new double?[] { 0, 1.293341, null }, flow);

@@ -5,7 +5,7 @@ using MitaTix.Shared.Entities.Units;
 
 namespace MitaTix.Shared.Entities.Calculations.CalculationModels
 {
-    /// <summary>Flow through a Venturi flume: FormFactor · FormWidth · √Gravity · h^1.5, h the water level, m³/s.</summary>
+    /// <summary>Flow through a Venturi flume: FormFactor · FormWidth · 2/3 · √(2 · Gravity / 3) · h^1.5, h the water level, m³/s.</summary>
     public class OverflowVenturiChannelCalculationModel : PressureChannelCalculationModelBase
     {
         public OverflowVenturiChannelCalculationModel(IEnumerable<ChannelInfo> channels)
