@@ -196,8 +196,8 @@ namespace Garviza.IO.Devices
             {
                 if (isSerialNumberCheckNeeded)
                 {
-                    // F48I needs both level 2 or higher and the file below. Unlike
-                    // CreateTransmitter, the level alone does not select it.
+                    // F48I needs both level 2 or higher and the file below, as in
+                    // CreateTransmitter.
                     if ((int) _access.Level >= 2 &&
                         File.Exists("garviza_secure.bmp"))
                     {
@@ -292,7 +292,7 @@ namespace Garviza.IO.Devices
                     {
                         try
                         {
-                            if ((int) _access.Level >= 2)
+                            if ((int) _access.Level >= 2 && File.Exists("garviza_secure.bmp"))
                             {
                                 vals = con.F48I(address); //Fct48
                             }
