@@ -85,8 +85,8 @@ namespace Garviza.IO.Communication
         /// </summary>
         public GarvizaProtocol GetKpProtocol(string name)
         {
-            // An empty name yields null, but a null name passes this check and throws at Contains.
-            if (name == "")
+            // An empty or null name yields null.
+            if (string.IsNullOrEmpty(name))
             {
                 return null;
             }

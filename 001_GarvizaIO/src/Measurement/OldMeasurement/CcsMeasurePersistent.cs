@@ -477,7 +477,7 @@ namespace Garviza.IO.Measurement.OldMeasurement
                             conn.Unit = "bar";
                         }
                         conn.Number = Devices.Channels.Channel.ChannelNameToNr(ar[1]);
-                        devs[ar[0]].Connections.Add(conn);
+                        devs[ar[0]].Channels[conn.Name] = conn;
                         // The entry's value is the connection index. A repeated index throws, and
                         // that entry is logged and skipped.
                         nds.Add(int.Parse(n.ChildNodes[1].InnerText), conn);
