@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Garviza.IO.Communication;
 using Garviza.IO.Communication.Exceptions;
 using Xunit;
@@ -81,6 +82,9 @@ namespace Garviza.IO.Tests
             var serial = CommunicationManager.Instance.GetKpProtocol("COMTEST");
             Assert.IsType<SerialCommunication>(serial.Com);
             Assert.Same(serial, CommunicationManager.Instance.GetKpProtocol("COMTEST"));
+            // no such port here: it does not open, and the refresh reports it gone
+            Assert.ThrowsAny<IOException>(() => serial.F48(1));
+            Assert.Contains("COMTEST", CommunicationManager.Instance.UpdateComPorts()["remove"]);
         }
 
         [Fact]

@@ -1,64 +1,44 @@
 using System;
-using System.Collections.Generic;
 using System.IO.Ports;
 
 namespace Garviza.IO.Communication
 {
     /// <summary>
-    /// A serial port on the bus. The port is open while at least one sender holds it, so a search
-    /// closing its use does not close a port that a running measurement still holds.
+    /// A serial port on the bus, open while at least one sender holds it.
     /// </summary>
-    public class SerialCommunication : ICommunication
+    public class SerialCommunication : CommunicationBase, ICommunication
     {
         private readonly SerialPort _port;
-        private readonly HashSet<object> _senders = new HashSet<object>();
-        private readonly Dictionary<string, object> _config = new Dictionary<string, object>();
 
         public SerialCommunication(SerialPort port)
         {
             _port = port;
-            _config["baudrate"] = port.BaudRate;
-            _config["readtimeout"] = port.ReadTimeout;
-            _config["writetimeout"] = port.WriteTimeout;
+            Config["baudrate"] = port.BaudRate;
+            Config["readtimeout"] = port.ReadTimeout;
+            Config["writetimeout"] = port.WriteTimeout;
         }
 
         public string Name => _port.PortName;
 
         public object Interface => _port;
 
-        public void open(object sender)
+        protected override void Connect()
         {
-            lock (_senders)
+            if (!_port.IsOpen)
             {
-                _senders.Add(sender);
-                if (!_port.IsOpen)
-                {
-                    _port.Open();
-                }
+                _port.Open();
             }
         }
 
-        public void close(object sender)
+        protected override void Disconnect()
         {
-            lock (_senders)
+            if (_port.IsOpen)
             {
-                _senders.Remove(sender);
-                if (_senders.Count == 0 && _port.IsOpen)
-                {
-                    _port.Close();
-                }
+                _port.Close();
             }
         }
 
-        public void setConfig(Dictionary<string, object> config)
-        {
-            foreach (var entry in config)
-            {
-                setConfig(entry.Key, entry.Value);
-            }
-        }
-
-        public bool setConfig(string key, object value)
+        public override bool setConfig(string key, object value)
         {
             switch (key)
             {
@@ -74,13 +54,8 @@ namespace Garviza.IO.Communication
                 default:
                     return false;
             }
-            _config[key] = value;
+            Config[key] = value;
             return true;
-        }
-
-        public Dictionary<string, object> getConfigCopy()
-        {
-            return new Dictionary<string, object>(_config);
         }
 
         public void write(byte[] buffer, int offset, int count)

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -10,82 +9,59 @@ namespace Garviza.IO.Communication
     /// The bus reached through a TCP connection ("ip:port"), for example a serial server. The
     /// connection is made on the first open and dropped when the last sender closes.
     /// </summary>
-    public class TcpCommunication : ICommunication
+    public class TcpCommunication : CommunicationBase, ICommunication
     {
         private readonly DnsEndPoint _endPoint;
-        private readonly HashSet<object> _senders = new HashSet<object>();
-        private readonly Dictionary<string, object> _config = new Dictionary<string, object>();
         private TcpClient _client;
         private NetworkStream _stream;
 
         public TcpCommunication(string ip, int port)
         {
             _endPoint = new DnsEndPoint(ip, port);
-            _config["readtimeout"] = 5000;
-            _config["writetimeout"] = 5000;
+            Config["readtimeout"] = 5000;
+            Config["writetimeout"] = 5000;
         }
 
         public string Name => _endPoint.Host + ":" + _endPoint.Port;
 
         public object Interface => _endPoint;
 
-        public void open(object sender)
+        protected override void Connect()
         {
-            lock (_senders)
+            if (_client == null)
             {
-                if (_client == null)
-                {
-                    var client = new TcpClient();
-                    client.Connect(_endPoint.Host, _endPoint.Port);
-                    _client = client;
-                    _stream = client.GetStream();
-                    _stream.ReadTimeout = Convert.ToInt32(_config["readtimeout"]);
-                    _stream.WriteTimeout = Convert.ToInt32(_config["writetimeout"]);
-                }
-                _senders.Add(sender);
+                var client = new TcpClient();
+                client.Connect(_endPoint.Host, _endPoint.Port);
+                _client = client;
+                _stream = client.GetStream();
+                _stream.ReadTimeout = Convert.ToInt32(Config["readtimeout"]);
+                _stream.WriteTimeout = Convert.ToInt32(Config["writetimeout"]);
             }
         }
 
-        public void close(object sender)
+        protected override void Disconnect()
         {
-            lock (_senders)
+            if (_client != null)
             {
-                _senders.Remove(sender);
-                if (_senders.Count == 0 && _client != null)
-                {
-                    _client.Close();
-                    _client = null;
-                    _stream = null;
-                }
+                _client.Close();
+                _client = null;
+                _stream = null;
             }
         }
 
-        public void setConfig(Dictionary<string, object> config)
-        {
-            foreach (var entry in config)
-            {
-                setConfig(entry.Key, entry.Value);
-            }
-        }
-
-        public bool setConfig(string key, object value)
+        public override bool setConfig(string key, object value)
         {
             if (key != "readtimeout" && key != "writetimeout")
             {
                 return false;
             }
-            _config[key] = value;
+            Config[key] = value;
             if (_stream != null)
             {
-                _stream.ReadTimeout = Convert.ToInt32(_config["readtimeout"]);
-                _stream.WriteTimeout = Convert.ToInt32(_config["writetimeout"]);
+                _stream.ReadTimeout = Convert.ToInt32(Config["readtimeout"]);
+                _stream.WriteTimeout = Convert.ToInt32(Config["writetimeout"]);
             }
             return true;
-        }
-
-        public Dictionary<string, object> getConfigCopy()
-        {
-            return new Dictionary<string, object>(_config);
         }
 
         public void write(byte[] buffer, int offset, int count)
