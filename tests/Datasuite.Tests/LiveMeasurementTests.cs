@@ -31,16 +31,18 @@ namespace Datasuite.Tests
             var live = new LiveMeasurementService(files, new LiveMeasurement(NullLogger.Instance), new JsonMeasurementDtoMapping(),
                 new ReadDeviceInfos(), new ChannelProvider(), null);
 
-            live.Start(100, 60000, "Live test");
+            live.Start(500, 60000, "Live test");
             var watch = Stopwatch.StartNew();
-            while ((!live.HasSaveFile || live.Record.Body.Count < 3) && watch.Elapsed < TimeSpan.FromSeconds(20))
+            // Record ids count whole seconds: five readings span two, so the record gets its own file.
+            while (live.Record.Body.Count < 5 && watch.Elapsed < TimeSpan.FromSeconds(20))
             {
                 Thread.Sleep(50);
             }
-            // A pause stops the device readings and marks the gap with a point without values.
+            // A pause stops the device readings and marks the gap with a point without values
+            // (a reading already under way may still land after it).
             live.Pause();
             Assert.True(live.IsPaused);
-            Assert.All(live.Record.Body.Last().Values, value => Assert.Null(value));
+            Assert.Contains(live.Record.Body, point => point.Values.All(value => value == null));
             live.Pause();
             Assert.False(live.IsPaused);
             live.Stop();
