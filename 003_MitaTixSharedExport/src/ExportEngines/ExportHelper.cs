@@ -61,6 +61,8 @@ namespace MitaTix.Shared.Export.ExportEngines
             var calculated = calculations.Select(c => ChannelCalculationEngine.CalculateChannel(request.Measurement, c, units)).ToList();
             var rows = request.Measurement.Body.GroupBy(m => m.Time).Select(g => g.First()).OrderBy(m => m.Time).ToList();
             var columns = channels.Select(c => Array.IndexOf(header.MeasurementDefinitionsInBody, c.MeasurementDefinitionId)).ToList();
+            var channelUnits = channels.Select(c => Unit(units, c.UnitType)).ToList();
+            var calculationUnits = calculations.Select(c => Unit(units, c.ChannelInfo?.UnitType ?? UnitType.Unknown)).ToList();
             var dateTimeHelper = new DateTimeHelper(header.IanaTimeZoneName);
 
             var table = new object[rows.Count + 1, 3 + channels.Count + calculations.Count];
@@ -69,12 +71,11 @@ namespace MitaTix.Shared.Export.ExportEngines
             table[0, 2] = "Time (UTC)";
             for (var c = 0; c < channels.Count; c++)
             {
-                table[0, 3 + c] = ColumnName(channels[c].Name, Unit(units, channels[c].UnitType), header.DeviceName, includeMetaInfo);
+                table[0, 3 + c] = ColumnName(channels[c].Name, channelUnits[c], header.DeviceName, includeMetaInfo);
             }
             for (var c = 0; c < calculations.Count; c++)
             {
-                var info = calculations[c].ChannelInfo;
-                table[0, 3 + channels.Count + c] = ColumnName(info?.Name, Unit(units, info?.UnitType ?? UnitType.Unknown), header.DeviceName, includeMetaInfo);
+                table[0, 3 + channels.Count + c] = ColumnName(calculations[c].ChannelInfo?.Name, calculationUnits[c], header.DeviceName, includeMetaInfo);
             }
 
             for (var r = 0; r < rows.Count; r++)
@@ -87,13 +88,13 @@ namespace MitaTix.Shared.Export.ExportEngines
                 {
                     var values = rows[r].Values;
                     var value = columns[c] >= 0 && values != null && columns[c] < values.Length ? values[columns[c]] : null;
-                    table[r + 1, 3 + c] = Convert(value, Unit(units, channels[c].UnitType));
+                    table[r + 1, 3 + c] = Convert(value, channelUnits[c]);
                 }
                 for (var c = 0; c < calculations.Count; c++)
                 {
                     double? value = null;
                     calculated[c]?.TryGetValue(time, out value);
-                    table[r + 1, 3 + channels.Count + c] = Convert(value, Unit(units, calculations[c].ChannelInfo?.UnitType ?? UnitType.Unknown));
+                    table[r + 1, 3 + channels.Count + c] = Convert(value, calculationUnits[c]);
                 }
             }
 
