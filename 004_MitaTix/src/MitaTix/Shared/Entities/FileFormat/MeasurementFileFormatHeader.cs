@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 
 namespace MitaTix.Shared.Entities.FileFormat
 {
@@ -56,7 +54,7 @@ namespace MitaTix.Shared.Entities.FileFormat
         {
             var name = string.IsNullOrWhiteSpace(CustomAttributes?.RecordName) ? $"{DeviceName}_{SerialNumber}" : CustomAttributes.RecordName;
             name = $"{name}_{FirstMeasurementUTC:yyyy-MM-dd_HH-mm-ss}";
-            return new string(name.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c).ToArray());
+            return MeasurementFileFormatHelper.ToFileName(name);
         }
     }
 }

@@ -12,7 +12,14 @@ namespace MitaTix.Shared.Entities.FileFormat
         public static string GenerateRecordId(MeasurementFileFormatHeader header)
         {
             var id = $"{header.UniqueSerialNumber}_{header.FirstMeasurementUTC:yyyyMMdd'T'HHmmss}_{header.LastMeasurementUTC:yyyyMMdd'T'HHmmss}";
-            return new string(id.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c).ToArray());
+            return ToFileName(id);
+        }
+
+        /// <summary>The text with each character a file name may not hold replaced by '_'.</summary>
+        internal static string ToFileName(string text)
+        {
+            var invalid = Path.GetInvalidFileNameChars();
+            return new string(text.Select(c => invalid.Contains(c) ? '_' : c).ToArray());
         }
     }
 }
