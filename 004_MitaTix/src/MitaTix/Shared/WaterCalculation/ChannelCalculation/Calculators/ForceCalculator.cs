@@ -13,8 +13,7 @@ namespace MitaTix.Shared.WaterCalculation.ChannelCalculation.Calculators
     {
         public static Dictionary<DateTime, double?> Calculate(MeasurementFileFormat measurement, ForceChannelCalculationModel calculation)
         {
-            return RowCalculator.Calculate(measurement, calculation.HydrostaticPressureChannel, calculation.BarometricPressureChannel, calculation.UseBarometricPressureToCompensate, calculation.FromDate, calculation.ToDate,
-                pressure => pressure * 100000 * calculation.Area);
+            return RowCalculator.Calculate(measurement, calculation, pressure => pressure * 100000 * calculation.Area);
         }
     }
 }

@@ -13,8 +13,7 @@ namespace MitaTix.Shared.WaterCalculation.ChannelCalculation.Calculators
     {
         public static Dictionary<DateTime, double?> Calculate(MeasurementFileFormat measurement, HeightOfWaterAboveSeaChannelCalculationModel calculation)
         {
-            return RowCalculator.Calculate(measurement, calculation.HydrostaticPressureChannel, calculation.BarometricPressureChannel, calculation.UseBarometricPressureToCompensate, calculation.FromDate, calculation.ToDate,
-                pressure => CalculateSingleCompensated(pressure, calculation.Offset, calculation.Density, calculation.Gravity, calculation.InstallationLength, calculation.AbsoluteHeight));
+            return RowCalculator.Calculate(measurement, calculation, pressure => CalculateSingleCompensated(pressure, calculation.Offset, calculation.Density, calculation.Gravity, calculation.InstallationLength, calculation.AbsoluteHeight));
         }
 
         public static double? CalculateSingleCompensated(double? pressure, double offset, double density, double gravity, double installationLength, double heightOfWellhead)

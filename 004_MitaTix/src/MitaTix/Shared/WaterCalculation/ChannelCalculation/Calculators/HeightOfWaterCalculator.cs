@@ -12,8 +12,7 @@ namespace MitaTix.Shared.WaterCalculation.ChannelCalculation.Calculators
     {
         public static Dictionary<DateTime, double?> Calculate(MeasurementFileFormat measurement, HeightOfWaterChannelCalculationModel calculation)
         {
-            return RowCalculator.Calculate(measurement, calculation.HydrostaticPressureChannel, calculation.BarometricPressureChannel, calculation.UseBarometricPressureToCompensate, calculation.FromDate, calculation.ToDate,
-                pressure => CalculateSingleCompensated(pressure, calculation.Offset, calculation.Density, calculation.Gravity));
+            return RowCalculator.Calculate(measurement, calculation, pressure => CalculateSingleCompensated(pressure, calculation.Offset, calculation.Density, calculation.Gravity));
         }
 
         public static double? CalculateSingleCompensated(double? pressure, double offset, double density, double gravity)

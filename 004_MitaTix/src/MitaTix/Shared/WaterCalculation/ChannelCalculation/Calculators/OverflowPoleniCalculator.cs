@@ -14,8 +14,7 @@ namespace MitaTix.Shared.WaterCalculation.ChannelCalculation.Calculators
         public static Dictionary<DateTime, double?> Calculate(MeasurementFileFormat measurement, OverflowPoleniChannelCalculationModel calculation)
         {
             var factor = 2.0 / 3.0 * calculation.FormFactor * calculation.FormWidth * Math.Sqrt(2 * calculation.Gravity);
-            return RowCalculator.Calculate(measurement, calculation.HydrostaticPressureChannel, calculation.BarometricPressureChannel, calculation.UseBarometricPressureToCompensate, calculation.FromDate, calculation.ToDate,
-                pressure => RowCalculator.CalculateOverflow(pressure, calculation.Offset, calculation.WallHeight, calculation.Density, calculation.Gravity, factor, 1.5));
+            return RowCalculator.Calculate(measurement, calculation, pressure => RowCalculator.CalculateOverflow(pressure, calculation.Offset, calculation.WallHeight, calculation.Density, calculation.Gravity, factor, 1.5));
         }
     }
 }

@@ -14,8 +14,7 @@ namespace MitaTix.Shared.WaterCalculation.ChannelCalculation.Calculators
         public static Dictionary<DateTime, double?> Calculate(MeasurementFileFormat measurement, OverflowThomsonChannelCalculationModel calculation)
         {
             var factor = 8.0 / 15.0 * calculation.FormFactor * Math.Tan(calculation.FormAngle * Math.PI / 360) * Math.Sqrt(2 * calculation.Gravity);
-            return RowCalculator.Calculate(measurement, calculation.HydrostaticPressureChannel, calculation.BarometricPressureChannel, calculation.UseBarometricPressureToCompensate, calculation.FromDate, calculation.ToDate,
-                pressure => RowCalculator.CalculateOverflow(pressure, calculation.Offset, calculation.WallHeight, calculation.Density, calculation.Gravity, factor, 2.5));
+            return RowCalculator.Calculate(measurement, calculation, pressure => RowCalculator.CalculateOverflow(pressure, calculation.Offset, calculation.WallHeight, calculation.Density, calculation.Gravity, factor, 2.5));
         }
     }
 }

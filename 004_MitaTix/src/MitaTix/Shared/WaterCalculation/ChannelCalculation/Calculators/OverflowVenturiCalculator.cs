@@ -14,8 +14,7 @@ namespace MitaTix.Shared.WaterCalculation.ChannelCalculation.Calculators
         public static Dictionary<DateTime, double?> Calculate(MeasurementFileFormat measurement, OverflowVenturiChannelCalculationModel calculation)
         {
             var factor = calculation.FormFactor * calculation.FormWidth * 2.0 / 3.0 * Math.Sqrt(2 * calculation.Gravity / 3);
-            return RowCalculator.Calculate(measurement, calculation.HydrostaticPressureChannel, calculation.BarometricPressureChannel, calculation.UseBarometricPressureToCompensate, calculation.FromDate, calculation.ToDate,
-                pressure => RowCalculator.CalculateOverflow(pressure, calculation.Offset, 0, calculation.Density, calculation.Gravity, factor, 1.5));
+            return RowCalculator.Calculate(measurement, calculation, pressure => RowCalculator.CalculateOverflow(pressure, calculation.Offset, 0, calculation.Density, calculation.Gravity, factor, 1.5));
         }
     }
 }

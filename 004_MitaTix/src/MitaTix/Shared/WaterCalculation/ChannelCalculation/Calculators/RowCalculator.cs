@@ -1,3 +1,4 @@
+using MitaTix.Shared.Entities.Calculations.CalculationModels;
 using MitaTix.Shared.Entities.Channel;
 using MitaTix.Shared.Entities.FileFormat;
 using System;
@@ -12,6 +13,10 @@ namespace MitaTix.Shared.WaterCalculation.ChannelCalculation.Calculators
     /// </summary>
     internal static class RowCalculator
     {
+        /// <summary>The rows of a pressure calculation: its channels, compensation and time span.</summary>
+        public static Dictionary<DateTime, double?> Calculate(MeasurementFileFormat measurement, PressureChannelCalculationModelBase calculation, Func<double?, double?> calculateSingleCompensated) =>
+            Calculate(measurement, calculation.HydrostaticPressureChannel, calculation.BarometricPressureChannel, calculation.UseBarometricPressureToCompensate, calculation.FromDate, calculation.ToDate, calculateSingleCompensated);
+
         public static Dictionary<DateTime, double?> Calculate(MeasurementFileFormat measurement, ChannelInfo hydrostaticPressureChannel, ChannelInfo barometricPressureChannel,
             bool useBarometricPressureToCompensate, DateTime? fromDate, DateTime? toDate, Func<double?, double?> calculateSingleCompensated)
         {

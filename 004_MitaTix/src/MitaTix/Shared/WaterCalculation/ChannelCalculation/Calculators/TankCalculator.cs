@@ -13,8 +13,7 @@ namespace MitaTix.Shared.WaterCalculation.ChannelCalculation.Calculators
     {
         public static Dictionary<DateTime, double?> Calculate(MeasurementFileFormat measurement, TankChannelCalculationModel calculation)
         {
-            return RowCalculator.Calculate(measurement, calculation.HydrostaticPressureChannel, calculation.BarometricPressureChannel, calculation.UseBarometricPressureToCompensate, calculation.FromDate, calculation.ToDate,
-                pressure => calculation.Area * HeightOfWaterCalculator.CalculateSingleCompensated(pressure, calculation.Offset, calculation.Density, calculation.Gravity));
+            return RowCalculator.Calculate(measurement, calculation, pressure => calculation.Area * HeightOfWaterCalculator.CalculateSingleCompensated(pressure, calculation.Offset, calculation.Density, calculation.Gravity));
         }
     }
 }
