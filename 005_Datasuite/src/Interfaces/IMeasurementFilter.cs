@@ -17,7 +17,7 @@ namespace Datasuite.Interfaces
     }
 
     /// <summary>
-    /// A form that offers preset form factors for an overflow calculation.
+    /// A form that sets the form factor of an overflow calculation.
     /// </summary>
     public interface ISetFormFactor
     {
