@@ -18,7 +18,8 @@ namespace MitaTix.Shared.DeviceCommunication.ReadDeviceInfos
 
         public string ReadUniqueSerialNumber(IDevice device)
         {
-            var info = DeviceInfo.GetInfo(ReadDeviceClass(device), ReadDeviceGroup(device)) ?? device.DeviceInfo;
+            var identification = GarvizaProtocol.F48(device.Communication, device.Address);
+            var info = DeviceInfo.GetInfo(identification[0], identification[1]) ?? device.DeviceInfo;
             return DeviceHelper.GenerateUniqueSerialNumber(info, ReadSerialNumber(device), string.Empty);
         }
 
