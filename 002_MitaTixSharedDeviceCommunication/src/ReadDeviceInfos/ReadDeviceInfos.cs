@@ -6,14 +6,15 @@ using MitaTix.Shared.Entities.Device;
 namespace MitaTix.Shared.DeviceCommunication.ReadDeviceInfos
 {
     /// <summary>
-    /// Identity of a device from F48 (class, group, firmware), F69 (serial), F92 (clock, EUI) and
-    /// the name text register F110.
+    /// Identity of a device from F48 (class, group, firmware), F69 (serial) and F92 (EUI); the
+    /// clock comes from ReadDeviceStatus, the name (text register F110) from
+    /// GeneralDeviceConfiguration.
     /// </summary>
     public class ReadDeviceInfos : IReadDeviceInfos
     {
         public DateTime ReadDeviceTime(IDevice device)
         {
-            return GarvizaProtocol.ToDateTime(GarvizaProtocol.F92(device.Communication, device.Address, 0x03), 0);
+            return new ReadDeviceStatus.ReadDeviceStatus().ReadDeviceTime(device);
         }
 
         public string ReadUniqueSerialNumber(IDevice device)
