@@ -82,7 +82,6 @@ namespace MitaTix.Shared.DeviceCommunication.ReadMeasurement
                     FirstPage = GarvizaProtocol.ToUInt16(data, 0),
                     PageCount = GarvizaProtocol.ToUInt16(data, 2),
                     Interval = TimeSpan.FromMilliseconds(GarvizaProtocol.ToUInt32(data, 12)),
-                    ChannelCount = Enumerable.Range(0, channels.Length).Count(k => (mask & 1 << k) > 0),
                     Zone = zone
                 };
                 entry.Header = new MeasurementFileFormatHeader
@@ -145,7 +144,7 @@ namespace MitaTix.Shared.DeviceCommunication.ReadMeasurement
             public int FirstPage { get; set; }
             public int PageCount { get; set; }
             public TimeSpan Interval { get; set; }
-            public int ChannelCount { get; set; }
+            public int ChannelCount => Header.MeasurementDefinitionsInBody.Length;
             public DateTimeHelper Zone { get; set; }
             public MeasurementFileFormatHeader Header { get; set; }
         }
