@@ -30,6 +30,7 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
         private readonly IValidationErrorMessages _errorMessages;
 
         private ChannelCalibration[] _readChannels = new ChannelCalibration[0];
+        private ChannelType[] _deviceChannels = new ChannelType[0];
 
         public DeviceCalibrationConfigModel(ILogger logger, IDevice device, IDeviceCalibration deviceCalibration, IChannelProvider channelProvider,
             ICalibrationCalculator calibrationCalculator, IValidationErrorMessages errorMessages)
@@ -48,14 +49,14 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
             Math.Abs(x.Zero - y.Zero) > ComparisonTolerance).Any(x => x);
 
         /// <summary>
-        /// Reads the current channel values into the channels (called periodically).
+        /// Reads the current channel values into the channels (called periodically); the values
+        /// run parallel to the device's channel list read at Load.
         /// </summary>
         public void UpdateCalibrationValues()
         {
-            var channels = _channelProvider.ReadAvailableChannelsFromDevice(Device);
             var values = _channelProvider.ReadValuesOfPhysicalChannels(Device);
             foreach (var channel in Channels ?? Enumerable.Empty<ChannelCalibration>())
-                channel.Value = values[Array.IndexOf(channels, channel.Channel)];
+                channel.Value = values[Array.IndexOf(_deviceChannels, channel.Channel)];
         }
 
         /// <summary>
@@ -76,7 +77,8 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
 
         protected override void ReadAttributesFromDevice()
         {
-            _readChannels = _channelProvider.ReadAvailableChannelsFromDevice(Device).Where(x => GarvizaProtocol.ChannelSlots.Contains(x))
+            _deviceChannels = _channelProvider.ReadAvailableChannelsFromDevice(Device);
+            _readChannels = _deviceChannels.Where(x => GarvizaProtocol.ChannelSlots.Contains(x))
                 .Select(x => new ChannelCalibration
                 {
                     Channel = x,
