@@ -248,7 +248,6 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
 			{
 				_formWidth = value;
 				OnPropertyChanged(nameof(FormWidth));
-				OnPropertyChanged(nameof(FormAngle));
 			}
 		}
 
@@ -258,7 +257,6 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
 			set
 			{
 				_formAngle = value;
-				OnPropertyChanged(nameof(FormWidth));
 				OnPropertyChanged(nameof(FormAngle));
 			}
 		}
@@ -602,6 +600,7 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
 			OnPropertyChanged(nameof(Gravity));
 			OnPropertyChanged(nameof(FormFactor));
 			OnPropertyChanged(nameof(FormWidth));
+			OnPropertyChanged(nameof(FormAngle));
 			OnPropertyChanged(nameof(WallHeight));
 
 			OnPropertyChanged(nameof(SelectedHydrostaticPressure));
