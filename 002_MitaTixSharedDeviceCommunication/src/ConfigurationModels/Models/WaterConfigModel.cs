@@ -580,6 +580,7 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
 			// HeightOfWellheadAboveSeaLevel is never clamped.
 			FormFactor = FormFactor < 0 ? 0 : FormFactor;
 			FormWidth = FormWidth < 0 ? 0 : FormWidth;
+			FormAngle = FormAngle < 0 ? 0 : FormAngle;
 			WallHeight = WallHeight < 0 ? 0 : WallHeight;
 
 			InstallationLength = InstallationLength < 0 ? 0 : InstallationLength;
