@@ -248,7 +248,6 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
 			{
 				_formWidth = value;
 				OnPropertyChanged(nameof(FormWidth));
-				OnPropertyChanged(nameof(FormAngle));
 			}
 		}
 
@@ -258,7 +257,6 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
 			set
 			{
 				_formAngle = value;
-				OnPropertyChanged(nameof(FormWidth));
 				OnPropertyChanged(nameof(FormAngle));
 			}
 		}
@@ -582,6 +580,7 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
 			// HeightOfWellheadAboveSeaLevel is never clamped.
 			FormFactor = FormFactor < 0 ? 0 : FormFactor;
 			FormWidth = FormWidth < 0 ? 0 : FormWidth;
+			FormAngle = FormAngle < 0 ? 0 : FormAngle;
 			WallHeight = WallHeight < 0 ? 0 : WallHeight;
 
 			InstallationLength = InstallationLength < 0 ? 0 : InstallationLength;
@@ -602,6 +601,7 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
 			OnPropertyChanged(nameof(Gravity));
 			OnPropertyChanged(nameof(FormFactor));
 			OnPropertyChanged(nameof(FormWidth));
+			OnPropertyChanged(nameof(FormAngle));
 			OnPropertyChanged(nameof(WallHeight));
 
 			OnPropertyChanged(nameof(SelectedHydrostaticPressure));
