@@ -80,13 +80,22 @@ namespace Garviza.IO.Communication
             }
         }
 
-        private static float ToFloat(byte[] b)
+        /// <summary>A big-endian IEEE float at offset.</summary>
+        public static float ToFloat(byte[] bytes, int offset)
         {
+            var b = new byte[4];
+            Array.Copy(bytes, offset, b, 0, 4);
             if (BitConverter.IsLittleEndian)
             {
                 Array.Reverse(b);
             }
             return BitConverter.ToSingle(b, 0);
+        }
+
+        /// <summary>A big-endian unsigned 32-bit number at offset.</summary>
+        public static uint ToUInt32(byte[] bytes, int offset)
+        {
+            return (uint)(bytes[offset] << 24 | bytes[offset + 1] << 16 | bytes[offset + 2] << 8 | bytes[offset + 3]);
         }
 
         /// <summary>Identification: class, group, firmware year, firmware week.</summary>
@@ -110,8 +119,7 @@ namespace Garviza.IO.Communication
         /// <summary>The serial number, 4 bytes big-endian.</summary>
         public long F69(byte address)
         {
-            var b = Request(Com, address, 69, null, 4);
-            return ((long)b[0] << 24) | ((long)b[1] << 16) | ((long)b[2] << 8) | b[3];
+            return ToUInt32(Request(Com, address, 69, null, 4), 0);
         }
 
         /// <summary>One 5-byte configuration block.</summary>
@@ -129,13 +137,13 @@ namespace Garviza.IO.Communication
         /// <summary>A float coefficient by its address.</summary>
         public double F30(byte address, byte coefficient)
         {
-            return ToFloat(Request(Com, address, 30, new[] { coefficient }, 4));
+            return ToFloat(Request(Com, address, 30, new[] { coefficient }, 4), 0);
         }
 
         /// <summary>The current value of a channel.</summary>
         public double F73(byte address, byte channel)
         {
-            return ToFloat(Request(Com, address, 73, new[] { channel }, 4));
+            return ToFloat(Request(Com, address, 73, new[] { channel }, 4), 0);
         }
     }
 }

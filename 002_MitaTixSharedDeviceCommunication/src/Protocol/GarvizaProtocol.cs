@@ -214,7 +214,7 @@ namespace MitaTix.Shared.DeviceCommunication.Protocol
 
         public static uint ToUInt32(byte[] bytes, int offset)
         {
-            return (uint)(bytes[offset] << 24 | bytes[offset + 1] << 16 | bytes[offset + 2] << 8 | bytes[offset + 3]);
+            return global::Garviza.IO.Communication.GarvizaProtocol.ToUInt32(bytes, offset);
         }
 
         public static byte[] FromUInt32(uint value)
@@ -234,11 +234,7 @@ namespace MitaTix.Shared.DeviceCommunication.Protocol
 
         public static float ToFloat(byte[] bytes, int offset)
         {
-            var value = new byte[4];
-            Array.Copy(bytes, offset, value, 0, 4);
-            if (BitConverter.IsLittleEndian)
-                Array.Reverse(value);
-            return BitConverter.ToSingle(value, 0);
+            return global::Garviza.IO.Communication.GarvizaProtocol.ToFloat(bytes, offset);
         }
 
         /// <summary>A measured value; NaN marks a missing one.</summary>
