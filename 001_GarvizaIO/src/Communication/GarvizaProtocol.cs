@@ -107,7 +107,7 @@ namespace Garviza.IO.Communication
         /// <summary>The identification asked for with raised access; same reply as F48.</summary>
         public byte[] F48I(byte address)
         {
-            return Request(Com, address, 48, null, 4);
+            return F48(address);
         }
 
         /// <summary>Sets the bus address (0 only reads it) and returns the address the device has.</summary>
