@@ -29,14 +29,14 @@ namespace Datasuite.Properties
             set => this[nameof(IanaTimeZoneName)] = value;
         }
 
-        [UserScopedSetting][DefaultSettingValue("")]
+        [UserScopedSetting][DefaultSettingValue("(Default)")]
         public CultureInfo FormatCulture
         {
             get => (CultureInfo)this[nameof(FormatCulture)];
             set => this[nameof(FormatCulture)] = value;
         }
 
-        [UserScopedSetting][DefaultSettingValue("")]
+        [UserScopedSetting][DefaultSettingValue("(Default)")]
         public CultureInfo LanguageCulture
         {
             get => (CultureInfo)this[nameof(LanguageCulture)];
