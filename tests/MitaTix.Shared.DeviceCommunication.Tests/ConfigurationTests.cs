@@ -1,4 +1,5 @@
 using System;
+using System.Collections.ObjectModel;
 using System.Linq;
 using Microsoft.Extensions.Logging.Abstractions;
 using MitaTix.Shared.DeviceCommunication.Calibration;
@@ -253,6 +254,22 @@ namespace MitaTix.Shared.DeviceCommunication.Tests
         }
 
         [Fact]
+        public void EventModelListsAStoredEventEqualToTheDevicesOnce()
+        {
+            var device = Demo.Device();
+            var names = new ChannelNameService();
+            var events = new EventRecordingConfiguration(names);
+            var stored = new Event { EventType = RecordingEvent.ChBiggerThan, PrimaryValue = 25.5, TriggerChannel = ChannelInfo.GetChannelInfo((int)ChannelType.T) };
+            events.WriteEvent(device, stored);
+            var model = new EventRecordingConfigModel(NullLogger.Instance, device, events, names);
+            model.Load();
+
+            model.RecordingEventsWithoutEmptyEvents = new ObservableCollection<Event> { stored };
+
+            Assert.Single(model.RecordingEventsWithoutEmptyEvents);
+        }
+
+        [Fact]
         public void WaterModelRejectsANegativeDensityAndSaves()
         {
             var device = Demo.Device(Demo.Dcx22);
@@ -281,6 +298,21 @@ namespace MitaTix.Shared.DeviceCommunication.Tests
             Assert.Equal(90, water.ReadFormAngle(device));
             Assert.True(water.ReadCompensatePressure(device));
             Assert.Equal(1, water.ReadBarometricChannel(device));
+        }
+
+        [Fact]
+        public void WaterModelRejectsTheHydrostaticChannelAsBarometric()
+        {
+            var device = Demo.Device();
+            var model = new WaterConfigModel(NullLogger.Instance, device, _messages, new WaterConfiguration(), new ChannelProvider.ChannelProvider(), new ChannelNameService());
+            model.Load();
+            Assert.Contains(model.SelectedHydrostaticPressure, model.HydrostaticPressure);
+
+            model.UseBarometricPressure = true;
+
+            Assert.Equal(ChannelType.P1, model.SelectedBarometricPressure.ChannelType);
+            Assert.Equal(ChannelType.P1, model.SelectedHydrostaticPressure.ChannelType);
+            Assert.Equal(nameof(Messages.BarometricChannelMustBeDifferent), model.GetErrors(nameof(model.SelectedBarometricPressure)).Cast<string>().Single());
         }
     }
 }

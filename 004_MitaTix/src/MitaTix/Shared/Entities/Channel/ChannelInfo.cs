@@ -6,7 +6,7 @@ namespace MitaTix.Shared.Entities.Channel
 {
     /// <summary>
     /// A channel with its quantity and display name. The static catalogue hands out copies, so
-    /// callers may rename them.
+    /// callers may rename them; two channels are equal (also by ==) when their ChannelType is.
     /// </summary>
     public class ChannelInfo
     {
@@ -63,6 +63,14 @@ namespace MitaTix.Shared.Entities.Channel
 
         /// <summary>Colour of the channel's series ("#RRGGBB"), null for the default.</summary>
         public string ColorCode { get; set; }
+
+        public override bool Equals(object obj) => obj is ChannelInfo other && other.ChannelType == ChannelType;
+
+        public override int GetHashCode() => (int)ChannelType;
+
+        public static bool operator ==(ChannelInfo a, ChannelInfo b) => Equals(a, b);
+
+        public static bool operator !=(ChannelInfo a, ChannelInfo b) => !Equals(a, b);
 
         private ChannelInfo Copy() => (ChannelInfo)MemberwiseClone();
 
