@@ -1,5 +1,6 @@
 // Stand-in for the Jot package (state tracking): stores the tracked properties of an object in a JSON
-// file per id and restores them on Apply. Only the members that Datasuite calls.
+// file per id, each time a persist trigger fires and when the program exits, and restores them on Apply.
+// Only the members that Datasuite calls.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,6 +36,8 @@ namespace Jot
             _tracker = tracker;
             _target = target;
             _key = target.GetType().Name;
+            // As in the package, every tracked object is stored once more when the program exits.
+            AppDomain.CurrentDomain.ProcessExit += (sender, args) => Persist();
         }
 
         public TrackingConfiguration<T> IdentifyAs(string id, NamingScheme namingScheme = NamingScheme.TypeNameAndKey)
