@@ -19,16 +19,17 @@ namespace MitaTix.Shared.DeviceCommunication.Tests
         private readonly Messages _messages = new Messages();
 
         [Fact]
-        public void NameAndLongCommentAreWrittenAndReadBack()
+        public void NameAndLongCommentWithUmlautsAreWrittenAndReadBackWhole()
         {
             var device = Demo.Device();
             var configuration = new GeneralDeviceConfiguration();
-            var comment = string.Concat(Enumerable.Repeat("Pegel Süd ", 20)).Trim();
+            var name = "Messstelle Brücke Süd, Wehr Übach, Pegel Größenbach, Ährentals";
+            var comment = string.Concat(Enumerable.Repeat("Pegel Süd ", 38)).Trim();
 
-            configuration.WriteDeviceName(device, "Brunnen 3");
+            configuration.WriteDeviceName(device, name);
             configuration.WriteDeviceComment(device, comment);
 
-            Assert.Equal("Brunnen 3", configuration.ReadDeviceName(device));
+            Assert.Equal(name, configuration.ReadDeviceName(device));
             Assert.Equal(comment, configuration.ReadDeviceComment(device));
         }
 

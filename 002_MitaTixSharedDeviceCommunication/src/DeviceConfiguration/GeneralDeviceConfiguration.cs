@@ -8,15 +8,17 @@ namespace MitaTix.Shared.DeviceCommunication.DeviceConfiguration
 {
     /// <summary>
     /// Device name and comment in the text register F110: page 0 holds the name, pages 1 to 6 the
-    /// comment, each zero padded to 64 bytes.
+    /// comment, each zero padded to 64 bytes. The texts are Latin-1, one byte per character, so a
+    /// name under 64 and a comment under 384 characters fit whole.
     /// </summary>
     public class GeneralDeviceConfiguration : IGeneralDeviceConfiguration
     {
         private const int CommentPages = 6;
+        private static readonly Encoding TextEncoding = Encoding.GetEncoding(28591);
 
         public void WriteDeviceName(IDevice device, string name)
         {
-            GarvizaProtocol.F111(device.Communication, device.Address, 0, Encoding.UTF8.GetBytes(name ?? string.Empty));
+            GarvizaProtocol.F111(device.Communication, device.Address, 0, TextEncoding.GetBytes(name ?? string.Empty));
         }
 
         public string ReadDeviceName(IDevice device)
@@ -29,7 +31,7 @@ namespace MitaTix.Shared.DeviceCommunication.DeviceConfiguration
         /// </summary>
         public void WriteDeviceComment(IDevice device, string comment)
         {
-            var bytes = Encoding.UTF8.GetBytes(comment ?? string.Empty);
+            var bytes = TextEncoding.GetBytes(comment ?? string.Empty);
             for (byte page = 1; page <= CommentPages; page++)
             {
                 var start = (page - 1) * GarvizaProtocol.TextPageSize;
@@ -58,7 +60,7 @@ namespace MitaTix.Shared.DeviceCommunication.DeviceConfiguration
         private static string Decode(byte[] text)
         {
             var length = Array.IndexOf(text, (byte)0);
-            return Encoding.UTF8.GetString(text, 0, length < 0 ? text.Length : length);
+            return TextEncoding.GetString(text, 0, length < 0 ? text.Length : length);
         }
     }
 }

@@ -60,7 +60,7 @@ namespace MitaTix.Shared.DeviceCommunication.Protocol
     ///                    a slot with its seconds after the page time. A data set holds one float
     ///                    per recorded channel (NaN = no value). Text, empty and error pages hold
     ///                    no values.
-    /// F110 [i]      64   text, written with F111, zero padded UTF-8: [00] device name,
+    /// F110 [i]      64   text, written with F111, zero padded Latin-1: [00] device name,
     ///                    [01]..[06] device comment in pages of 64 bytes
     /// F114 []       14   event trigger, written with F115: detection interval s (2), event
     ///                    triggered interval s (2), measurements for average (1), trigger channel
