@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Input;
 using Datasuite.Interfaces;
 using Datasuite.Models;
@@ -57,6 +60,12 @@ namespace Datasuite.ViewModels.DeviceConfig
         /// RelayCommand&lt;double&gt;.
         /// </summary>
         public ICommand SetFormFactorCommand => new RelayCommand<double>(SetFormFactor);
+
+        /// <summary>
+        /// Each calculation type once: OverflowPoleni and OverflowThomson are second names of
+        /// FlowTheoreticalFormWidth and FlowTabulatedFormAngle.
+        /// </summary>
+        public IEnumerable<DeviceCalculationType> CalculationTypes => Enum.GetValues(typeof(DeviceCalculationType)).Cast<DeviceCalculationType>().Distinct();
 
         /// <summary>
         /// A value is computed only for OverflowPoleni and OverflowThomson. It uses the wall height
