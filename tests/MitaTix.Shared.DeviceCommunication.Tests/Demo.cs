@@ -11,10 +11,11 @@ namespace MitaTix.Shared.DeviceCommunication.Tests
     {
         public const string LeoRecord = "DemoLeoRecordMemory.txt";
         public const string Dcx22 = "DemoDCX22Memory.txt";
+        public const string Gsm2 = "DemoGSM2Memory.txt";
 
         public static IDevice Device(string memoryFile = LeoRecord, byte address = 250)
         {
-            var info = memoryFile == LeoRecord ? DeviceInfo.GetInfo(10, 2) : DeviceInfo.GetInfo(5, 5);
+            var info = memoryFile == LeoRecord ? DeviceInfo.GetInfo(10, 2) : memoryFile == Gsm2 ? DeviceInfo.GetInfo(100, 2) : DeviceInfo.GetInfo(5, 5);
             var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, memoryFile);
             return new Device("REC-DEMODevice", info, new DemoDevice(memoryFile, path), true) { Address = address };
         }

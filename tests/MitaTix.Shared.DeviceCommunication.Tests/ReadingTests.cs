@@ -83,6 +83,26 @@ namespace MitaTix.Shared.DeviceCommunication.Tests
         }
 
         [Fact]
+        public void RemoteUnitReportsTheCatalogueChannels()
+        {
+            var device = Demo.Device(Demo.Gsm2);
+            var provider = new ChannelProvider.ChannelProvider();
+            var channels = new[] { ChannelType.Input101Relative, ChannelType.Input103Barometric };
+            Assert.Equal(channels, provider.ReadAvailableChannelsFromDevice(device));
+            Assert.Equal(new[] { 1.013, 0.963 }, provider.ReadValuesOfPhysicalChannels(device).Select(x => Math.Round(x, 3)));
+            Assert.Equal(new[] { 10.0, 1.25 }, provider.ReadMaxOfPhysicalChannels(device));
+            Assert.Equal(channels.Select(x => (int)x), new ReadMeasurement.ReadMeasurement(NullLogger.Instance).ReadTableOfContent(device, "UTC")[0].MeasurementDefinitionsInBody);
+
+            var live = new LiveMeasurement.LiveMeasurement(NullLogger.Instance);
+            var rows = new System.Collections.Concurrent.BlockingCollection<double?[]>();
+            live.DataReceived += (sender, m) => rows.Add(m.Values);
+            live.Start(TimeSpan.FromSeconds(1), device);
+            Assert.True(rows.TryTake(out var row, 5000));
+            live.Stop();
+            Assert.All(row, x => Assert.NotNull(x));
+        }
+
+        [Fact]
         public void TableOfContentAndOneRecord()
         {
             var device = Demo.Device();

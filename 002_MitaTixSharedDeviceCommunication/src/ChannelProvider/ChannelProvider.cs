@@ -21,8 +21,9 @@ namespace MitaTix.Shared.DeviceCommunication.ChannelProvider
 
         public ChannelType[] ReadAvailableChannelsFromDevice(IDevice device)
         {
+            var remote = DeviceTypes.IsIotDevice(device.DeviceInfo.DeviceType);
             var block = GarvizaProtocol.F100(device.Communication, device.Address, 2);
-            var channels = Enumerable.Range(1, 5).Where(n => ((block[0] | block[1]) & 1 << n) > 0).Select(n => (ChannelType)n);
+            var channels = Enumerable.Range(1, 5).Where(n => ((block[0] | block[1]) & 1 << n) > 0).Select(n => (ChannelType)(remote ? 100 + n : n));
             return ((block[1] & 0x80) > 0 ? channels.Concat(new[] { ChannelType.ConTc, ChannelType.ConRaw }) : channels).ToArray();
         }
 

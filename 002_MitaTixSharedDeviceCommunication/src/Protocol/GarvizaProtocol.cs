@@ -14,7 +14,9 @@ namespace MitaTix.Shared.DeviceCommunication.Protocol
     /// Register map (index bytes in brackets, multi-byte numbers big-endian, times are seconds since
     /// 2000-01-01 in the device's own clock, floats are 4-byte IEEE). A channel's bus number n is
     /// its ChannelType value (P1 1, P2 2, T 3, TOB1 4, TOB2 5, ConTc 10, ConRaw 11); its slot s is
-    /// its place in ChannelSlots. A channel position k is its place in the device's channel list.
+    /// its place in ChannelSlots. A remote transmission unit's channel n is its input 100+n
+    /// (Input101Relative, Input103Barometric), with channel n's slot. A channel position k is its
+    /// place in the device's channel list.
     /// <code>
     /// F48  []        4   class, group, firmware year, firmware week
     /// F69  []        4   serial number
@@ -88,14 +90,21 @@ namespace MitaTix.Shared.DeviceCommunication.Protocol
             ChannelType.P1, ChannelType.P2, ChannelType.T, ChannelType.TOB1, ChannelType.TOB2, ChannelType.ConTc, ChannelType.ConRaw
         };
 
-        /// <summary>The coefficient slot of a channel.</summary>
+        /// <summary>The bus number of the channel in each slot.</summary>
+        private static readonly byte[] BusNumbers = { 1, 2, 3, 4, 5, 10, 11 };
+
+        /// <summary>The coefficient slot of a channel; a remote unit's input 100+n has channel n's slot.</summary>
         public static int Slot(ChannelType channel)
         {
-            var slot = Array.IndexOf(ChannelSlots, channel);
+            var slot = channel >= ChannelType.Input101Relative && channel <= ChannelType.Input101CompensatedRelative
+                ? Array.IndexOf(BusNumbers, (byte)(channel - 100)) : Array.IndexOf(ChannelSlots, channel);
             if (slot < 0)
                 throw new ArgumentException("No coefficients for channel " + channel, nameof(channel));
             return slot;
         }
+
+        /// <summary>The bus number n of a channel (F100 bit n, F73 [n]).</summary>
+        public static byte BusNumber(ChannelType channel) => BusNumbers[Slot(channel)];
 
         public static byte[] Request(ICommunication com, byte address, byte function, byte[] data, int replyDataLength)
         {
@@ -134,7 +143,7 @@ namespace MitaTix.Shared.DeviceCommunication.Protocol
 
         public static float F73(ICommunication com, byte address, ChannelType channel)
         {
-            return ToFloat(Request(com, address, 73, new[] { (byte)channel }, 4), 0);
+            return ToFloat(Request(com, address, 73, new[] { BusNumber(channel) }, 4), 0);
         }
 
         public static byte[] F100(ICommunication com, byte address, byte block)
