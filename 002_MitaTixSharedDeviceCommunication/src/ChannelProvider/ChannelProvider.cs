@@ -23,7 +23,7 @@ namespace MitaTix.Shared.DeviceCommunication.ChannelProvider
         {
             var remote = DeviceTypes.IsIotDevice(device.DeviceInfo.DeviceType);
             var block = GarvizaProtocol.F100(device.Communication, device.Address, 2);
-            var channels = Enumerable.Range(1, 5).Where(n => ((block[0] | block[1]) & 1 << n) > 0).Select(n => (ChannelType)(remote ? 100 + n : n));
+            var channels = Enumerable.Range(1, 5).Where(n => ((block[0] | block[1]) & 1 << n) > 0).Select(n => remote ? (ChannelType)(100 + n) : GarvizaProtocol.ChannelSlots[n - 1]);
             return ((block[1] & 0x80) > 0 ? channels.Concat(new[] { ChannelType.ConTc, ChannelType.ConRaw }) : channels).ToArray();
         }
 

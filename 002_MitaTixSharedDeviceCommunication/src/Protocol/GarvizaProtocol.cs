@@ -13,7 +13,7 @@ namespace MitaTix.Shared.DeviceCommunication.Protocol
     ///
     /// Register map (index bytes in brackets, multi-byte numbers big-endian, times are seconds since
     /// 2000-01-01 in the device's own clock, floats are 4-byte IEEE). A channel's bus number n is
-    /// its ChannelType value (P1 1, P2 2, T 3, TOB1 4, TOB2 5, ConTc 10, ConRaw 11); its slot s is
+    /// the device's own (P1 1, P2 2, T 3, TOB1 4, TOB2 5, ConTc 10, ConRaw 11); its slot s is
     /// its place in ChannelSlots. A remote transmission unit's channel n is its input 100+n
     /// (Input101Relative, Input103Barometric), with channel n's slot. A channel position k is its
     /// place in the device's channel list.

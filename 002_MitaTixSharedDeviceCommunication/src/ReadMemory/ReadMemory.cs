@@ -65,7 +65,7 @@ namespace MitaTix.Shared.DeviceCommunication.ReadMemory
             yield return new Register(100, new byte[] { 2 }, 5);
             yield return new Register(100, new byte[] { 3 }, 5);
             foreach (var channel in GarvizaProtocol.ChannelSlots)
-                yield return new Register(73, new[] { (byte)channel }, 4);
+                yield return new Register(73, new[] { GarvizaProtocol.BusNumber(channel) }, 4);
             for (var slot = 0; slot < GarvizaProtocol.ChannelSlots.Length; slot++)
                 foreach (var coefficient in new[] { 0x30 + slot, 0x40 + 2 * slot, 0x41 + 2 * slot, 0x50 + 2 * slot, 0x51 + 2 * slot })
                     yield return new Register(30, new[] { (byte)coefficient }, 4);

@@ -10,13 +10,14 @@ namespace MitaTix.Shared.Entities.Channel
         /// <summary>An empty place in a channel list.</summary>
         None = 0,
 
-        // Channels of the loggers (device channel numbers 1-5, 0 and 10/11 in Garviza.IO).
-        P1 = 1,
-        P2 = 2,
-        T = 3,
+        // Channels of the loggers (the device numbers them itself, see 002's GarvizaProtocol). The
+        // water pressures are 2, 3 and 15, in the order the compensation dialog prefers them.
+        P1 = 2,
+        P2 = 3,
+        T = 1,
         TOB1 = 4,
         TOB2 = 5,
-        P1_P2 = 6,
+        P1_P2 = 15,
         ConTc = 10,
         ConRaw = 11,
         Voltage = 20,
