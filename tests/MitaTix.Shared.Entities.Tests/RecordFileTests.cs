@@ -19,7 +19,9 @@ namespace MitaTix.Shared.Entities.Tests
             var depth = new DepthToWaterChannelCalculationModel(ChannelInfo.GetChannels())
             {
                 HydrostaticPressureChannel = ChannelInfo.GetChannelInfo((int)ChannelType.P1),
-                InstallationLength = 12.5
+                InstallationLength = 12.5,
+                FromDate = new DateTime(2024, 3, 1, 12, 0, 0, DateTimeKind.Utc),
+                ToDate = new DateTime(2024, 3, 1, 18, 15, 0, DateTimeKind.Local)
             };
             var record = new MeasurementFileFormat
             {
@@ -49,6 +51,8 @@ namespace MitaTix.Shared.Entities.Tests
             var readDepth = new DepthToWaterChannelCalculationModel(read.Header.ChannelCalculations[0]);
             Assert.Equal(ChannelType.P1, readDepth.HydrostaticPressureChannel.ChannelType);
             Assert.Equal(12.5, readDepth.InstallationLength);
+            Assert.Equal(depth.FromDate, readDepth.FromDate);
+            Assert.Equal(depth.ToDate, readDepth.ToDate);
             Assert.Equal(ChannelType.WaterDepth, readDepth.ChannelInfo.ChannelType);
         }
 

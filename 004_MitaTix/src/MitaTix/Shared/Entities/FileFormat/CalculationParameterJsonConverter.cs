@@ -21,7 +21,12 @@ namespace MitaTix.Shared.Entities.FileFormat
                 return null;
 
             var result = new Dictionary<CalculationParameter, string>();
-            foreach (var property in JObject.Load(reader).Properties())
+            // Stored dates stay as their text; a date token would come back quoted from Text.
+            var dateParseHandling = reader.DateParseHandling;
+            reader.DateParseHandling = DateParseHandling.None;
+            var stored = JObject.Load(reader);
+            reader.DateParseHandling = dateParseHandling;
+            foreach (var property in stored.Properties())
             {
                 if (int.TryParse(property.Name, out var number))
                 {
