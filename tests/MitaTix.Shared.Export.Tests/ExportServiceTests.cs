@@ -9,6 +9,7 @@ using System.Threading;
 using ClosedXML.Excel;
 using MitaTix.Shared.Entities.FileFormat;
 using MitaTix.Shared.Entities.Filetypes;
+using MitaTix.Shared.Entities.Units;
 using MitaTix.Shared.Export.Exceptions;
 using Newtonsoft.Json;
 using Xunit;
@@ -45,6 +46,16 @@ namespace MitaTix.Shared.Export.Tests
                 "1;2024-03-05 15:05:09.000;2024-03-05T14:05:09.000Z;0.98765;12.5",
                 "2;2024-03-05 15:05:19.000;2024-03-05T14:05:19.000Z;1.5;"
             }, File.ReadAllLines(path));
+        }
+
+        [Fact]
+        public void Csv_RoundsValuesToTheDecimalsSetForTheirUnitType()
+        {
+            _preferences.DecimalPlaces = new Dictionary<UnitType, int> { { UnitType.Pressure, 2 } };
+
+            var path = _service.Export(Request(Records.Record(new[] { 0.123456789 }), Filetype.Csv), _preferences);
+
+            Assert.Equal("1;2024-03-05 15:05:09.000;2024-03-05T14:05:09.000Z;0.12;12.5", File.ReadAllLines(path)[1]);
         }
 
         [Fact]

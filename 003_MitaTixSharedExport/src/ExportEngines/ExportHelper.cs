@@ -48,7 +48,8 @@ namespace MitaTix.Shared.Export.ExportEngines
         /// time in ascending order. Columns: running number, time in the header's time zone, UTC
         /// time, the measured channels in request order, then the calculations in request order.
         /// Values are boxed doubles (null where there is none) converted from the base unit to the
-        /// preferred unit of their type. With meta info a column name reads "Name [unit] - Device",
+        /// preferred unit of their type and rounded to the decimals of that type (5 where none is
+        /// set). With meta info a column name reads "Name [unit] - Device",
         /// without it "Name", a line break and "[unit]".
         /// </summary>
         internal static object[,] CreateDataTable(IExportRequest request, IExportPreferences preferences, bool includeMetaInfo)
@@ -63,6 +64,8 @@ namespace MitaTix.Shared.Export.ExportEngines
             var columns = channels.Select(c => Array.IndexOf(header.MeasurementDefinitionsInBody, c.MeasurementDefinitionId)).ToList();
             var channelUnits = channels.Select(c => Unit(units, c.UnitType)).ToList();
             var calculationUnits = calculations.Select(c => Unit(units, c.ChannelInfo?.UnitType ?? UnitType.Unknown)).ToList();
+            var channelDecimals = channels.Select(c => ExportHelperBase.FilterDecimals(preferences.DecimalPlaces, c.UnitType)).ToList();
+            var calculationDecimals = calculations.Select(c => ExportHelperBase.FilterDecimals(preferences.DecimalPlaces, c.ChannelInfo?.UnitType ?? UnitType.Unknown)).ToList();
             var dateTimeHelper = new DateTimeHelper(header.IanaTimeZoneName);
 
             var table = new object[rows.Count + 1, 3 + channels.Count + calculations.Count];
@@ -88,13 +91,13 @@ namespace MitaTix.Shared.Export.ExportEngines
                 {
                     var values = rows[r].Values;
                     var value = columns[c] >= 0 && values != null && columns[c] < values.Length ? values[columns[c]] : null;
-                    table[r + 1, 3 + c] = Convert(value, channelUnits[c]);
+                    table[r + 1, 3 + c] = Convert(value, channelUnits[c], channelDecimals[c]);
                 }
                 for (var c = 0; c < calculations.Count; c++)
                 {
                     double? value = null;
                     calculated[c]?.TryGetValue(time, out value);
-                    table[r + 1, 3 + channels.Count + c] = Convert(value, calculationUnits[c]);
+                    table[r + 1, 3 + channels.Count + c] = Convert(value, calculationUnits[c], calculationDecimals[c]);
                 }
             }
 
@@ -117,9 +120,9 @@ namespace MitaTix.Shared.Export.ExportEngines
             return unitType == UnitType.Unknown ? null : units.FirstOrDefault(u => u?.UnitType == unitType);
         }
 
-        private static object Convert(double? value, UnitInfo unit)
+        private static object Convert(double? value, UnitInfo unit, int decimals)
         {
-            return value.HasValue ? (object)(unit?.FromBase(value.Value) ?? value.Value) : null;
+            return value.HasValue ? (object)Math.Round(unit?.FromBase(value.Value) ?? value.Value, decimals) : null;
         }
 
         private static string ColumnName(string name, UnitInfo unit, string deviceName, bool includeMetaInfo)

@@ -203,7 +203,7 @@ namespace MitaTix.Shared.Export.ExportEngines
         /// <param name="decimalsDict"></param>
         /// <param name="unitType"></param>
         /// <returns>Number of decimal places</returns>
-        internal int FilterDecimals(Dictionary<UnitType, int> decimalsDict, UnitType unitType)
+        internal static int FilterDecimals(Dictionary<UnitType, int> decimalsDict, UnitType unitType)
         {
             // A null dictionary throws here. A missing unit type yields 5 decimal places.
             if (decimalsDict.TryGetValue(unitType, out var decimals))
