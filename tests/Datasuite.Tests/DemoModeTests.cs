@@ -1,7 +1,21 @@
+using System;
+using System.IO;
+using System.Runtime.Serialization;
+using Datasuite.Mapping;
 using Datasuite.Models;
+using Datasuite.ViewModels;
+using Datasuite.ViewModels.DeviceConfig.ValidationMessages;
+using Microsoft.Extensions.Logging.Abstractions;
 using MitaTix.Shared.DeviceCommunication.ChannelProvider;
+using MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models;
+using MitaTix.Shared.DeviceCommunication.DeviceConfiguration;
 using MitaTix.Shared.DeviceCommunication.ReadDeviceInfos;
 using MitaTix.Shared.DeviceCommunication.ReadDeviceStatus;
+using MitaTix.Shared.DeviceCommunication.ReadMeasurement;
+using MitaTix.Shared.Entities.Calculations;
+using MitaTix.Shared.Entities.Calculations.CalculationModels;
+using MitaTix.Shared.Entities.Channel;
+using MitaTix.Shared.Entities.Communication.DemoDevices;
 using MitaTix.Shared.Entities.Device;
 using Xunit;
 
@@ -24,6 +38,30 @@ namespace Datasuite.Tests
                 Assert.InRange(new ReadDeviceStatus().ReadBatteryLevelPercent(device), 0, 100);
                 Assert.NotEmpty(new ChannelProvider().ReadValuesOfPhysicalChannels(device));
             }
+        }
+
+        [Fact]
+        public void RecordReadFromADeviceWithWaterCalculationOnCarriesItsDeviceCalculation()
+        {
+            // A device of its own, so the demo device other tests select keeps its water settings.
+            var file = Path.Combine(AppContext.BaseDirectory, "Resources", "DemoDeviceMemory", "DemoLeoRecordMemory.txt");
+            var device = new Device("REC-10.2-DEMODevice", DeviceInfo.GetInfo(10, 2), new DemoDevice("DEMO LEO Record", file), true);
+            var water = new WaterConfigModel(NullLogger.Instance, device, new ValidationErrorMessages(), new WaterConfiguration(), new ChannelProvider(), new ChannelNameService());
+            water.Load();
+            water.CalculationType = DeviceCalculationType.OverflowThomson;
+            water.FormAngle = 45;
+            water.Save();
+            var reader = new ReadMeasurement(NullLogger.Instance);
+
+            var record = reader.ReadSingleMeasurement(device, reader.ReadTableOfContent(device)[0]);
+
+            var thomson = new OverflowThomsonChannelCalculationModel(record.Header.WaterCalculationStoredInDeviceSettings.OverflowCalculation);
+            Assert.Equal(45, thomson.FormAngle);
+            Assert.Equal(ChannelType.P1, thomson.HydrostaticPressureChannel.ChannelType);
+            // The view model's constructor needs WPF's CollectionViewSource, which Mono lacks.
+            var choose = (ChooseDataRecordViewModel)FormatterServices.GetUninitializedObject(typeof(ChooseDataRecordViewModel));
+            choose.SelectedRecord = new DataRecordMapping().Map(record);
+            Assert.True(choose.HasDeviceCalculation);
         }
     }
 }

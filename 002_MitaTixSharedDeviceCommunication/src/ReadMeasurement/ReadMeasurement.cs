@@ -4,7 +4,11 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using Microsoft.Extensions.Logging;
+using MitaTix.Shared.DeviceCommunication.DeviceConfiguration;
 using MitaTix.Shared.DeviceCommunication.Protocol;
+using MitaTix.Shared.Entities.Calculations;
+using MitaTix.Shared.Entities.Calculations.CalculationModels;
+using MitaTix.Shared.Entities.Channel;
 using MitaTix.Shared.Entities.Device;
 using MitaTix.Shared.Entities.FileFormat;
 using MitaTix.Shared.Entities.Localization;
@@ -70,6 +74,7 @@ namespace MitaTix.Shared.DeviceCommunication.ReadMeasurement
             var uniqueSerialNumber = infos.ReadUniqueSerialNumber(device);
             var deviceName = infos.ReadDeviceName(device);
             var deviceTime = infos.ReadDeviceTime(device);
+            var deviceCalculation = ReadDeviceCalculation(device, channels);
 
             var entries = new List<RecordEntry>();
             var count = GarvizaProtocol.F96(device.Communication, device.Address, 0)[0];
@@ -94,7 +99,8 @@ namespace MitaTix.Shared.DeviceCommunication.ReadMeasurement
                     IanaTimeZoneName = ianaTimeZoneName,
                     FirstMeasurementUTC = zone.ToUtcDateTime(GarvizaProtocol.ToDateTime(data, 4)),
                     LastMeasurementUTC = zone.ToUtcDateTime(GarvizaProtocol.ToDateTime(data, 8)),
-                    MeasurementDefinitionsInBody = channels.Where((x, k) => (mask & 1 << k) > 0).Select(x => (int)x).ToArray()
+                    MeasurementDefinitionsInBody = channels.Where((x, k) => (mask & 1 << k) > 0).Select(x => (int)x).ToArray(),
+                    WaterCalculationStoredInDeviceSettings = deviceCalculation
                 };
                 entry.Header.RecordId = MeasurementFileFormatHelper.GenerateRecordId(entry.Header);
                 entry.Header.CreationDateTimeUTC = DateTime.UtcNow;
@@ -103,6 +109,59 @@ namespace MitaTix.Shared.DeviceCommunication.ReadMeasurement
             }
 
             return entries;
+        }
+
+        /// <summary>
+        /// The device's water calculation as the channel calculation of its type, with the device's
+        /// channels and parameters (the types mapped as WaterLevel maps them); null when water is
+        /// off or the type has no channel calculation.
+        /// </summary>
+        private static DeviceWaterCalculationSettings ReadDeviceCalculation(IDevice device, ChannelType[] channels)
+        {
+            var water = new WaterConfiguration();
+            if (!water.IsWaterActive(device))
+                return null;
+            var catalogue = ChannelInfo.GetChannels();
+            PressureChannelCalculationModelBase model;
+            switch (water.ReadWaterCalculationType(device))
+            {
+                case DeviceCalculationType.Depth:
+                    model = new HeightOfWaterChannelCalculationModel(catalogue);
+                    break;
+                case DeviceCalculationType.Level:
+                    model = new DepthToWaterChannelCalculationModel(catalogue) { InstallationLength = water.ReadInstallationLength(device) };
+                    break;
+                case DeviceCalculationType.LevelFlow:
+                    model = new HeightOfWaterAboveSeaChannelCalculationModel(catalogue)
+                        { InstallationLength = water.ReadInstallationLength(device), AbsoluteHeight = water.ReadHeightAboveSeaLevel(device) };
+                    break;
+                case DeviceCalculationType.OverflowPoleni:
+                    model = new OverflowPoleniChannelCalculationModel(catalogue)
+                        { WallHeight = water.ReadRelativeWallHeight(device), FormWidth = water.ReadFormWidth(device), FormFactor = water.ReadFormFactor(device) };
+                    break;
+                case DeviceCalculationType.OverflowThomson:
+                    model = new OverflowThomsonChannelCalculationModel(catalogue)
+                        { WallHeight = water.ReadRelativeWallHeight(device), FormAngle = water.ReadFormAngle(device), FormFactor = water.ReadFormFactor(device) };
+                    break;
+                default:
+                    return null;
+            }
+
+            // A position past the device's channel list names no channel, as on the water page.
+            ChannelInfo Channel(int position) => position < channels.Length ? ChannelInfo.GetChannelInfo((int)channels[position]) : null;
+            model.HydrostaticPressureChannel = Channel(water.ReadHydrostaticChannel(device));
+            model.UseBarometricPressureToCompensate = water.ReadCompensatePressure(device);
+            if (model.UseBarometricPressureToCompensate)
+                model.BarometricPressureChannel = Channel(water.ReadBarometricChannel(device));
+            model.Density = water.ReadDensity(device);
+            model.Gravity = water.ReadGravity(device);
+            model.Offset = water.ReadOffset(device);
+            var overflow = model is OverflowPoleniChannelCalculationModel || model is OverflowThomsonChannelCalculationModel;
+            return new DeviceWaterCalculationSettings
+            {
+                WaterLevelCalculation = overflow ? null : model.GetBase(),
+                OverflowCalculation = overflow ? model.GetBase() : null
+            };
         }
 
         private List<Measurements> ReadPage(IDevice device, RecordEntry entry, int page)
