@@ -35,7 +35,7 @@ namespace Garviza.IO.Tests
         }
 
         [Fact]
-        public void CurrentValuesMeasurementStartsAndStops()
+        public void CurrentValuesMeasurementStartsStopsAndStartsAgain()
         {
             using (var bus = new DemoBus(DemoBus.Device("DemoLeoRecordMemory.txt")))
             {
@@ -50,6 +50,7 @@ namespace Garviza.IO.Tests
                 measurement.Start();
 
                 Assert.True(received.Wait(6000));
+                var first = measurement.MostRecentData;
                 Assert.Equal(configs, ControlCenter.Instance.MeasureConfigs.Count);
                 Assert.StartsWith("P1 : 1.01", measurement.MostRecentData);
                 Assert.Contains("T : 21.", measurement.MostRecentData);
@@ -59,6 +60,13 @@ namespace Garviza.IO.Tests
 
                 var mc = ControlCenter.Instance.MeasureConfigs.Last();
                 WaitFor(() => !mc.Running && mc.Data.Values.All(d => double.IsNaN(d.Last().Value)));
+
+                // the second start shows the same current values again
+                measurement.Data.Clear();
+                measurement.Start();
+                WaitFor(() => mc.Running && measurement.MostRecentData == first);
+                measurement.Stop();
+                WaitFor(() => !mc.Running);
             }
         }
 

@@ -39,6 +39,8 @@ namespace Garviza.IO.Measurement
         public void Start()
         {
             _isOkToMeasure = true;
+            // the config is reused, so a restart adds the channels anew instead of a second time
+            _mc.Connections.Clear();
             DoMeasureConfigStuff(_mc);
         }
         
