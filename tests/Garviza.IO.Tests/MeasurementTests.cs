@@ -1,4 +1,6 @@
 using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -7,6 +9,7 @@ using Garviza.IO.Measurement;
 using Garviza.IO.Measurement.OldMeasurement;
 using Garviza.IO.Measurement.OldMeasurement.Export;
 using Garviza.IO.UserSystem;
+using Microsoft.CSharp;
 using Xunit;
 
 namespace Garviza.IO.Tests
@@ -68,6 +71,43 @@ namespace Garviza.IO.Tests
                 measurement.Stop();
                 WaitFor(() => !mc.Running);
             }
+        }
+
+        // Run by the test below in a process of its own: an exception on a pool thread ends a
+        // program, while the test host (legacy exception policy) outlives it.
+        public static class WithoutSavePath
+        {
+            public static void Measure()
+            {
+                using (var bus = new DemoBus(DemoBus.Device("DemoLeoRecordMemory.txt")))
+                {
+                    var mc = new MeasureConfig { MeasureInterval = TimeSpan.FromMilliseconds(20) };
+                    mc.addChannel(DeviceTests.Build(bus).Channels["P1"]);
+                    mc.Settings.Set("EnableSaving", true);
+
+                    mc.StartMeasure();
+                    // a saver starts and writes its header within this time
+                    Thread.Sleep(3000);
+                    var count = mc.countMeasures();
+                    WaitFor(() => mc.countMeasures() > count);
+                    mc.StopMeasure();
+                    WaitFor(() => !mc.Running);
+                }
+            }
+        }
+
+        [Fact]
+        public void MeasurementWithoutSavePathGoesOn()
+        {
+            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MeasureWithoutSavePath.exe");
+            var compiled = new CSharpCodeProvider().CompileAssemblyFromSource(
+                new CompilerParameters(new[] { typeof(MeasurementTests).Assembly.Location }, exe) { GenerateExecutable = true },
+                "class P { static void Main() { Garviza.IO.Tests.MeasurementTests.WithoutSavePath.Measure(); } }");
+            Assert.False(compiled.Errors.HasErrors);
+
+            var run = Process.Start(Type.GetType("Mono.Runtime") == null ? new ProcessStartInfo(exe) : new ProcessStartInfo("mono", exe));
+            Assert.True(run.WaitForExit(30000));
+            Assert.Equal(0, run.ExitCode);
         }
 
         [Fact]

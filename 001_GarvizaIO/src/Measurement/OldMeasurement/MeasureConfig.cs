@@ -223,7 +223,9 @@ namespace Garviza.IO.Measurement.OldMeasurement
                             StartMeasureTime= DateTime.Now;
                         Running = true;
                         dc.registerMeasureConfig(this);
-                        DataPersistent.Instance.addSaver(this, new CcsMeasurePersistent(this));
+                        // without a save path the saver would find no open file to write to
+                        if (Settings.GetStr("SavePath", "") != "")
+                            DataPersistent.Instance.addSaver(this, new CcsMeasurePersistent(this));
                         DataPersistent.Instance.registerMeasureConfig(this);
                     }
                 }
