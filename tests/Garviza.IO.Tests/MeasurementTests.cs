@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using Garviza.IO.Measurement;
 using Garviza.IO.Measurement.OldMeasurement;
@@ -176,6 +177,32 @@ namespace Garviza.IO.Tests
             var first = lines[6].Split(';');
             Assert.Equal(reopened.Data[reopened.Connections[1]][0].Value, double.Parse(first[1], CultureInfo.CurrentCulture), 5);
             Assert.Equal(21.3, double.Parse(first[3], CultureInfo.CurrentCulture), 5);
+        }
+
+        [Fact]
+        public void RecoveredMeasurementKeepsItsChannelNames()
+        {
+            // keys without their xml type: the header does not deserialize, so opening recovers it
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cc3");
+            using (var writer = new BinaryWriter(File.Create(file)))
+            {
+                writer.Write(Encoding.UTF8.GetBytes("<MeasureConfig><ConnectionsDict>"
+                    + "<DictionaryEntry><Key>123456:P1 Min</Key><Value>0</Value></DictionaryEntry>"
+                    + "<DictionaryEntry><Key>123456:P1 Max</Key><Value>1</Value></DictionaryEntry>"
+                    + "</ConnectionsDict></MeasureConfig>"));
+                writer.Write(uint.MaxValue);
+                writer.Write((short)1);
+                writer.Write(DateTime.Now.ToBinary());
+                writer.Write(1.5);
+            }
+
+            var recovered = CcsMeasurePersistent.OpenMeasureConfig(file);
+            Assert.Equal(new[] { "P1 Min", "P1 Max" }, recovered.Connections.Select(c => c.Name));
+            Assert.Equal(1.5, recovered.Data[recovered.Connections[1]].Single().Value);
+
+            var csv = Path.ChangeExtension(file, ".csv");
+            ExportCsv.Export(csv, recovered);
+            Assert.Contains(":P1 Max bar;", File.ReadAllLines(csv)[5]);
         }
     }
 }

@@ -12,8 +12,9 @@ namespace Garviza.IO.Devices.Channels
 {
     /// <summary>
     /// One measuring channel of a device. Its name follows from its number (0..5 are CH0, P1, P2,
-    /// T, TOB1, TOB2), unless the device gives the number an alternative name. Its value is read
-    /// with F73.
+    /// T, TOB1, TOB2), unless the device gives the number an alternative name. A number with no
+    /// name of its own takes the alternative name saved files use (6 is P1 Min), so a channel
+    /// recovered on a plain device keeps it. Its value is read with F73.
     /// </summary>
     public class Channel : IConnection
     {
@@ -118,7 +119,7 @@ namespace Garviza.IO.Devices.Channels
             {
                 return name;
             }
-            return ChannelNames.TryGetValue(nr, out name) ? name : "CH" + nr;
+            return ChannelNames.TryGetValue(nr, out name) ? name : AlternativeNames.FirstOrDefault(e => e.Value == nr).Key ?? "CH" + nr;
         }
     }
 
