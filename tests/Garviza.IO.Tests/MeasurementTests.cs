@@ -1,12 +1,16 @@
 using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using Garviza.IO.Measurement;
 using Garviza.IO.Measurement.OldMeasurement;
 using Garviza.IO.Measurement.OldMeasurement.Export;
 using Garviza.IO.UserSystem;
+using Microsoft.CSharp;
 using Xunit;
 
 namespace Garviza.IO.Tests
@@ -35,7 +39,7 @@ namespace Garviza.IO.Tests
         }
 
         [Fact]
-        public void CurrentValuesMeasurementStartsAndStops()
+        public void CurrentValuesMeasurementStartsStopsAndStartsAgain()
         {
             using (var bus = new DemoBus(DemoBus.Device("DemoLeoRecordMemory.txt")))
             {
@@ -50,6 +54,7 @@ namespace Garviza.IO.Tests
                 measurement.Start();
 
                 Assert.True(received.Wait(6000));
+                var first = measurement.MostRecentData;
                 Assert.Equal(configs, ControlCenter.Instance.MeasureConfigs.Count);
                 Assert.StartsWith("P1 : 1.01", measurement.MostRecentData);
                 Assert.Contains("T : 21.", measurement.MostRecentData);
@@ -59,7 +64,51 @@ namespace Garviza.IO.Tests
 
                 var mc = ControlCenter.Instance.MeasureConfigs.Last();
                 WaitFor(() => !mc.Running && mc.Data.Values.All(d => double.IsNaN(d.Last().Value)));
+
+                // the second start shows the same current values again
+                measurement.Data.Clear();
+                measurement.Start();
+                WaitFor(() => mc.Running && measurement.MostRecentData == first);
+                measurement.Stop();
+                WaitFor(() => !mc.Running);
             }
+        }
+
+        // Run by the test below in a process of its own: an exception on a pool thread ends a
+        // program, while the test host (legacy exception policy) outlives it.
+        public static class WithoutSavePath
+        {
+            public static void Measure()
+            {
+                using (var bus = new DemoBus(DemoBus.Device("DemoLeoRecordMemory.txt")))
+                {
+                    var mc = new MeasureConfig { MeasureInterval = TimeSpan.FromMilliseconds(20) };
+                    mc.addChannel(DeviceTests.Build(bus).Channels["P1"]);
+                    mc.Settings.Set("EnableSaving", true);
+
+                    mc.StartMeasure();
+                    // a saver starts and writes its header within this time
+                    Thread.Sleep(3000);
+                    var count = mc.countMeasures();
+                    WaitFor(() => mc.countMeasures() > count);
+                    mc.StopMeasure();
+                    WaitFor(() => !mc.Running);
+                }
+            }
+        }
+
+        [Fact]
+        public void MeasurementWithoutSavePathGoesOn()
+        {
+            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MeasureWithoutSavePath.exe");
+            var compiled = new CSharpCodeProvider().CompileAssemblyFromSource(
+                new CompilerParameters(new[] { typeof(MeasurementTests).Assembly.Location }, exe) { GenerateExecutable = true },
+                "class P { static void Main() { Garviza.IO.Tests.MeasurementTests.WithoutSavePath.Measure(); } }");
+            Assert.False(compiled.Errors.HasErrors);
+
+            var run = Process.Start(Type.GetType("Mono.Runtime") == null ? new ProcessStartInfo(exe) : new ProcessStartInfo("mono", exe));
+            Assert.True(run.WaitForExit(30000));
+            Assert.Equal(0, run.ExitCode);
         }
 
         [Fact]
@@ -128,6 +177,32 @@ namespace Garviza.IO.Tests
             var first = lines[6].Split(';');
             Assert.Equal(reopened.Data[reopened.Connections[1]][0].Value, double.Parse(first[1], CultureInfo.CurrentCulture), 5);
             Assert.Equal(21.3, double.Parse(first[3], CultureInfo.CurrentCulture), 5);
+        }
+
+        [Fact]
+        public void RecoveredMeasurementKeepsItsChannelNames()
+        {
+            // keys without their xml type: the header does not deserialize, so opening recovers it
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cc3");
+            using (var writer = new BinaryWriter(File.Create(file)))
+            {
+                writer.Write(Encoding.UTF8.GetBytes("<MeasureConfig><ConnectionsDict>"
+                    + "<DictionaryEntry><Key>123456:P1 Min</Key><Value>0</Value></DictionaryEntry>"
+                    + "<DictionaryEntry><Key>123456:P1 Max</Key><Value>1</Value></DictionaryEntry>"
+                    + "</ConnectionsDict></MeasureConfig>"));
+                writer.Write(uint.MaxValue);
+                writer.Write((short)1);
+                writer.Write(DateTime.Now.ToBinary());
+                writer.Write(1.5);
+            }
+
+            var recovered = CcsMeasurePersistent.OpenMeasureConfig(file);
+            Assert.Equal(new[] { "P1 Min", "P1 Max" }, recovered.Connections.Select(c => c.Name));
+            Assert.Equal(1.5, recovered.Data[recovered.Connections[1]].Single().Value);
+
+            var csv = Path.ChangeExtension(file, ".csv");
+            ExportCsv.Export(csv, recovered);
+            Assert.Contains(":P1 Max bar;", File.ReadAllLines(csv)[5]);
         }
     }
 }
