@@ -234,6 +234,24 @@ namespace MitaTix.Shared.DeviceCommunication.Tests
         }
 
         [Fact]
+        public void IntervalModelSavesWithAnInactivePrimaryIntervalOfZero()
+        {
+            var device = Demo.Device();
+            var recording = new RecordingConfiguration();
+            recording.WritePrimaryIntervalStatus(device, false);
+            recording.WriteMeasurementInterval(device, TimeSpan.Zero);
+            var events = new EventRecordingConfiguration(new ChannelNameService());
+            var model = new IntervalRecordingConfigModel(NullLogger.Instance, device, recording, events, _messages);
+            model.Load();
+
+            model.SecondaryIntervalActive = true;
+            model.SecondaryInterval = TimeSpan.FromMinutes(1);
+            model.Save();
+
+            Assert.Equal(TimeSpan.FromMinutes(1), events.ReadEventTriggeredInterval(device));
+        }
+
+        [Fact]
         public void EventModelWritesTheSelectedEvent()
         {
             var device = Demo.Device();

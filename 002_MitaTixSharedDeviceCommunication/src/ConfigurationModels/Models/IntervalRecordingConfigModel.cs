@@ -188,8 +188,9 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
             var primaryIntervalErrors = ValidationErrors.TryGetValue("PrimaryInterval", out errors) ? errors : new System.Collections.Generic.List<string>();
             primaryIntervalErrors.Clear();
 
-            // Checked whether or not the primary interval is active.
-            if (PrimaryInterval.TotalSeconds <= 0)
+            // Checked only while the primary interval is active; an inactive one keeps the
+            // device's value, which is not written.
+            if (PrimaryIntervalActive && PrimaryInterval.TotalSeconds <= 0)
                 primaryIntervalErrors.Add(_errorMessages.IntervalMustBeBiggerThanZero);
 
             ValidationErrors["PrimaryInterval"] = primaryIntervalErrors;
