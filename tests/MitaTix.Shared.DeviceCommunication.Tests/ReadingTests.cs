@@ -210,6 +210,8 @@ namespace MitaTix.Shared.DeviceCommunication.Tests
             Assert.Equal(RecordingStatus.WaitingForStartTime, service.ReadRecordingStatus(device));
             Set(0x60, 3 << 2, clock.AddDays(-1));
             Assert.Equal(RecordingStatus.WaitingForEvent, service.ReadRecordingStatus(device));
+            Set(0x60, 0x01, clock.AddDays(-1));
+            Assert.Equal(RecordingStatus.Recording, service.ReadRecordingStatus(device));
         }
 
         [Fact]

@@ -34,12 +34,14 @@ namespace MitaTix.Shared.DeviceCommunication.ReadDeviceStatus
                 // True only while the device clock is still before the programmed start time.
                 var waitForStart = deviceDate.CompareTo(startDate) < 0;
 
-                // If neither case matches, the status stays NotRecording even with both flag bits
-                // set.
+                // Past the start time an interval trigger records; with no trigger at all the
+                // status stays NotRecording even with both flag bits set.
                 if ((TEmin || TE1) && waitForStart)
                     recordingStatus = RecordingStatus.WaitingForStartTime;
                 else if (TE1 && (!waitForStart))
                     recordingStatus = RecordingStatus.WaitingForEvent;
+                else if (TEmin && (!waitForStart))
+                    recordingStatus = RecordingStatus.Recording;
             }
 
             return recordingStatus;
