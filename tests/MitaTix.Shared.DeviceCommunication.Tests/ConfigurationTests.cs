@@ -304,6 +304,8 @@ namespace MitaTix.Shared.DeviceCommunication.Tests
 
             model.Density = -1;
             Assert.Equal(nameof(Messages.DensityMustBeBiggerThanZero), model.GetErrors(nameof(model.Density)).Cast<string>().Single());
+            model.Density = 0;
+            Assert.Equal(nameof(Messages.DensityMustBeBiggerThanZero), model.GetErrors(nameof(model.Density)).Cast<string>().Single());
 
             // a new calculation type restores the values and channels, so it is chosen first
             model.CalculationType = DeviceCalculationType.OverflowThomson;

@@ -470,14 +470,13 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
 
 			if (!ValidationErrors.TryGetValue(nameof(Density), out var densityList)) densityList = new List<string>();
 			else densityList.Clear();
-			// Zero passes this check.
-			if (Density < 0) densityList.Add(_errorMessages.DensityMustBeBiggerThanZero);
+			if (Density <= 0) densityList.Add(_errorMessages.DensityMustBeBiggerThanZero);
 			ValidationErrors[nameof(Density)] = densityList;
 			RaiseErrorsChanged(nameof(Density));
 
 			if (!ValidationErrors.TryGetValue(nameof(Gravity), out var gravityList)) gravityList = new List<string>();
 			else gravityList.Clear();
-			if (Gravity < 0) gravityList.Add(_errorMessages.GravityMustBeBiggerThanZero);
+			if (Gravity <= 0) gravityList.Add(_errorMessages.GravityMustBeBiggerThanZero);
 			ValidationErrors[nameof(Gravity)] = gravityList;
 			RaiseErrorsChanged(nameof(Gravity));
 
