@@ -320,11 +320,11 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
 			OnPropertyChanged(nameof(IsHydrostaticCompensated));
 			if (IsHydrostaticCompensated)
 			{
-				// Picking a compensated hydrostatic channel re-chooses the barometric one:
-				// NoChannel when the device had compensation on, else the barometric channel read
-				// from the device.
-				SelectedBarometricPressure = _readCompensatePressure ? _channelNameService.GetChannelsWithNames(Device).FirstOrDefault(x => x.ChannelType == ChannelType.NoChannel)
-					: _channelNameService.GetChannelsWithNames(Device).FirstOrDefault(x => x.ChannelType == _readSelectedBarometricPressure);
+				// Picking a compensated hydrostatic channel re-chooses the barometric one as a reset
+				// does: the barometric channel read from the device when it had compensation on,
+				// else NoChannel.
+				SelectedBarometricPressure = _readCompensatePressure ? _channelNameService.GetChannelsWithNames(Device).FirstOrDefault(x => x.ChannelType == _readSelectedBarometricPressure)
+					: _channelNameService.GetChannelsWithNames(Device).FirstOrDefault(x => x.ChannelType == ChannelType.NoChannel);
 			}
 		}
 
