@@ -29,6 +29,7 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
         private bool _synchronizeTime;
 
         private Timer _timer;
+        private readonly object _clockLock = new object();
        
         public GeneralRecordingConfigModel(ILogger logger, IRecordingConfiguration recordingConfiguration, IValidationErrorMessages errorMessages)
             : base(logger)
@@ -137,7 +138,8 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
 
         public void UpdateComputerTime(DateTime time)
         {
-            ComputerTime = time;
+            lock (_clockLock)
+                ComputerTime = time;
         }
 
         /// <summary>
@@ -262,7 +264,9 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
         private void TimerTick(object state)
         {
             // Adds one second per tick. This assumes ticks are never skipped or delayed.
-            ComputerTime = ComputerTime.AddSeconds(1);
+            // The lock keeps a tick from overwriting a time that UpdateComputerTime sets meanwhile.
+            lock (_clockLock)
+                ComputerTime = ComputerTime.AddSeconds(1);
             PropertyChangedAllAttributes();
         }
     }
