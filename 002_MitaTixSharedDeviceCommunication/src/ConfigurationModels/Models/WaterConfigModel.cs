@@ -320,11 +320,11 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
 			OnPropertyChanged(nameof(IsHydrostaticCompensated));
 			if (IsHydrostaticCompensated)
 			{
-				// Picking a compensated hydrostatic channel re-chooses the barometric one:
-				// NoChannel when the device had compensation on, else the barometric channel read
-				// from the device.
-				SelectedBarometricPressure = _readCompensatePressure ? _channelNameService.GetChannelsWithNames(Device).FirstOrDefault(x => x.ChannelType == ChannelType.NoChannel)
-					: _channelNameService.GetChannelsWithNames(Device).FirstOrDefault(x => x.ChannelType == _readSelectedBarometricPressure);
+				// Picking a compensated hydrostatic channel re-chooses the barometric one as a reset
+				// does: the barometric channel read from the device when it had compensation on,
+				// else NoChannel.
+				SelectedBarometricPressure = _readCompensatePressure ? _channelNameService.GetChannelsWithNames(Device).FirstOrDefault(x => x.ChannelType == _readSelectedBarometricPressure)
+					: _channelNameService.GetChannelsWithNames(Device).FirstOrDefault(x => x.ChannelType == ChannelType.NoChannel);
 			}
 		}
 
@@ -470,14 +470,13 @@ namespace MitaTix.Shared.DeviceCommunication.ConfigurationModels.Models
 
 			if (!ValidationErrors.TryGetValue(nameof(Density), out var densityList)) densityList = new List<string>();
 			else densityList.Clear();
-			// Zero passes this check.
-			if (Density < 0) densityList.Add(_errorMessages.DensityMustBeBiggerThanZero);
+			if (Density <= 0) densityList.Add(_errorMessages.DensityMustBeBiggerThanZero);
 			ValidationErrors[nameof(Density)] = densityList;
 			RaiseErrorsChanged(nameof(Density));
 
 			if (!ValidationErrors.TryGetValue(nameof(Gravity), out var gravityList)) gravityList = new List<string>();
 			else gravityList.Clear();
-			if (Gravity < 0) gravityList.Add(_errorMessages.GravityMustBeBiggerThanZero);
+			if (Gravity <= 0) gravityList.Add(_errorMessages.GravityMustBeBiggerThanZero);
 			ValidationErrors[nameof(Gravity)] = gravityList;
 			RaiseErrorsChanged(nameof(Gravity));
 
