@@ -219,7 +219,7 @@ namespace MitaTix.Shared.Export
             throw new NotImplementedException("Removed obsolete method");
         }
         #endregion
-        private readonly string _illegalFilenameCharactersRegex = "[/\\?%*:|\"<>]";
+        private readonly string _illegalFilenameCharactersRegex = "[/\\\\?%*:|\"<>]";
         private readonly string _illegalFilenameCharactersReplacement = "_";
 
         /// <summary>

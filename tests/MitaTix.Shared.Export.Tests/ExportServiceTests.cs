@@ -40,6 +40,7 @@ namespace MitaTix.Shared.Export.Tests
 
             Assert.Equal(Path.Combine(_folder, "a_b.csv"), path);
             Assert.Equal(Path.Combine(_folder, "a_b (1).csv"), second);
+            Assert.Equal(Path.Combine(_folder, "c_d.csv"), _service.Export(Request(Records.Record(new[] { 1.0 }), Filetype.Csv, "c\\d"), _preferences));
             Assert.Equal(new[]
             {
                 "No;Time (Europe/Zurich);Time (UTC);P1 [bar] - LEO-5;T [°C] - LEO-5",
