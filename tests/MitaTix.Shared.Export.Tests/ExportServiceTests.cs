@@ -91,6 +91,18 @@ namespace MitaTix.Shared.Export.Tests
         }
 
         [Fact]
+        public void Excel_LeavesTheCallersCultureAsItWas()
+        {
+            var uiCulture = Thread.CurrentThread.CurrentUICulture;
+            _preferences.NumbersFormatCulture = new CultureInfo("de-DE");
+
+            _service.Export(Request(Records.Record(new[] { 0.5 }), Filetype.Excel), _preferences);
+
+            Assert.Equal(CultureInfo.InvariantCulture, Thread.CurrentThread.CurrentCulture);
+            Assert.Equal(uiCulture, Thread.CurrentThread.CurrentUICulture);
+        }
+
+        [Fact]
         public void AquaInfo_WritesDeviceDateAndTimeColumns()
         {
             var path = _service.Export(Request(Records.Record(new[] { 0.98765 }), Filetype.AquaInfo), _preferences);

@@ -41,10 +41,11 @@ namespace MitaTix.Shared.Export.ExportEngines
             // Validation runs before the thread culture is changed, so rejected input leaves the
             // thread untouched.
             ValidateParameters(request, preferences);
+            using var culture = new ThreadCultureRestorer();
             if (preferences.NumbersFormatCulture != null)
             {
-                // Culture-dependent formatting inside BuildFile follows the preference. The change
-                // stays on the calling thread after the export returns.
+                // Culture-dependent formatting inside BuildFile follows the preference. The
+                // calling thread gets its own culture back when the export returns or throws.
                 Thread.CurrentThread.CurrentCulture = preferences.NumbersFormatCulture;
                 Thread.CurrentThread.CurrentUICulture = preferences.NumbersFormatCulture;
             }

@@ -34,10 +34,11 @@ namespace MitaTix.Shared.Export.ReportEngines
         public void CreateAndStore(IExportRequest request, IReportTemplateInfo templateInfo, IExportPreferences preferences)
         {
             ValidateParameters(request, templateInfo, preferences);
+            using var culture = new ExportEngines.ThreadCultureRestorer();
             if (preferences.NumbersFormatCulture != null)
             {
-                // The culture is set on the calling thread and stays in effect after the report
-                // returns.
+                // The culture is set on the calling thread until the report returns or throws;
+                // then the thread's own culture is back.
                 Thread.CurrentThread.CurrentCulture = preferences.NumbersFormatCulture;
                 Thread.CurrentThread.CurrentUICulture = preferences.NumbersFormatCulture;
             }

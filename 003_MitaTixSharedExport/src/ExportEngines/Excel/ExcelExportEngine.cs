@@ -27,10 +27,11 @@ namespace MitaTix.Shared.Export.ExportEngines.Excel
         public override void CreateAndStore(IExportRequest request, IExportPreferences preferences)
         {
             // 1.) We have to set the Culture since Syncfusion does not guarantee .Net culture parsing, but uses string building for some assignments e.g. in Text Property:
+            using var culture = new ThreadCultureRestorer();
             if (preferences.NumbersFormatCulture != null)
             {
-                // This is never reverted, so the calling thread keeps this culture after the
-                // export returns.
+                // Reverted when the export returns or throws, so the calling thread keeps its
+                // own culture.
                 System.Threading.Thread.CurrentThread.CurrentCulture = preferences.NumbersFormatCulture;
                 System.Threading.Thread.CurrentThread.CurrentUICulture = preferences.NumbersFormatCulture;
             }
