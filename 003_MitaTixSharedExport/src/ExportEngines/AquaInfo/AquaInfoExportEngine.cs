@@ -74,10 +74,11 @@ namespace MitaTix.Shared.Export.ExportEngines.AquaInfo
             try
             {
                 //Saving workbook and disposing the Excel instance.
-                FileStream fileStream =
-                    new FileStream(request.ExportFileInfo.FullFilePath, FileMode.Create, FileAccess.Write);
-                worksheet.SaveAs(fileStream, ";");
-                fileStream.Dispose();
+                using (FileStream fileStream =
+                    new FileStream(request.ExportFileInfo.FullFilePath, FileMode.Create, FileAccess.Write))
+                {
+                    worksheet.SaveAs(fileStream, ";");
+                }
             }
             catch (DirectoryNotFoundException ex)
             {

@@ -43,11 +43,12 @@ namespace MitaTix.Shared.Export.ExportEngines.Csv
             try
             {
                 //Saving workbook and disposing the Excel instance.
-                FileStream fileStream =
-                    new FileStream(request.ExportFileInfo.FullFilePath, FileMode.Create, FileAccess.Write);
-                // Only this worksheet is written, with ";" between fields.
-                worksheet.SaveAs(fileStream, ";");
-                fileStream.Dispose();
+                using (FileStream fileStream =
+                    new FileStream(request.ExportFileInfo.FullFilePath, FileMode.Create, FileAccess.Write))
+                {
+                    // Only this worksheet is written, with ";" between fields.
+                    worksheet.SaveAs(fileStream, ";");
+                }
             }
             catch (DirectoryNotFoundException ex)
             {
