@@ -152,7 +152,7 @@ namespace Syncfusion.DocIORenderer
 
 namespace Syncfusion.Pdf
 {
-    public class PdfDocument
+    public class PdfDocument : IDisposable
     {
         private readonly byte[] _content;
 
@@ -162,5 +162,10 @@ namespace Syncfusion.Pdf
         }
 
         public void Save(Stream stream) => stream.Write(_content, 0, _content.Length);
+
+        /// <summary>The content is a finished byte array: nothing is held open.</summary>
+        public void Dispose()
+        {
+        }
     }
 }

@@ -64,7 +64,7 @@ namespace MitaTix.Shared.Export.ReportEngines
                     {
                         // The PDF is rendered from the filled Word document in memory. The
                         // template file is not touched.
-                        var pdf = renderer.ConvertToPDF(document);
+                        using (var pdf = renderer.ConvertToPDF(document))
                         using (var stream = new FileStream(request.ExportFileInfo.FullFilePath, FileMode.Create, FileAccess.Write))
                         {
                             pdf.Save(stream);
