@@ -187,13 +187,13 @@ namespace MitaTix.Shared.Export.ReportEngines
 
             // FileShare.ReadWrite lets the template be read while another process holds it open.
             // Report has already checked that it exists.
-            var templateStream = File.Open(templateInfo.TemplateFilePath, FileMode.OpenOrCreate, FileAccess.Read, FileShare.ReadWrite);
+            using var templateStream = File.Open(templateInfo.TemplateFilePath, FileMode.OpenOrCreate, FileAccess.Read, FileShare.ReadWrite);
             templateStream.Position = 0;
             document.Open(templateStream, FormatType.Automatic);
 
 
             // Tags are replaced while the template stream is still open. The stream is released
-            // only after the document has been filled.
+            // after the document has been filled, or when opening or filling it throws.
             ReplaceTags(request, templateInfo, preferences, document);
 
             templateStream.Flush();
