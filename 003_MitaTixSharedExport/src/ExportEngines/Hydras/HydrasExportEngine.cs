@@ -58,9 +58,13 @@ namespace MitaTix.Shared.Export.ExportEngines.Hydras
 
             foreach (var chName in channelNameList)
             {
-                // Channels with the same name map to the same path, and the later file overwrites
-                // the earlier one.
+                // Channels with the same name would map to the same path; a later one gets its
+                // channel number appended, so it does not overwrite the earlier file.
                 string path = Path.Combine(filePathWithoutExtension, string.Format("{0}-{1}-{2:dd.MM.yyyy}.txt", filename, chName, DateTime.Today));
+                if (File.Exists(path))
+                {
+                    path = Path.Combine(filePathWithoutExtension, string.Format("{0}-{1} ({3})-{2:dd.MM.yyyy}.txt", filename, chName, DateTime.Today, channelColumnIndex));
+                }
                 int numRows = 1 + dataTable.GetLength(0); // columns names in first line
                 StringBuilder textEditor = new StringBuilder();
                 textEditor.AppendLine("<STATION>" + request.Measurement.Header.DeviceName + "</STATION><SENSOR>" + chName + "</SENSOR>");
