@@ -96,28 +96,32 @@ namespace MitaTix.Shared.Export.ExportEngines.Hydras
                 }
                 catch (DirectoryNotFoundException dirNotFoundEx)
                 {
+                    Directory.Delete(filePathWithoutExtension, true);
                     throw new ExportFailedException("File.WriteAllText failed. Export directory not found. " + path, dirNotFoundEx);
                 }
                 catch (UnauthorizedAccessException authorizedEx)
                 {
+                    Directory.Delete(filePathWithoutExtension, true);
                     throw new ExportFailedException("Permission denied for export directory", authorizedEx);
                 }
                 // all other exceptions 
                 catch (Exception ex)
                 {
+                    Directory.Delete(filePathWithoutExtension, true);
                     throw new ExportFailedException("Export Failed", ex);
                 }
             }
             // zip folder and delete directory- delete files
             try
             {
-                // The temporary folder is only deleted once the archive has been created. Creation
-                // fails if the target file already exists.
+                // The temporary folder is deleted once the archive has been created, or when
+                // creation fails, e.g. because the target file already exists.
                 ZipFile.CreateFromDirectory(filePathWithoutExtension, request.ExportFileInfo.FullFilePath);
                 Directory.Delete(filePathWithoutExtension, true);
             }
             catch (Exception ex)
             {
+                Directory.Delete(filePathWithoutExtension, true);
                 throw new ExportFailedException("Export Failed due to compression", ex);
             }
         }
