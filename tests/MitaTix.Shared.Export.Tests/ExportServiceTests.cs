@@ -40,6 +40,7 @@ namespace MitaTix.Shared.Export.Tests
 
             Assert.Equal(Path.Combine(_folder, "a_b.csv"), path);
             Assert.Equal(Path.Combine(_folder, "a_b (1).csv"), second);
+            Assert.Equal(Path.Combine(_folder, "c_d.csv"), _service.Export(Request(Records.Record(new[] { 1.0 }), Filetype.Csv, "c\\d"), _preferences));
             Assert.Equal(new[]
             {
                 "No;Time (Europe/Zurich);Time (UTC);P1 [bar] - LEO-5;T [°C] - LEO-5",
@@ -87,6 +88,18 @@ namespace MitaTix.Shared.Export.Tests
                 Assert.StartsWith("WaterLevel - using mH20 E", settings.Cell("A5").GetString());
                 Assert.Equal("P1", settings.Cell("C6").GetString());
             }
+        }
+
+        [Fact]
+        public void Excel_LeavesTheCallersCultureAsItWas()
+        {
+            var uiCulture = Thread.CurrentThread.CurrentUICulture;
+            _preferences.NumbersFormatCulture = new CultureInfo("de-DE");
+
+            _service.Export(Request(Records.Record(new[] { 0.5 }), Filetype.Excel), _preferences);
+
+            Assert.Equal(CultureInfo.InvariantCulture, Thread.CurrentThread.CurrentCulture);
+            Assert.Equal(uiCulture, Thread.CurrentThread.CurrentUICulture);
         }
 
         [Fact]

@@ -34,10 +34,11 @@ namespace MitaTix.Shared.Export.ReportEngines
         public void CreateAndStore(IExportRequest request, IReportTemplateInfo templateInfo, IExportPreferences preferences)
         {
             ValidateParameters(request, templateInfo, preferences);
+            using var culture = new ExportEngines.ThreadCultureRestorer();
             if (preferences.NumbersFormatCulture != null)
             {
-                // The culture is set on the calling thread and stays in effect after the report
-                // returns.
+                // The culture is set on the calling thread until the report returns or throws;
+                // then the thread's own culture is back.
                 Thread.CurrentThread.CurrentCulture = preferences.NumbersFormatCulture;
                 Thread.CurrentThread.CurrentUICulture = preferences.NumbersFormatCulture;
             }
@@ -63,7 +64,7 @@ namespace MitaTix.Shared.Export.ReportEngines
                     {
                         // The PDF is rendered from the filled Word document in memory. The
                         // template file is not touched.
-                        var pdf = renderer.ConvertToPDF(document);
+                        using (var pdf = renderer.ConvertToPDF(document))
                         using (var stream = new FileStream(request.ExportFileInfo.FullFilePath, FileMode.Create, FileAccess.Write))
                         {
                             pdf.Save(stream);
@@ -186,13 +187,13 @@ namespace MitaTix.Shared.Export.ReportEngines
 
             // FileShare.ReadWrite lets the template be read while another process holds it open.
             // Report has already checked that it exists.
-            var templateStream = File.Open(templateInfo.TemplateFilePath, FileMode.OpenOrCreate, FileAccess.Read, FileShare.ReadWrite);
+            using var templateStream = File.Open(templateInfo.TemplateFilePath, FileMode.OpenOrCreate, FileAccess.Read, FileShare.ReadWrite);
             templateStream.Position = 0;
             document.Open(templateStream, FormatType.Automatic);
 
 
             // Tags are replaced while the template stream is still open. The stream is released
-            // only after the document has been filled.
+            // after the document has been filled, or when opening or filling it throws.
             ReplaceTags(request, templateInfo, preferences, document);
 
             templateStream.Flush();

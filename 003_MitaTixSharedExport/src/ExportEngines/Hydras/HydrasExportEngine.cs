@@ -58,9 +58,13 @@ namespace MitaTix.Shared.Export.ExportEngines.Hydras
 
             foreach (var chName in channelNameList)
             {
-                // Channels with the same name map to the same path, and the later file overwrites
-                // the earlier one.
+                // Channels with the same name would map to the same path; a later one gets its
+                // channel number appended, so it does not overwrite the earlier file.
                 string path = Path.Combine(filePathWithoutExtension, string.Format("{0}-{1}-{2:dd.MM.yyyy}.txt", filename, chName, DateTime.Today));
+                if (File.Exists(path))
+                {
+                    path = Path.Combine(filePathWithoutExtension, string.Format("{0}-{1} ({3})-{2:dd.MM.yyyy}.txt", filename, chName, DateTime.Today, channelColumnIndex));
+                }
                 int numRows = 1 + dataTable.GetLength(0); // columns names in first line
                 StringBuilder textEditor = new StringBuilder();
                 textEditor.AppendLine("<STATION>" + request.Measurement.Header.DeviceName + "</STATION><SENSOR>" + chName + "</SENSOR>");
@@ -92,28 +96,32 @@ namespace MitaTix.Shared.Export.ExportEngines.Hydras
                 }
                 catch (DirectoryNotFoundException dirNotFoundEx)
                 {
+                    Directory.Delete(filePathWithoutExtension, true);
                     throw new ExportFailedException("File.WriteAllText failed. Export directory not found. " + path, dirNotFoundEx);
                 }
                 catch (UnauthorizedAccessException authorizedEx)
                 {
+                    Directory.Delete(filePathWithoutExtension, true);
                     throw new ExportFailedException("Permission denied for export directory", authorizedEx);
                 }
                 // all other exceptions 
                 catch (Exception ex)
                 {
+                    Directory.Delete(filePathWithoutExtension, true);
                     throw new ExportFailedException("Export Failed", ex);
                 }
             }
             // zip folder and delete directory- delete files
             try
             {
-                // The temporary folder is only deleted once the archive has been created. Creation
-                // fails if the target file already exists.
+                // The temporary folder is deleted once the archive has been created, or when
+                // creation fails, e.g. because the target file already exists.
                 ZipFile.CreateFromDirectory(filePathWithoutExtension, request.ExportFileInfo.FullFilePath);
                 Directory.Delete(filePathWithoutExtension, true);
             }
             catch (Exception ex)
             {
+                Directory.Delete(filePathWithoutExtension, true);
                 throw new ExportFailedException("Export Failed due to compression", ex);
             }
         }
