@@ -164,11 +164,12 @@ namespace Datasuite.Models.ChartSettings
                 }
 
                 // Only when both bounds are set and the new minimum is not below the maximum, the
-                // minimum becomes 90 % of the maximum. For example, maximum 100 with a requested
-                // minimum of 150 stores 90. A null on either side skips the check. The early
-                // return compares against the requested value, so repeating an out-of-range
-                // request raises PropertyChanged again.
-                _minimum = value >= _maximum && (_maximum.HasValue && value.HasValue) ? _maximum * 0.9 : value;
+                // minimum becomes the maximum less 10 % of its size (less 1 for a zero maximum), so
+                // it stays below a negative maximum too. For example, maximum 100 with a requested
+                // minimum of 150 stores 90, maximum -100 stores -110. A null on either side skips
+                // the check. The early return compares against the requested value, so repeating
+                // an out-of-range request raises PropertyChanged again.
+                _minimum = value >= _maximum && (_maximum.HasValue && value.HasValue) ? _maximum - (_maximum == 0 ? 1 : Math.Abs(_maximum.Value) * 0.1) : value;
                 OnPropertyChanged();
             }
         }
@@ -183,12 +184,13 @@ namespace Datasuite.Models.ChartSettings
                     return;
                 }
 
-                // This mirrors Minimum: a maximum not above a set minimum becomes 110 % of the
-                // minimum. For example, minimum 50 with a requested maximum of 20 stores 55. Each
-                // bound is checked only against the other's current value, so order matters when
-                // both move. From 10..20 to 30..40, setting Minimum first stores 18 (90 % of 20)
-                // and ends at 18..40. Setting Maximum first gives 30..40.
-                _maximum = value <= _minimum && (_minimum.HasValue && value.HasValue) ? _minimum * 1.1 : value;
+                // This mirrors Minimum: a maximum not above a set minimum becomes the minimum plus
+                // 10 % of its size (plus 1 for a zero minimum). For example, minimum 50 with a
+                // requested maximum of 20 stores 55, minimum -50 stores -45. Each bound is checked
+                // only against the other's current value, so order matters when both move. From
+                // 10..20 to 30..40, setting Minimum first stores 18 (90 % of 20) and ends at
+                // 18..40. Setting Maximum first gives 30..40.
+                _maximum = value <= _minimum && (_minimum.HasValue && value.HasValue) ? _minimum + (_minimum == 0 ? 1 : Math.Abs(_minimum.Value) * 0.1) : value;
                 OnPropertyChanged();
             }
         }
