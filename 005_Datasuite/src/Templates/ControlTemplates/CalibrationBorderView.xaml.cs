@@ -8,10 +8,8 @@ namespace Datasuite.Templates.ControlTemplates
     {
         public CalibrationBorderView()
         {
-            // Setting the DataContext to the control itself replaces any inherited one, so
-            // bindings on this element without an explicit Source or RelativeSource resolve
-            // against the control, not the parent's data.
-            this.DataContext = this;
+            // The template binds to this control through its TemplatedParent, so the control keeps
+            // the DataContext it inherits and bindings set on it resolve against the parent's data.
         }
 
         public double Offset
