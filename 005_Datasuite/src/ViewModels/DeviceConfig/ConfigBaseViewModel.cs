@@ -137,6 +137,7 @@ namespace Datasuite.ViewModels.DeviceConfig
             // Captured on the calling UI thread. Inside Task.Run, Dispatcher.CurrentDispatcher
             // would return a new dispatcher for the pool thread instead.
             var dispatcher = Dispatcher.CurrentDispatcher;
+            var written = false;
             try
             {
                 await Task.Run(() =>
@@ -151,6 +152,7 @@ namespace Datasuite.ViewModels.DeviceConfig
                         using (new CommunicationHandler("SaveConfiguration"))
                         {
                             ConfigModel.Save();
+                            written = true;
                         } 
                     }
                     catch (MitaTix.Shared.DeviceCommunication.Exceptions.InvalidValidationException iex)
@@ -185,8 +187,11 @@ namespace Datasuite.ViewModels.DeviceConfig
                     }
                 });
 
-                // Both inner catches handle write errors, so this line, the message and GoBack
-                // also run after a failed write.
+                // Both inner catches handle write errors; after a failed write the edits stay and
+                // the page stays open, so the user can correct them or try again.
+                if (!written)
+                    return;
+
                 ConfigModel.Reset();
                 Messenger.Default.Send(Globals.MessengerConfigWritten, Globals.MessengerConfigWritten);
                 _navigationService.GoBack();
@@ -299,6 +304,7 @@ namespace Datasuite.ViewModels.DeviceConfig
         private void ChangedConfigModel(object sender, PropertyChangedEventArgs e)
         {
             // Update linked properties
+            OnPropertyChanged(nameof(IsCommunicating));
             OnPropertyChanged(nameof(IsDirty));
             OnPropertyChanged(nameof(CanSave));
         }
