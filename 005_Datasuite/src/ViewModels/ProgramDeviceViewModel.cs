@@ -504,7 +504,8 @@ namespace Datasuite.ViewModels
                 ExpertModeActive = false;
             }
 
-            Logger.Info("Configuration expert mode activated");
+            if (ExpertModeActive)
+                Logger.Info("Configuration expert mode activated");
         }
 
         /// <summary>
