@@ -1220,9 +1220,11 @@ namespace Datasuite.ViewModels
         private async void SyncDeviceTime()
         {
             // Each opening gets a fresh dialog view model. SyncDeviceTimeClosed runs when the
-            // dialog closes.
-            var view = new SyncDeviceTimeDialog { DataContext = new SyncDeviceTimeDialogViewModel() };
+            // dialog closes; then its clock is stopped.
+            var viewModel = new SyncDeviceTimeDialogViewModel();
+            var view = new SyncDeviceTimeDialog { DataContext = viewModel };
             await DialogHost.Show(view, Globals.RootDialog, SyncDeviceTimeClosed);
+            viewModel.Stop();
         }
 
         /// <summary>

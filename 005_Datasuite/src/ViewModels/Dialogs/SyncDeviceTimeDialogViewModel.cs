@@ -14,11 +14,13 @@ namespace Datasuite.ViewModels.Dialogs
 
             _timeZone = new DateTimeHelper(ianaTimeZoneName);
             // Ticks five times a second, so the shown seconds lag the real ones by at most about
-            // 200 ms.
-            var timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(200) };
-            timer.Tick += timer_Tick;
-            timer.Start();
+            // 200 ms. It runs until Stop, which the dialog's opener calls once the dialog closed.
+            _timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(200) };
+            _timer.Tick += timer_Tick;
+            _timer.Start();
         }
+
+        public void Stop() => _timer.Stop();
 
         void timer_Tick(object sender, EventArgs e)
         {
@@ -27,6 +29,7 @@ namespace Datasuite.ViewModels.Dialogs
 
         private DateTime localTime;
         private readonly DateTimeHelper _timeZone;
+        private readonly DispatcherTimer _timer;
 
         public DateTime LocalTime
         {
