@@ -461,8 +461,10 @@ namespace Datasuite.ViewModels
                 _fileService.WriteToFile(newMeasurement);
                 SelectRecord(newMeasurement.Header.RecordId);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                _notificationService.ShowError(Resources.Notification_ErrorWhileWritingMeasurementToFile);
+                Logger.Error(e, "Compensated record could not be made or saved");
             }
         }
 
@@ -527,9 +529,9 @@ namespace Datasuite.ViewModels
 
             var channelCalculation = dialogViewModel.GetCurrentCalculation();
 
-            // Replaces the entry only when editing and the saved header already has a calculation
-            // for the same channel name; otherwise, including every add, the result is appended.
-            if (CalculationInEdit != null && SelectedRecord.Header.ChannelCalculations.Any(x => CalculationInEdit.ChannelInfo.Name == x.ChannelInfo.Name))
+            // Replaces the entry only when editing one that is in the edit list, saved or added in
+            // this session; otherwise, including every add, the result is appended.
+            if (CalculationInEdit != null && ChannelCalculationEditing.Contains(CalculationInEdit))
             {
                 // Looks up the original instance kept in CalculationInEdit, not the clone the
                 // dialog worked on.
