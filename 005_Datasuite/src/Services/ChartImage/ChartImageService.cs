@@ -60,13 +60,13 @@ namespace Datasuite.Services.ChartImage
 
             for (int i = 0; i < dataRecord.AmountOfChannels; i++)
             {
-                // Each id in the header must match exactly one definition: SingleOrDefault throws
-                // when two definitions share the id, and yields null when none does, which the
-                // next line then dereferences.
+                // Each id in the header matches at most one definition: SingleOrDefault throws
+                // when two definitions share the id, and yields null when none does; such a
+                // channel is drawn black on an axis of its own.
                 ChannelInfo channelInfo = ChannelDefinitions.SingleOrDefault(ch => ch.MeasurementDefinitionId == dataRecord.Header.MeasurementDefinitionsInBody[i]);
                 // ColorConverter accepts names and hex codes and throws FormatException for a
                 // string it cannot parse; a null code falls back to black.
-                Color color = channelInfo.ColorCode != null
+                Color color = channelInfo?.ColorCode != null
                     ? (Color)ColorConverter.ConvertFromString(channelInfo.ColorCode)
                     : Colors.Black;
                 FastLineSeries serie = new FastLineSeries
@@ -77,7 +77,7 @@ namespace Datasuite.Services.ChartImage
                     Label = ChannelInfo.GetMeasurementDefinitionName(dataRecord.Header.MeasurementDefinitionsInBody[i]),
                     IsSeriesVisible = true,
                     Interior = new SolidColorBrush(color),
-                    YAxis = GetAxis(channelInfo.UnitType)
+                    YAxis = GetAxis(channelInfo?.UnitType ?? UnitType.Unknown)
                 };
                 chart.Series.Add(serie);
             }
