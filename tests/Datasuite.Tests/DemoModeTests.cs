@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
 using Datasuite.Mapping;
 using Datasuite.Models;
 using Datasuite.ViewModels;
+using Datasuite.ViewModels.DeviceConfig;
 using Datasuite.ViewModels.DeviceConfig.ValidationMessages;
 using Microsoft.Extensions.Logging.Abstractions;
 using MitaTix.Shared.DeviceCommunication.ChannelProvider;
@@ -38,6 +40,21 @@ namespace Datasuite.Tests
                 Assert.InRange(new ReadDeviceStatus().ReadBatteryLevelPercent(device), 0, 100);
                 Assert.NotEmpty(new ChannelProvider().ReadValuesOfPhysicalChannels(device));
             }
+        }
+
+        [Fact]
+        public void GeneralRecordingPageRaisesItsStartModeWhenTheDeviceSettingsLoad()
+        {
+            ConnectedDevices.Instance.ActivateDemoMode(DeviceType.LeoRecord);
+            var page = new GeneralRecordingConfigurationViewModel(null, null, new RecordingConfiguration(), new ValidationErrorMessages());
+            page.InitializeModel();
+            var raised = new List<string>();
+            page.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+
+            page.ConfigModel.Load();
+
+            // The start mode picker binds StartMode, so it shows the loaded mode only when told.
+            Assert.Contains(nameof(page.StartMode), raised);
         }
 
         [Fact]

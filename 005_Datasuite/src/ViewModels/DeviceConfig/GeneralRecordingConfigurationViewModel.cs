@@ -164,6 +164,7 @@ namespace Datasuite.ViewModels.DeviceConfig
             OnPropertyChanged("StartMeasurementDate");
             OnPropertyChanged("StartMeasurementTime");
             OnPropertyChanged("NeverStart");
+            OnPropertyChanged("StartMode");
             OnPropertyChanged("AreAllChannelsInactive");
         }
 
