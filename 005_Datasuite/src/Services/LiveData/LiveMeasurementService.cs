@@ -239,6 +239,8 @@ namespace Datasuite.Services.LiveData
             {
                 Logger.Error(e, "Exception while writing live data measurement");
                 _notificationService.ShowError(Resources.Notification_ErrorWhileWritingMeasurementToFile);
+                // The id of the file last written comes back, so the next save removes that file.
+                Record.Header.RecordId = recordId;
                 return;
             }
 
@@ -272,51 +274,56 @@ namespace Datasuite.Services.LiveData
 
             var device = ConnectedDevices.Instance.SelectedDevice;
             // The communication is opened with this service as owner and is closed again once the
-            // header values are read.
+            // header values are read, also when a read fails.
             device.Communication.open(this);
-            var deviceTime = _readDeviceInfos.ReadDeviceTime(device);
-            var utcTime = DateTime.UtcNow;
-            RemoteTransmissionUnitInfo info = null;
-
-
-            // Connection info is set only for IoT devices that report a connection type id.
-            // Otherwise it stays null.
-            if (DeviceTypes.IsIotDevice(device.DeviceInfo.DeviceType))
+            try
             {
-                var tmp = _channelProvider.GetConnectionTypeId(device);
+                var deviceTime = _readDeviceInfos.ReadDeviceTime(device);
+                var utcTime = DateTime.UtcNow;
+                RemoteTransmissionUnitInfo info = null;
 
-                if (tmp.HasValue)
+
+                // Connection info is set only for IoT devices that report a connection type id.
+                // Otherwise it stays null.
+                if (DeviceTypes.IsIotDevice(device.DeviceInfo.DeviceType))
                 {
-                    info = new RemoteTransmissionUnitInfo
+                    var tmp = _channelProvider.GetConnectionTypeId(device);
+
+                    if (tmp.HasValue)
                     {
-                        ConnectionTypeId = tmp.Value
-                    };
+                        info = new RemoteTransmissionUnitInfo
+                        {
+                            ConnectionTypeId = tmp.Value
+                        };
+                    }
                 }
-            }
 
-            Record.Header = new DataRecordHeader
-            {
-                MeasurementDefinitionsInBody = ConnectedDevices.Instance.SelectedDevice.DeviceInfo.PhysicalChannelTypes
-                    .Where(x => ChannelType.None != x).Select(x => (int) x).ToArray(),
-                UniqueSerialNumber = _readDeviceInfos.ReadUniqueSerialNumber(device),
-                SerialNumber = _readDeviceInfos.ReadSerialNumber(device),
-                DeviceName = _readDeviceInfos.ReadDeviceName(device),
-                DeviceType = _readDeviceInfos.ReadDeviceType(device),
-                CreationDateTimeUTC = utcTime,
-                CreationDateTimeDeviceTime = deviceTime,
-                IanaTimeZoneName = Settings.Default.IanaTimeZoneName ??
-                                   DateTimeHelper.GetLocalSystemIanaTimeZoneName(),
-                FirstMeasurementUTC = DateTime.UtcNow,
-                LastMeasurementUTC = DateTime.UtcNow,
-                CreationOrigin = Origin.KolibriDesktopLiveMeasurement,
-                CustomAttributes = new DataRecordCustomAttributes
+                Record.Header = new DataRecordHeader
                 {
-                    RecordName = _recordName
-                },
-                RemoteTransmissionUnitInfo = info
-            };
-
-            device.Communication.close(this);
+                    MeasurementDefinitionsInBody = ConnectedDevices.Instance.SelectedDevice.DeviceInfo.PhysicalChannelTypes
+                        .Where(x => ChannelType.None != x).Select(x => (int) x).ToArray(),
+                    UniqueSerialNumber = _readDeviceInfos.ReadUniqueSerialNumber(device),
+                    SerialNumber = _readDeviceInfos.ReadSerialNumber(device),
+                    DeviceName = _readDeviceInfos.ReadDeviceName(device),
+                    DeviceType = _readDeviceInfos.ReadDeviceType(device),
+                    CreationDateTimeUTC = utcTime,
+                    CreationDateTimeDeviceTime = deviceTime,
+                    IanaTimeZoneName = Settings.Default.IanaTimeZoneName ??
+                                       DateTimeHelper.GetLocalSystemIanaTimeZoneName(),
+                    FirstMeasurementUTC = DateTime.UtcNow,
+                    LastMeasurementUTC = DateTime.UtcNow,
+                    CreationOrigin = Origin.KolibriDesktopLiveMeasurement,
+                    CustomAttributes = new DataRecordCustomAttributes
+                    {
+                        RecordName = _recordName
+                    },
+                    RemoteTransmissionUnitInfo = info
+                };
+            }
+            finally
+            {
+                device.Communication.close(this);
+            }
 
             // The id is generated last because it is derived from the completed header.
             Record.Header.RecordId = MeasurementFileFormatHelper.GenerateRecordId(Record.Header);
