@@ -179,9 +179,9 @@ namespace Datasuite.ViewModels.DeviceConfig
 
         private UnitType NewEventUnitType()
         {
-            // When no non-DATE channel exists, FirstOrDefault leaves TriggerChannel null, and
-            // reading its unit type then throws.
-            var t = NewEvent.TriggerChannel.UnitType;
+            // When no non-DATE channel exists, FirstOrDefault leaves TriggerChannel null; the
+            // thresholds then show unconverted, as for a channel of unknown unit.
+            var t = NewEvent.TriggerChannel?.UnitType ?? UnitType.Unknown;
             return t;
         }
 
