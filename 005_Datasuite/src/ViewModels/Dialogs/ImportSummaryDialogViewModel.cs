@@ -192,11 +192,12 @@ namespace Datasuite.ViewModels.Dialogs
         /// <param name="fileName">Neccessary for display whitch file is converted correctly</param>
         public void AddSuccess(string fileName)
         {
-            // Adding in place bypasses the setter, so the count and label are raised here by hand.
+            // Adding in place bypasses the setter, so the counts and label are raised here by hand.
             // FilesSucceeded must be non-null.
             FilesSucceeded.Add(fileName);
             OnPropertyChanged(nameof(FilesSucceeded));
             OnPropertyChanged(nameof(Success));
+            OnPropertyChanged(nameof(TotalFilesFinished));
             OnPropertyChanged(nameof(TotalFilesFinishedLabel));
         }
 
@@ -205,6 +206,7 @@ namespace Datasuite.ViewModels.Dialogs
             FilesExisting.Add(fileName);
             OnPropertyChanged(nameof(FilesExisting));
             OnPropertyChanged(nameof(Duplicates));
+            OnPropertyChanged(nameof(TotalFilesFinished));
             OnPropertyChanged(nameof(TotalFilesFinishedLabel));
         }
 
@@ -220,6 +222,7 @@ namespace Datasuite.ViewModels.Dialogs
             FilesFailed.Add(fileName, message);
             OnPropertyChanged(nameof(FilesFailed));
             OnPropertyChanged(nameof(Fail));
+            OnPropertyChanged(nameof(TotalFilesFinished));
             OnPropertyChanged(nameof(TotalFilesFinishedLabel));
         }
 
