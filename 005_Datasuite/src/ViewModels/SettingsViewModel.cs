@@ -479,13 +479,15 @@ namespace Datasuite.ViewModels
 
         private void OpenFileExplorer()
         {
-            var dialog = new FolderBrowserDialog();
-            var result = dialog.ShowDialog();
-
-            if (result == System.Windows.Forms.DialogResult.OK)
+            using (var dialog = new FolderBrowserDialog())
             {
-                // If the dialog is cancelled, the path stays as it was.
-                RecordsLocation = dialog.SelectedPath;
+                var result = dialog.ShowDialog();
+
+                if (result == System.Windows.Forms.DialogResult.OK)
+                {
+                    // If the dialog is cancelled, the path stays as it was.
+                    RecordsLocation = dialog.SelectedPath;
+                }
             }
         }
 
