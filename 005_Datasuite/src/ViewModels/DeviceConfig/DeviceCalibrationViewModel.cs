@@ -1,3 +1,4 @@
+using System;
 using Datasuite.Properties;
 using Datasuite.Services.NotificationService;
 using System.Windows.Input;
@@ -73,14 +74,33 @@ namespace Datasuite.ViewModels.DeviceConfig
         {
             // The cast relies on InitializeModel having set a DeviceCalibrationConfigModel.
             var model = (DeviceCalibrationConfigModel)ConfigModel;
-            model.UpdateCalibrationValues();
+            // An exception on the timer's pool thread would end the program, so a device that
+            // does not answer is only logged and read again on the next tick.
+            try
+            {
+                model.UpdateCalibrationValues();
+            }
+            catch (Exception e)
+            {
+                Logger.Warn(e, "Calibration values could not be read");
+            }
         }
 
         private void SetZero()
         {
             var model = (DeviceCalibrationConfigModel)ConfigModel;
-            // The success notice is shown only if SetToZero returns without throwing.
-            model.SetToZero();
+            // The success notice is shown only if SetToZero returns without throwing; a device
+            // that does not answer gets an error notice instead of ending the program.
+            try
+            {
+                model.SetToZero();
+            }
+            catch (Exception e)
+            {
+                Logger.Warn(e, "Calibration could not be set to zero");
+                _notificationService.ShowError(Resources.Error_ErrorWhileWritingToDevice);
+                return;
+            }
             Logger.Info("Calbibration set to zero");
             _notificationService.ShowSuccess(Resources.Notification_DeviceZeroSuccessful);
         }
@@ -88,8 +108,19 @@ namespace Datasuite.ViewModels.DeviceConfig
         private void ResetToFactorySettings()
         {
             var model = (DeviceCalibrationConfigModel)ConfigModel;
-            // The success notice is shown only if ResetToFactorySettings returns without throwing.
-            model.ResetToFactorySettings();
+            // The success notice is shown only if ResetToFactorySettings returns without
+            // throwing; a device that does not answer gets an error notice instead of ending the
+            // program.
+            try
+            {
+                model.ResetToFactorySettings();
+            }
+            catch (Exception e)
+            {
+                Logger.Warn(e, "Calibration could not be reset to factory settings");
+                _notificationService.ShowError(Resources.Error_ErrorWhileWritingToDevice);
+                return;
+            }
             Logger.Info("Calbibration set to factory settings");
             _notificationService.ShowSuccess(Resources.Notification_CalibrationFactorySettingsSuccesful);
         }
