@@ -1,9 +1,11 @@
 using System;
 using System.IO;
 using System.Runtime.Serialization;
+using System.Threading;
 using Datasuite.Mapping;
 using Datasuite.Models;
 using Datasuite.ViewModels;
+using Datasuite.ViewModels.Dialogs;
 using Datasuite.ViewModels.DeviceConfig.ValidationMessages;
 using Microsoft.Extensions.Logging.Abstractions;
 using MitaTix.Shared.DeviceCommunication.ChannelProvider;
@@ -38,6 +40,26 @@ namespace Datasuite.Tests
                 Assert.InRange(new ReadDeviceStatus().ReadBatteryLevelPercent(device), 0, 100);
                 Assert.NotEmpty(new ChannelProvider().ReadValuesOfPhysicalChannels(device));
             }
+        }
+
+        [Fact]
+        public void ReadMemoryDialogStillReadsTheDemoDeviceAfterCancelWasPressedBeforeTheRead()
+        {
+            ConnectedDevices.Instance.ActivateDemoMode(DeviceType.LeoRecord);
+            var file = Path.Combine(Path.GetTempPath(), "DatasuiteMemory" + Guid.NewGuid().ToString("N") + ".txt");
+            var dialog = new ReadMemoryDialogViewModel { SaveFile = file, IncludeConfiguration = false };
+
+            dialog.CancelReadingCommand.Execute(null);
+            dialog.ReadMemoryCommand.Execute(null);
+            for (var wait = 0; !dialog.IsFinished && wait < 600; wait++)
+            {
+                Thread.Sleep(50);
+            }
+
+            Assert.True(dialog.IsFinished);
+            Assert.False(dialog.ReadError || dialog.SendError);
+            Assert.Contains(File.ReadAllLines(file), line => line.StartsWith("F48 "));
+            File.Delete(file);
         }
 
         [Fact]

@@ -79,6 +79,7 @@ namespace Datasuite.ViewModels.Dialogs
             // on the desktop, the configuration is included and nothing is mailed.
             SaveFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "DeviceSnapshot.txt");
             // A fresh source, so a token cancelled in an earlier run does not stop the next read.
+            _cancellationTokenSource?.Dispose();
             _cancellationTokenSource = new CancellationTokenSource();
 
             IsReading = false;
@@ -92,7 +93,8 @@ namespace Datasuite.ViewModels.Dialogs
             ReadError = false;
 
             // Reader progress is forwarded to Progress so the bound progress display follows the
-            // read.
+            // read. Removed first, so a repeated Initialize forwards it once.
+            _readMemory.ProgressChanged -= ProgressChanged;
             _readMemory.ProgressChanged += ProgressChanged;
         }
 
@@ -419,39 +421,39 @@ namespace Datasuite.ViewModels.Dialogs
                 catch (OperationCanceledException exc)
                 {
                     // Cancellation is logged at Info rather than Error level, but it sets the same
-                    // flags as a failure.
+                    // flags as a failure. A send error is shown only when sending was asked for.
                     Logger.Info(exc);
                     ReadError = true;
-                    SendError = true;
+                    SendError = SendToGarviza;
                 }
                 catch (Exception exc)
                 {
                     Logger.Error(exc);
                     ReadError = true;
-                    SendError = true;
+                    SendError = SendToGarviza;
                 }
                 finally
                 {
-                    // A cancelled source cannot be reset, so it is disposed and replaced to give
-                    // the next read a fresh token.
-                    _cancellationTokenSource.Dispose();
-                    _cancellationTokenSource = new CancellationTokenSource();
-
                     // Runs after success, failure and cancellation alike. The dialog always ends
                     // in the finished state with progress back at 0.
                     IsReading = false;
                     IsFinished = true;
                     Progress = 0;
                 }
-            }, _cancellationTokenSource.Token);
-
+            });
+            // The task gets no token, so a cancel before it starts still runs its finally. A
+            // cancelled source cannot be reset, so it is disposed and replaced to give the next
+            // read a fresh token; this runs on the UI thread, like CancelReading.
+            _cancellationTokenSource.Dispose();
+            _cancellationTokenSource = new CancellationTokenSource();
         }
 
         private void CancelReading()
         {
-            // Cancels the source whose token the running read received. The finally block of
-            // ReadMemory then swaps in a new one.
-            _cancellationTokenSource.Cancel();
+            // Cancels the source whose token the running read received. ReadMemory then swaps in
+            // a new one. Outside a read there is nothing to cancel, so the next read keeps its token.
+            if (IsReading)
+                _cancellationTokenSource.Cancel();
         }
 
         private void OpenFileExplorer()
