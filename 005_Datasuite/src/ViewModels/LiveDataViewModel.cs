@@ -641,17 +641,16 @@ namespace Datasuite.ViewModels
                         switch (dataSerie.UnitType)
                         {
                             case UnitType.Pressure:
-                                // The else-if lets one value update either the maximum or the
-                                // minimum, never both. The first reading only sets the maximum,
-                                // and the minimum is set by the next reading that is not above it.
-                                // A null reading leaves both bounds as they were.
+                                // Both bounds are checked on every value, so the first reading sets
+                                // both and rising readings still leave the minimum set. A null
+                                // reading leaves both bounds as they were.
                                 if (PressureMaxValue == null || convertedValue > PressureMaxValue)
                                 {
                                     PressureMaxValue = convertedValue;
                                     OnPropertyChanged(nameof(PressureIntervalMax));
                                     OnPropertyChanged(nameof(PressureInterval));
                                 }
-                                else if (PressureMinValue == null || convertedValue < PressureMinValue)
+                                if (PressureMinValue == null || convertedValue < PressureMinValue)
                                 {
                                     PressureMinValue = convertedValue;
                                     OnPropertyChanged(nameof(PressureIntervalMin));
@@ -667,7 +666,7 @@ namespace Datasuite.ViewModels
                                     OnPropertyChanged(nameof(TemperatureIntervalMax));
                                     OnPropertyChanged(nameof(TemperatureInterval));
                                 }
-                                else if (TemperatureMinValue == null || convertedValue < TemperatureMinValue)
+                                if (TemperatureMinValue == null || convertedValue < TemperatureMinValue)
                                 {
                                     TemperatureMinValue = convertedValue;
                                     OnPropertyChanged(nameof(TemperatureIntervalMin));
@@ -683,7 +682,7 @@ namespace Datasuite.ViewModels
                                     OnPropertyChanged(nameof(LengthIntervalMax));
                                     OnPropertyChanged(nameof(LengthInterval));
                                 }
-                                else if (LengthMinValue == null || convertedValue < LengthMinValue)
+                                if (LengthMinValue == null || convertedValue < LengthMinValue)
                                 {
                                     LengthMinValue = convertedValue;
                                     OnPropertyChanged(nameof(LengthIntervalMin));
@@ -699,7 +698,7 @@ namespace Datasuite.ViewModels
                                     OnPropertyChanged(nameof(ConductivityIntervalMax));
                                     OnPropertyChanged(nameof(ConductivityInterval));
                                 }
-                                else if (ConductivityMinValue == null || convertedValue < ConductivityMinValue)
+                                if (ConductivityMinValue == null || convertedValue < ConductivityMinValue)
                                 {
                                     ConductivityMinValue = convertedValue;
                                     OnPropertyChanged(nameof(ConductivityIntervalMin));
@@ -715,7 +714,7 @@ namespace Datasuite.ViewModels
                                     OnPropertyChanged(nameof(VoltageIntervalMax));
                                     OnPropertyChanged(nameof(VoltageInterval));
                                 }
-                                else if (VoltageMinValue == null || convertedValue < VoltageMinValue)
+                                if (VoltageMinValue == null || convertedValue < VoltageMinValue)
                                 {
                                     VoltageMinValue = convertedValue;
                                     OnPropertyChanged(nameof(VoltageIntervalMin));
@@ -776,11 +775,14 @@ namespace Datasuite.ViewModels
                     ConnectedDevices.Instance.SelectedDevice.DeviceInfo.DeviceType) &&
                 ConnectedDevices.Instance.SelectedDevice.IsSupported)
             {
-                GenerateDataRecordHeader();
-                GenerateDataSeries();
+                if (GenerateDataRecordHeader())
+                    GenerateDataSeries();
                 UnitTypes = ConnectedDevices.Instance?.SelectedDevice?.DeviceInfo?.ChannelTypes
                     ?.Where(x => x != default).Select(x => ChannelInfo.GetUnitType((int)x)).ToList();
             }
+
+            // The legend follows the selected device; its channels are changed on the UI thread.
+            Application.Current.Dispatcher.Invoke(UpdateLegend);
         }
 
         private void UpdateLegend()
@@ -837,8 +839,9 @@ namespace Datasuite.ViewModels
                 ((ObservableCollection<DataSerie>)DataSeries).Clear();
 
                 // The header must come first, because GenerateDataSeries builds one series per
-                // channel in _liveMeasurement.Record.
-                GenerateDataRecordHeader();
+                // channel in _liveMeasurement.Record. Without the device's channels nothing starts.
+                if (!GenerateDataRecordHeader())
+                    return;
                 GenerateDataSeries();
                 if (RecordName.StartsWith(Globals.DebugImport))
                 {
@@ -896,6 +899,10 @@ namespace Datasuite.ViewModels
                 .Min(y => y.SerieCollection.Select(z => z.Value).Min());
             ConductivityMaxValue = DataSeries.Where(x => x.UnitType == UnitType.Conductivity)
                 .Max(y => y.SerieCollection.Select(z => z.Value).Max());
+            VoltageMinValue = DataSeries.Where(x => x.UnitType == UnitType.Voltage)
+                .Min(y => y.SerieCollection.Select(z => z.Value).Min());
+            VoltageMaxValue = DataSeries.Where(x => x.UnitType == UnitType.Voltage)
+                .Max(y => y.SerieCollection.Select(z => z.Value).Max());
             OnPropertyChanged(nameof(DataSeries));
 
             _liveMeasurement.Start(record, GetMeasureInterval, GetSaveInterval, RecordName);
@@ -932,10 +939,11 @@ namespace Datasuite.ViewModels
             }
         }
 
-        private void GenerateDataRecordHeader()
+        private bool GenerateDataRecordHeader()
         {
             // Channel types are read from the device only when they are not known yet. Disposing
             // the CommunicationHandler ends the device communication even if the read throws.
+            // Returns false when they could not be read, so no record is built.
             if (ConnectedDevices.Instance.SelectedDevice.DeviceInfo.ChannelTypes == null)
             {
                 try
@@ -967,6 +975,7 @@ namespace Datasuite.ViewModels
                             .Where(x => x != default).Select(x => (int)x).ToArray()
                     }
                 };
+            return ConnectedDevices.Instance.SelectedDevice.DeviceInfo.ChannelTypes != null;
         }
 
         private void StopDialogClosingEventHandler(object sender, DialogClosingEventArgs eventArgs)
