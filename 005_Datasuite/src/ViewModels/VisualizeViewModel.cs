@@ -149,9 +149,12 @@ namespace Datasuite.ViewModels
             SelectedRecords.Clear();
             SelectedRecords.AddRange(SelectedDataRecords.Instance.Records);
 
-            // The legend is rebuilt from the current series before DataSeries is announced.
+            // The legend is rebuilt from the current series before the change is announced. The
+            // shared series were replaced without the DataSeries setter, so an empty name tells
+            // the bindings that every property changed: the series, the axis limits, steps and
+            // dates derived from them, and the record names derived from SelectedRecords.
             InitializeCombinedLegend();
-            OnPropertyChanged(nameof(DataSeries));
+            OnPropertyChanged(string.Empty);
         }
         #endregion
 
@@ -989,7 +992,9 @@ namespace Datasuite.ViewModels
                     CombinedLegend.Channels.Add(legendChannel);
                 }
 
-                // update legends if graph setting got changed
+                // update legends if graph setting got changed; removed first, so a setting kept
+                // across selections gets the handler once
+                serie.Setting.PropertyChanged -= DetailLegendChanged;
                 serie.Setting.PropertyChanged += DetailLegendChanged;
             }
         }
