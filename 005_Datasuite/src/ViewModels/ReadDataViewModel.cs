@@ -256,19 +256,22 @@ namespace Datasuite.ViewModels
                         _cancellationTokenSource = new CancellationTokenSource();
                         IsReading = false;
                         IsReadingRecord = false;
-                        // OpenedDialog sets the session and ClosedDialog clears it. Closing is
-                        // marshalled to the UI thread, and the IsEnded check covers a dialog that
-                        // has already ended.
-                        if (_dialogSession != null)
+                        _readMeasurement.ProgressChanged -= viewModel.ProgressChanged;
+                        // OpenedDialog sets the session and ClosedDialog clears it, both on the UI
+                        // thread, so the session is taken once here. Closing is marshalled to the
+                        // UI thread, and the IsEnded check covers a dialog that has already ended.
+                        // The field is cleared only if no newer dialog has taken it since.
+                        var session = _dialogSession;
+                        if (session != null)
                         {
                             dispatcher.Invoke(() =>
                             {
-                                if (!_dialogSession.IsEnded)
+                                if (!session.IsEnded)
                                 {
-                                    _dialogSession.Close(true);
+                                    session.Close(true);
                                 }
                             });
-                            _dialogSession = null;
+                            Interlocked.CompareExchange(ref _dialogSession, null, session);
                         }
                     }
                 }, _cancellationTokenSource.Token);
@@ -342,6 +345,8 @@ namespace Datasuite.ViewModels
                     // batch. This uses the constructor without an item count.
                     var viewModel = new LoadingDialogViewModel(Resources.Label_ReadingSelectedRecord, _cancellationTokenSource, true);
                     _readMeasurement.ProgressChanged += viewModel.ProgressChanged;
+                    // Removed when this dialog leaves the screen, so repeated visits leave no handlers.
+                    dialog.Unloaded += (sender, args) => _readMeasurement.ProgressChanged -= viewModel.ProgressChanged;
                     dialog.DataContext = viewModel;
                 }
                 else
@@ -425,16 +430,19 @@ namespace Datasuite.ViewModels
                 finally
                 {
                     IsReading = false;
-                    if (_dialogSession != null)
+                    // Taken once, as in ReadDataRecords, so a dialog closed meanwhile on the UI
+                    // thread neither throws here nor costs a newer dialog its session.
+                    var session = _dialogSession;
+                    if (session != null)
                     {
                         dispatcher.Invoke(() =>
                         {
-                            if (!_dialogSession.IsEnded)
+                            if (!session.IsEnded)
                             {
-                                _dialogSession.Close(true);
+                                session.Close(true);
                             }
                         });
-                        _dialogSession = null;
+                        Interlocked.CompareExchange(ref _dialogSession, null, session);
                     }
                 }
             });
