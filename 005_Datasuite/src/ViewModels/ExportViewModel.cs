@@ -53,7 +53,7 @@ namespace Datasuite.ViewModels
 		private string _thumbnailFullRecord;
 		private DateTime _firstDate;
 		private DateTime _lastDate;
-		private readonly string _illegalFilenameCharactersRegex = "[/\\?%*:|\"<>]";
+		private readonly string _illegalFilenameCharactersRegex = "[/\\\\?%*:|\"<>]";
 		private readonly string _illegalFilenameCharactersReplacement = "_";
 		private readonly StateTracker _stateTracker;
 		private ObservableCollection<Datasuite.Models.Visualize.DataSerie> _dataSeries;
@@ -310,8 +310,10 @@ namespace Datasuite.ViewModels
 				foreach (var rec in recordsToExport)
 				{
 					// Both bounds are inclusive. The header's first and last measurement are then
-					// set from the trimmed body so they match the exported points.
+					// set from the trimmed body so they match the exported points; the clone shares
+					// the selected record's header, so it gets a copy of its own first.
 					rec.Body = new ObservableCollection<DataRecordMeasurePoint>(rec.Body.Where(x => x.Time.CompareTo(FirstDateCurrentSettings) >= 0 && x.Time.CompareTo(LastDateCurrentSettings) <= 0).ToList());
+					rec.Header = (DataRecordHeader)rec.Header.Clone();
 					rec.Header.FirstMeasurementUTC = rec.StartDate;
 					rec.Header.LastMeasurementUTC = rec.EndDate;
 				}
@@ -584,9 +586,9 @@ namespace Datasuite.ViewModels
 					_notificationService.ShowSuccess(string.Format(Properties.Resources.Label_SuccessfullyExportetTo, fullPath));
 					try
 					{
-						// The written file is opened with the default program; a failure to start
-						// it is only logged.
-						if (fileType != Filetype.Zip)
+						// The written file is opened with the default program, unless it is a zip
+						// archive; a failure to start it is only logged.
+						if (exportAsType != Filetype.Zip)
 						{
 							var p = new Process { StartInfo = { FileName = fullPath } };
 							p.Start();
