@@ -213,9 +213,9 @@ namespace Datasuite.ViewModels
                 // Not awaited: the dialog stays open until the finally block closes it or the user
                 // closes it.
                 var _ = DialogHost.Show(view, Globals.ContentDialog, OpenedDialog, ClosedDialog);
-                // Here the token only stops the task from starting if cancellation was already
-                // requested. Each record read receives the same token, so a read that is already
-                // running can also be stopped.
+                // The task gets no token, so a cancel pressed before it starts still runs its
+                // finally. Each record read receives the token, so a read that is already running
+                // can also be stopped.
                 await Task.Factory.StartNew(() =>
                 {
                     IsReading = true;
@@ -274,7 +274,7 @@ namespace Datasuite.ViewModels
                             Interlocked.CompareExchange(ref _dialogSession, null, session);
                         }
                     }
-                }, _cancellationTokenSource.Token);
+                });
             }
         }
 
