@@ -78,13 +78,14 @@ namespace Garviza.IO.Tests
         // program, while the test host (legacy exception policy) outlives it.
         public static class WithoutSavePath
         {
-            public static void Measure()
+            public static void Measure(string savePath)
             {
                 using (var bus = new DemoBus(DemoBus.Device("DemoLeoRecordMemory.txt")))
                 {
                     var mc = new MeasureConfig { MeasureInterval = TimeSpan.FromMilliseconds(20) };
                     mc.addChannel(DeviceTests.Build(bus).Channels["P1"]);
                     mc.Settings.Set("EnableSaving", true);
+                    mc.Settings.Set("SavePath", savePath);
 
                     mc.StartMeasure();
                     // a saver starts and writes its header within this time
@@ -97,18 +98,29 @@ namespace Garviza.IO.Tests
             }
         }
 
-        [Fact]
-        public void MeasurementWithoutSavePathGoesOn()
+        [Theory]
+        [InlineData("")]
+        [InlineData("no such folder/m.cc3")]
+        public void MeasurementWithoutSavePathOrWithAnUnwritableOneGoesOn(string savePath)
         {
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MeasureWithoutSavePath.exe");
             var compiled = new CSharpCodeProvider().CompileAssemblyFromSource(
                 new CompilerParameters(new[] { typeof(MeasurementTests).Assembly.Location }, exe) { GenerateExecutable = true },
-                "class P { static void Main() { Garviza.IO.Tests.MeasurementTests.WithoutSavePath.Measure(); } }");
+                "class P { static void Main() { Garviza.IO.Tests.MeasurementTests.WithoutSavePath.Measure(\"" + savePath + "\"); } }");
             Assert.False(compiled.Errors.HasErrors);
 
             var run = Process.Start(Type.GetType("Mono.Runtime") == null ? new ProcessStartInfo(exe) : new ProcessStartInfo("mono", exe));
             Assert.True(run.WaitForExit(30000));
             Assert.Equal(0, run.ExitCode);
+        }
+
+        [Fact]
+        public void SaveIntoAMissingFolderFails()
+        {
+            var mc = new MeasureConfig();
+            mc.Settings.Set("SavePath", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "m.cc3"));
+
+            Assert.ThrowsAny<IOException>(() => new CcsMeasurePersistent(mc).Save());
         }
 
         [Fact]

@@ -44,8 +44,7 @@ namespace Garviza.IO.Measurement.OldMeasurement
 
         /// <summary>
         /// Makes up to 10 attempts, 50 ms apart, to create the file, overwriting any existing one.
-        /// If every attempt fails, no exception leaves this method and the writers keep their
-        /// previous values.
+        /// If every attempt fails, the last failure leaves this method and the writers stay unset.
         /// </summary>
         private void openFile()
         {
@@ -63,6 +62,7 @@ namespace Garviza.IO.Measurement.OldMeasurement
                 catch (Exception)
                 {
                     counter++;
+                    if (counter == 10) throw;
                     Thread.Sleep(50);
                 }
             } //while            
@@ -92,7 +92,16 @@ namespace Garviza.IO.Measurement.OldMeasurement
         {
             if (mc.Settings.GetBool("EnableSaving", false))
             {
-                openFile();
+                try
+                {
+                    openFile();
+                }
+                catch (Exception e)
+                {
+                    // The measurement goes on unsaved: a file that did not open gets no writer thread.
+                    Util.LogEntries.Instance.log(Util.LogLevel.error, "CCSMeasurePersistent.StartAutoSave(): " + e.GetType() + "->" + e.Message);
+                    return;
+                }
                 run = true;
                 // Writing runs on a pool thread until EndAutoSave clears run. That thread then
                 // writes one last batch and closes the file in its finally block.
@@ -139,8 +148,8 @@ namespace Garviza.IO.Measurement.OldMeasurement
         /// </summary>
         public void Save()
         {
-            // Writes the whole measurement once into a new file. Any error is swallowed, and the
-            // file is still closed.
+            // Writes the whole measurement once into a new file. Any error reaches the caller once
+            // the file is closed.
             try
             {
                 openFile();
@@ -149,6 +158,7 @@ namespace Garviza.IO.Measurement.OldMeasurement
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {
