@@ -192,6 +192,30 @@ namespace Garviza.IO.Tests
         }
 
         [Fact]
+        public void AutoSaveMovedToAnotherFileWritesItsHeaderThere()
+        {
+            var first = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cc3");
+            var second = Path.ChangeExtension(first, ".moved.cc3");
+            using (var bus = new DemoBus(DemoBus.Device("DemoLeoRecordMemory.txt")))
+            {
+                var mc = new MeasureConfig();
+                mc.addChannel(DeviceTests.Build(bus).Channels["P1"]);
+                mc.AddMeasure(mc.Connections[0], new MeasureData(DateTime.Now, 1.5));
+                mc.Settings.Set("SavePath", first);
+                mc.Settings.Set("EnableSaving", true);
+                var saver = new CcsMeasurePersistent(mc);
+
+                saver.StartAutoSave();
+                WaitFor(() => new FileInfo(first).Length > 0);
+                mc.Settings.Set("SavePath", second);
+                saver.updateConfig();
+                saver.EndAutoSave();
+
+                WaitFor(() => TryOpen(second)?.countMeasures() == 1);
+            }
+        }
+
+        [Fact]
         public void RecoveredMeasurementKeepsItsChannelNames()
         {
             // keys without their xml type: the header does not deserialize, so opening recovers it

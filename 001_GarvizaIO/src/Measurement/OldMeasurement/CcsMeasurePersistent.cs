@@ -119,7 +119,8 @@ namespace Garviza.IO.Measurement.OldMeasurement
             try
             {
                 var nextRun = DateTime.Now;
-                saveHeader();
+                // updateConfig swaps the file on the caller's thread, so each write holds lastSave
+                lock (lastSave) saveHeader();
                 // Each target time is the previous target plus SaveInterval (default 5 s in
                 // ticks), so time spent writing does not add drift. The wait polls every 200 ms,
                 // so EndAutoSave takes effect within about that time.
@@ -129,17 +130,17 @@ namespace Garviza.IO.Measurement.OldMeasurement
                     nextRun = nextRun.AddTicks(mc.Settings.GetLong("SaveInterval",
                         TimeSpan.FromSeconds(5).Ticks));
                     //do work
-                    saveValues();
+                    lock (lastSave) saveValues();
                     //wait to next
                     while ((DateTime.Now < nextRun) && run)
                         Thread.Sleep(200);
                 } //while
                 //save last values
-                saveValues();
+                lock (lastSave) saveValues();
             }
             finally
             {
-                closeFile();
+                lock (lastSave) closeFile();
             }
         }
 
@@ -178,6 +179,8 @@ namespace Garviza.IO.Measurement.OldMeasurement
             var lst = new List<MeasureData>();
             var log = Util.LogEntries.Instance;
 
+            // no file (updateConfig failed to create the new one): the samples wait in mc.Data
+            if (fs == null) return;
             foreach (var conn in mc.Connections)
             {
                 // The record stores the connection's position in mc.Connections, so readers must
@@ -220,6 +223,8 @@ namespace Garviza.IO.Measurement.OldMeasurement
 
         private void saveHeader()
         {
+            // A file takes one header: none without a file, none again after updateConfig's.
+            if (fs == null || fs.Position > 0) return;
             var hdr = createHeader();
             // The text must be flushed before the marker is written, because both writers share fs
             // and the marker has to land after the XML.
@@ -245,21 +250,25 @@ namespace Garviza.IO.Measurement.OldMeasurement
         }
 
         /// <summary>
-        /// Re-reads SavePath. An open file is closed and a new one is created at that path, and the
-        /// counts are reset so all samples are written again.
+        /// Re-reads SavePath. An open file is closed and a new one with its header is created at
+        /// that path, and the counts are reset so all samples are written again.
         /// </summary>
         public void updateConfig()
         {
-            fileName = mc.Settings.GetStr("SavePath", "");
-            if (fs != null)
+            lock (lastSave)
             {
-                closeFile();
-                openFile();
-            }
-            lastSave.Clear();
-            foreach (var c in mc.Connections)
-            {
-                lastSave.Add(c, 0);
+                fileName = mc.Settings.GetStr("SavePath", "");
+                if (fs != null)
+                {
+                    closeFile();
+                    openFile();
+                    saveHeader();
+                }
+                lastSave.Clear();
+                foreach (var c in mc.Connections)
+                {
+                    lastSave.Add(c, 0);
+                }
             }
         }
 
