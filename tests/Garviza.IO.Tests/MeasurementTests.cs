@@ -71,6 +71,12 @@ namespace Garviza.IO.Tests
                 WaitFor(() => mc.Running && measurement.MostRecentData == first);
                 measurement.Stop();
                 WaitFor(() => !mc.Running);
+
+                // a stop at once after the start stops the measurement too
+                measurement.Start();
+                measurement.Stop();
+                Thread.Sleep(500);
+                Assert.False(mc.Running);
             }
         }
 

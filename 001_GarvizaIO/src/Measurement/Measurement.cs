@@ -47,10 +47,8 @@ namespace Garviza.IO.Measurement
         public void Stop()
         {
             _isOkToMeasure = false;
-            if (_mc.Running)
-            {
-                _mc.StopMeasure();
-            }
+            // Running may not be set yet right after Start: StopMeasure checks it in its turn
+            _mc.StopMeasure();
         }
         
         private void OnDataReceived()

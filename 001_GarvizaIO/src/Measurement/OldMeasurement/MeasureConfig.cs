@@ -62,6 +62,8 @@ namespace Garviza.IO.Measurement.OldMeasurement
 
         private TimeSpan measureInterval;
         private readonly DataCollector dc;
+        // The last call of StartMeasure or StopMeasure; their queued items may run in either order.
+        private volatile bool startRequested;
 
         #endregion Private Fields
 
@@ -208,16 +210,18 @@ namespace Garviza.IO.Measurement.OldMeasurement
         }
 
         // Runs on a thread-pool thread, so Running may still be false when this returns. Checking
-        // Running under the lock means repeated calls register only once. An existing
+        // Running under the lock means repeated calls register only once, and a StopMeasure called
+        // after this call wins whichever item runs first. An existing
         // StartMeasureTime is kept, so a restarted run continues its relative time unless
         // reset_timer was called.
         public void StartMeasure()
         {
+            startRequested = true;
             ThreadPool.QueueUserWorkItem(a =>
             {
                 lock (_lockObj)
                 {
-                    if (Running == false)
+                    if (Running == false && startRequested)
                     {
                         if (StartMeasureTime == DateTime.MinValue)
                             StartMeasureTime= DateTime.Now;
@@ -236,11 +240,12 @@ namespace Garviza.IO.Measurement.OldMeasurement
         // is reached, so that thread does not wait for the lock.
         public void StopMeasure()
         {
+            startRequested = false;
             ThreadPool.QueueUserWorkItem(a =>
             {
                 lock (_lockObj)
                 {
-                    if (Running == true)
+                    if (Running == true && !startRequested)
                     {
                         Running = false;
                         dc.unregisterMeasureConfig(this);
