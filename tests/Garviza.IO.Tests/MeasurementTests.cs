@@ -6,6 +6,8 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using Garviza.IO.Devices;
+using Garviza.IO.Devices.Channels;
 using Garviza.IO.Measurement;
 using Garviza.IO.Measurement.OldMeasurement;
 using Garviza.IO.Measurement.OldMeasurement.Export;
@@ -127,6 +129,24 @@ namespace Garviza.IO.Tests
             mc.Settings.Set("SavePath", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "m.cc3"));
 
             Assert.ThrowsAny<IOException>(() => new CcsMeasurePersistent(mc).Save());
+        }
+
+        [Fact]
+        public void MergedConfigTakesBackARemovedChannel()
+        {
+            var channel = new PChannel(new Device()) { Number = 1 };
+            var mc = new MeasureConfig();
+            mc.addChannel(channel);
+            mc.AddMeasure(channel, new MeasureData(DateTime.Now.AddMinutes(-1), 1.0));
+            mc.removeChannel(channel);
+            var other = new MeasureConfig();
+            other.addChannel(channel);
+            other.AddMeasure(channel, new MeasureData(DateTime.Now, 2.0));
+
+            mc.addMeasureConfig(other);
+
+            Assert.Same(channel, mc.Connections.Single());
+            Assert.Equal(new[] { 1.0, 2.0 }, mc.Data[channel].Where(d => !double.IsNaN(d.Value)).Select(d => d.Value));
         }
 
         [Fact]

@@ -375,7 +375,9 @@ namespace Garviza.IO.Measurement.OldMeasurement
                 if (!Connections.Contains(c))
                 {
                     Connections.Add(c);
-                    Data.Add(c, new List<MeasureData>());
+                    // a channel taken out by removeChannel kept its Data list
+                    if (!Data.ContainsKey(c))
+                        Data.Add(c, new List<MeasureData>());
                 }
                 if (mc.Data[c].Count > 0)
                 {
