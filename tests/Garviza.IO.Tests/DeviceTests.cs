@@ -78,6 +78,24 @@ namespace Garviza.IO.Tests
         }
 
         [Fact]
+        public void DeviceGroupHoldsTheCalculationsOfAllMembers()
+        {
+            using (var bus = new DemoBus(DemoBus.Device("DemoDCX22Memory.txt")))
+            {
+                var first = Build(bus);
+                var second = Build(bus);
+                first.Calculations.Add(1, "Depth");
+                second.Calculations.Add(2, "Level");
+                var group = new Garviza.IO.Devices.Types.Devices();
+
+                group.addTransmitter(first);
+                group.addTransmitter(second);
+
+                Assert.Equal(new[] { 1, 2 }, group.Calculations.Keys);
+            }
+        }
+
+        [Fact]
         public void Dv22PPIsBuiltAndSaved()
         {
             var memory = Path.GetTempFileName();

@@ -56,9 +56,9 @@ namespace Garviza.IO.Devices.Types
 
       if (t.Calculations != null)
       {
-        // This is rebuilt on each call, so only the last member with non-null Calculations
-        // contributes entries.
-        calculations = new Dictionary<int, string>();
+        // Each member adds the entries whose keys are still free; the first member's entry wins.
+        if (calculations == null)
+          calculations = new Dictionary<int, string>();
         foreach (KeyValuePair<int, string> calc in t.Calculations)
           if (!calculations.ContainsKey(calc.Key))
             calculations.Add(calc.Key, calc.Value);
