@@ -12,6 +12,7 @@ using Garviza.IO.Measurement;
 using Garviza.IO.Measurement.OldMeasurement;
 using Garviza.IO.Measurement.OldMeasurement.Export;
 using Garviza.IO.UserSystem;
+using Garviza.IO.Util;
 using Microsoft.CSharp;
 using Xunit;
 
@@ -265,6 +266,19 @@ namespace Garviza.IO.Tests
             var csv = Path.ChangeExtension(file, ".csv");
             ExportCsv.Export(csv, recovered);
             Assert.Contains(":P1 Max bar;", File.ReadAllLines(csv)[5]);
+
+            // the Excel header names the unit its converted values are in
+            var txt = Path.ChangeExtension(file, ".txt");
+            UnitCalculator.Instance.SelectedUnit = new Unit("mbar", 1000);
+            try
+            {
+                ExportExcel.Export(txt, ".", recovered);
+            }
+            finally
+            {
+                UnitCalculator.Instance.SelectedUnit = new Unit("bar", 1);
+            }
+            Assert.Contains(":P1 Max mbar\t", File.ReadAllLines(txt)[5]);
         }
     }
 }

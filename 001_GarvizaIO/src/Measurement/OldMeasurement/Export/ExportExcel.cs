@@ -46,9 +46,9 @@ namespace Garviza.IO.Measurement.OldMeasurement.Export
             line = "";
             foreach (IConnection c in tList)
             {
-                // Only channels named P1, P2 or P1-P2 get UnitCalculator's selected unit in the
-                // header; all others use their own unit.
-                if (c.Name == "P1" || c.Name == "P2" || c.Name == "P1-P2")
+                // Channels in bar get UnitCalculator's selected unit in the header, as their values
+                // below are converted to it; all others use their own unit.
+                if (c.Unit == "bar")
                 {
                     line += "Time SerialNumber:" + c.MeasureDevice.Name + ":" + c.Name +
                             '\t' + "SerialNumber:" + c.MeasureDevice.Name + ":" + c.Name + " " +
