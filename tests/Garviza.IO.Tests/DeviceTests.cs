@@ -112,6 +112,8 @@ namespace Garviza.IO.Tests
 
                 Assert.IsType<DV22_PP>(device);
                 Assert.Equal(12345, device.ConfigurationProtocolFields["pSwitchSN"].ToDouble());
+                // the enable-write flag is written back to block 0, which it was read from
+                Assert.Equal(0, device.ConfigurationProtocolFields["pSwitchEnableWrite"].Index);
 
                 var mc = new MeasureConfig();
                 mc.addChannel(device.Channels["P1"]);

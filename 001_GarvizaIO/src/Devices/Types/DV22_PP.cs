@@ -61,7 +61,7 @@ namespace Garviza.IO.Devices.Types
 
             /* Grenzschalter */
             response = bus.F106(address, 0);
-            ConfigurationProtocolFields.Add("pSwitchEnableWrite", new FByte(106, this, response, 1, 3, SecurityLevel.Normal, SecurityLevel.Normal));
+            ConfigurationProtocolFields.Add("pSwitchEnableWrite", new FByte(106, this, response, 0, 3, SecurityLevel.Normal, SecurityLevel.Normal));
             response = bus.F106(address, 1);
 
             ConfigurationProtocolFields.Add("pSwitchGroup", new FByte(106, this, response, 1, 0, SecurityLevel.Normal, SecurityLevel.Normal));
