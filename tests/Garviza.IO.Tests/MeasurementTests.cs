@@ -245,11 +245,12 @@ namespace Garviza.IO.Tests
         [Fact]
         public void RecoveredMeasurementKeepsItsChannelNames()
         {
-            // keys without their xml type: the header does not deserialize, so opening recovers it
+            // keys without their xml type: the header does not deserialize, so opening recovers it;
+            // its declaration says utf-16, as older headers did, though the bytes are UTF-8
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cc3");
             using (var writer = new BinaryWriter(File.Create(file)))
             {
-                writer.Write(Encoding.UTF8.GetBytes("<MeasureConfig><ConnectionsDict>"
+                writer.Write(Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-16\"?><MeasureConfig><ConnectionsDict>"
                     + "<DictionaryEntry><Key>123456:P1 Min</Key><Value>0</Value></DictionaryEntry>"
                     + "<DictionaryEntry><Key>123456:P1 Max</Key><Value>1</Value></DictionaryEntry>"
                     + "</ConnectionsDict></MeasureConfig>"));

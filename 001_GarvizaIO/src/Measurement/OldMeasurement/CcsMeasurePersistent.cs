@@ -330,7 +330,8 @@ namespace Garviza.IO.Measurement.OldMeasurement
                 {
                     var memstr = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml.ToString()));
                     var serialiser = new XmlSerializer(typeof(MeasureConfig));
-                    mc = (MeasureConfig)serialiser.Deserialize(memstr);
+                    // read as UTF-8 text: older headers declare utf-16 for their UTF-8 bytes
+                    mc = (MeasureConfig)serialiser.Deserialize(new StreamReader(memstr));
                     mc.finishXmlDeserialisation();
                     mc.Settings.Set("SavePath", path);
                     recover = true;
@@ -465,7 +466,8 @@ namespace Garviza.IO.Measurement.OldMeasurement
 
                 //read header
                 var srt = new MemoryStream(srtmsk);
-                xml.Load(srt);
+                // read as UTF-8 text: older headers declare utf-16 for their UTF-8 bytes
+                xml.Load(new StreamReader(srt));
                 var nl = xml.SelectNodes("/MeasureConfig/ConnectionsDict/DictionaryEntry");
                 var nds = new Dictionary<int, Devices.Channels.Channel>();
                 var devs = new Dictionary<string, Devices.Device>();
