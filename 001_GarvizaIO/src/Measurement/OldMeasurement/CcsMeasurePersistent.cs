@@ -510,8 +510,8 @@ namespace Garviza.IO.Measurement.OldMeasurement
                     log.log(Util.LogLevel.normal, n.ChildNodes[0].Name + " " + n.ChildNodes[0].InnerText);
                     log.log(Util.LogLevel.normal, n.ChildNodes[1].Name + " " + n.ChildNodes[1].InnerText);
                 } //foreach
-                // Channels are added in ascending index order, leaving out gaps, so stored record
-                // indices map to the same channels as when they were written.
+                // Channels are added in ascending index order, leaving out gaps; records find their
+                // channel by its stored index, so a gap shifts no record onto a later channel.
                 for (var i = 0; i < (nl.Count + 10); i++)
                 {
                     if (nds.ContainsKey(i))
@@ -535,7 +535,7 @@ namespace Garviza.IO.Measurement.OldMeasurement
                     var dt = DateTime.FromBinary(brw.ReadInt64());
                     var val = brw.ReadDouble();
                     var md = new MeasureData(dt, val);
-                        mc.Data[mc.Connections[cn]].Add(md);
+                        mc.Data[nds[cn]].Add(md);
                     }
                     catch (Exception)
                     {
