@@ -27,6 +27,7 @@ namespace Garviza.IO.FindDevices
 
         // Send the Device Found/NotFound event only one time
         private bool _deviceFoundEventFired;
+        private bool _noDeviceFoundEventFired;
         private readonly object _deviceFoundEventFiredLock = new object();
 
         public FindDevices(IUserSystem userSystem)
@@ -75,9 +76,10 @@ namespace Garviza.IO.FindDevices
         {
             lock (_deviceFoundEventFiredLock)
             {
-                // Reset once per round so that SearchedAndDeviceFound fires at most once per
-                // round.
+                // Reset once per round so that SearchedAndDeviceFound and SearchedAndNoDeviceFound
+                // each fire at most once per round.
                 _deviceFoundEventFired = false;
+                _noDeviceFoundEventFired = false;
             }
             foreach (var portName in portNames)
             {
@@ -105,7 +107,7 @@ namespace Garviza.IO.FindDevices
                 }
                 else
                 {
-                    _findDevicesOnPort.Add(portName, new FindDevicesOnPort(portName));
+                    lock (_findDevicesOnPort) _findDevicesOnPort.Add(portName, new FindDevicesOnPort(portName));
                     _findDevicesOnPort[portName].OnSearchCompletedOnPort +=
                         (state, devices) => ReactOnFinishedSearch((State)state, (List<Device>)devices, portName);
                     _findDevicesOnPort[portName].RestartSearchOnPortIfNeeded();
@@ -169,13 +171,17 @@ namespace Garviza.IO.FindDevices
 
             
             // This method runs once per port completion, possibly on different threads. Only the
-            // callback that sees no port still searching reports the overall outcome.
+            // callback that sees no port still searching reports the overall outcome, and of
+            // several such callbacks only the first.
             var everyPortIsFinished = true;
-            foreach (var port in _findDevicesOnPort)
+            lock (_findDevicesOnPort)
             {
-                if (port.Value.IsSearchingOnPort)
+                foreach (var port in _findDevicesOnPort)
                 {
-                    everyPortIsFinished = false;
+                    if (port.Value.IsSearchingOnPort)
+                    {
+                        everyPortIsFinished = false;
+                    }
                 }
             }
 
@@ -195,6 +201,12 @@ namespace Garviza.IO.FindDevices
             }
             else
             {
+                lock (_deviceFoundEventFiredLock)
+                {
+                    if (_noDeviceFoundEventFired) return;
+                    _noDeviceFoundEventFired = true;
+                }
+
                 SearchedAndNoDeviceFound?.Invoke(this, EventArgs.Empty);
             }
         }
