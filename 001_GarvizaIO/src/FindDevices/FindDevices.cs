@@ -146,9 +146,9 @@ namespace Garviza.IO.FindDevices
 
             foreach (var device in newDevices)
             {
-                // The key joins class, group and serial without a separator. TryAdd keeps the
-                // first device stored under a key.
-                _userSystem.ConnectedDevices.TryAdd(device.DeviceClass.ToString() + device.DeviceGroup.ToString() + device.SerialNumber.ToString(), device);
+                // The key joins class, group and serial with dots, so distinct devices never share
+                // it. TryAdd keeps the first device stored under a key.
+                _userSystem.ConnectedDevices.TryAdd(device.DeviceClass.ToString() + "." + device.DeviceGroup.ToString() + "." + device.SerialNumber.ToString(), device);
                 _userSystem.LastKnownWorkingPort = device.ComName;
             }
 
