@@ -38,8 +38,14 @@ namespace Garviza.IO.Measurement.OldMeasurement
 
         public void unregisterAllMeasureConfigs()
         {
-            // Every config is stopped before the list is cleared.
-            foreach (var m in regMeasuresConfigs)
+            // Every config is stopped before the list is cleared. A copy taken under the lock is
+            // walked, so a config registered or unregistered meanwhile does not break the walk.
+            MeasureConfig[] configs;
+            lock (regMeasuresConfigs)
+            {
+                configs = regMeasuresConfigs.ToArray();
+            }
+            foreach (var m in configs)
             {
                 stopMeasure(m);
             }
