@@ -257,11 +257,11 @@ namespace Garviza.IO.Devices.Types
             this.Channels.Add(aChann.Name, aChann);
 
             // compensation polynome
-            this.ConfigurationProtocolFields.Add("P1D_C", new F30Double(this, 0x15, SecurityLevel.Admin, SecurityLevel.Normal));
-            this.ConfigurationProtocolFields.Add("P1C_C", new F30Double(this, 0x19, SecurityLevel.Admin, SecurityLevel.Normal));
-            this.ConfigurationProtocolFields.Add("P1B_D", new F30Double(this, 0x1C, SecurityLevel.Admin, SecurityLevel.Normal));
-            this.ConfigurationProtocolFields.Add("P1B_C", new F30Double(this, 0x1D, SecurityLevel.Admin, SecurityLevel.Normal));
-            this.ConfigurationProtocolFields.Add("abdt", new F30Double(this, 0x63, SecurityLevel.Admin, SecurityLevel.Normal));
+            this.ConfigurationProtocolFields.Add("P1D_C", new F30Double(this, 0x15, SecurityLevel.Admin, SecurityLevel.Admin));
+            this.ConfigurationProtocolFields.Add("P1C_C", new F30Double(this, 0x19, SecurityLevel.Admin, SecurityLevel.Admin));
+            this.ConfigurationProtocolFields.Add("P1B_D", new F30Double(this, 0x1C, SecurityLevel.Admin, SecurityLevel.Admin));
+            this.ConfigurationProtocolFields.Add("P1B_C", new F30Double(this, 0x1D, SecurityLevel.Admin, SecurityLevel.Admin));
+            this.ConfigurationProtocolFields.Add("abdt", new F30Double(this, 0x63, SecurityLevel.Admin, SecurityLevel.Admin));
         }
 
         /// <summary>

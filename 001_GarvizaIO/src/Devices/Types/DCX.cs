@@ -93,13 +93,13 @@ namespace Garviza.IO.Devices.Types
     public override void ReadConfiguration(GarvizaProtocol bus)
     {
       //read ABC settings
-      ConfigurationProtocolFields.Add("P1D_C", new ProtocolFieldsHelper.F30Double(this, adr: 21, rSec: SecurityLevel.Admin, wSec: SecurityLevel.Normal));
+      ConfigurationProtocolFields.Add("P1D_C", new ProtocolFieldsHelper.F30Double(this, adr: 21, rSec: SecurityLevel.Admin, wSec: SecurityLevel.Admin));
       // Together with P1D_C above, these five coefficients are the only inputs of GenerateHash.
-      // They are read at Admin level but written at Normal level.
-      ConfigurationProtocolFields.Add("P1C_C", new ProtocolFieldsHelper.F30Double(this, adr: 25, rSec: SecurityLevel.Admin, wSec: SecurityLevel.Normal));
-      ConfigurationProtocolFields.Add("P1B_D", new ProtocolFieldsHelper.F30Double(this, adr: 28, rSec: SecurityLevel.Admin, wSec: SecurityLevel.Normal));
-      ConfigurationProtocolFields.Add("P1B_C", new ProtocolFieldsHelper.F30Double(this, adr: 29, rSec: SecurityLevel.Admin, wSec: SecurityLevel.Normal));
-      ConfigurationProtocolFields.Add("abdt", new ProtocolFieldsHelper.F30Double(this, adr: 99, rSec: SecurityLevel.Admin, wSec: SecurityLevel.Normal));
+      // They are read and written at Admin level.
+      ConfigurationProtocolFields.Add("P1C_C", new ProtocolFieldsHelper.F30Double(this, adr: 25, rSec: SecurityLevel.Admin, wSec: SecurityLevel.Admin));
+      ConfigurationProtocolFields.Add("P1B_D", new ProtocolFieldsHelper.F30Double(this, adr: 28, rSec: SecurityLevel.Admin, wSec: SecurityLevel.Admin));
+      ConfigurationProtocolFields.Add("P1B_C", new ProtocolFieldsHelper.F30Double(this, adr: 29, rSec: SecurityLevel.Admin, wSec: SecurityLevel.Admin));
+      ConfigurationProtocolFields.Add("abdt", new ProtocolFieldsHelper.F30Double(this, adr: 99, rSec: SecurityLevel.Admin, wSec: SecurityLevel.Admin));
 
       if (channels.ContainsKey("P2") && channels.ContainsKey("TOB2"))
       {

@@ -239,12 +239,12 @@ namespace Garviza.IO.Devices.Types {
 
 
 			// Must be different in all instruments:
-			ConfigurationProtocolFields.Add("P1D_C", new F30Double(this, 0x15, SecurityLevel.Admin, SecurityLevel.Normal));
+			ConfigurationProtocolFields.Add("P1D_C", new F30Double(this, 0x15, SecurityLevel.Admin, SecurityLevel.Admin));
 			// These keys are read by name in GenerateHash; renaming one makes the signature empty.
-			ConfigurationProtocolFields.Add("P1C_C", new F30Double(this, 0x19, SecurityLevel.Admin, SecurityLevel.Normal));
-			ConfigurationProtocolFields.Add("P1B_D", new F30Double(this, 0x1C, SecurityLevel.Admin, SecurityLevel.Normal));
-			ConfigurationProtocolFields.Add("P1B_C", new F30Double(this, 0x1D, SecurityLevel.Admin, SecurityLevel.Normal));
-			ConfigurationProtocolFields.Add("abdt", new F30Double(this, 0x63, SecurityLevel.Admin, SecurityLevel.Normal));
+			ConfigurationProtocolFields.Add("P1C_C", new F30Double(this, 0x19, SecurityLevel.Admin, SecurityLevel.Admin));
+			ConfigurationProtocolFields.Add("P1B_D", new F30Double(this, 0x1C, SecurityLevel.Admin, SecurityLevel.Admin));
+			ConfigurationProtocolFields.Add("P1B_C", new F30Double(this, 0x1D, SecurityLevel.Admin, SecurityLevel.Admin));
+			ConfigurationProtocolFields.Add("abdt", new F30Double(this, 0x63, SecurityLevel.Admin, SecurityLevel.Admin));
 		}
 
 		/// <summary>

@@ -129,11 +129,11 @@ namespace Garviza.IO.Devices.Types
 
             // These five coefficients are the input to GenerateHash. Renaming a key here breaks
             // the hash.
-            ConfigurationProtocolFields.Add("P1D_C", new ProtocolFieldsHelper.F30Double(this, 0x15, Util.SecurityLevel.Admin, Util.SecurityLevel.Normal));
-            ConfigurationProtocolFields.Add("P1C_C", new ProtocolFieldsHelper.F30Double(this, 0x19, Util.SecurityLevel.Admin, Util.SecurityLevel.Normal));
-            ConfigurationProtocolFields.Add("P1B_D", new ProtocolFieldsHelper.F30Double(this, 0x1C, Util.SecurityLevel.Admin, Util.SecurityLevel.Normal));
-            ConfigurationProtocolFields.Add("P1B_C", new ProtocolFieldsHelper.F30Double(this, 0x1D, Util.SecurityLevel.Admin, Util.SecurityLevel.Normal));
-            ConfigurationProtocolFields.Add("abdt", new ProtocolFieldsHelper.F30Double(this, 0x63, Util.SecurityLevel.Admin, Util.SecurityLevel.Normal));
+            ConfigurationProtocolFields.Add("P1D_C", new ProtocolFieldsHelper.F30Double(this, 0x15, Util.SecurityLevel.Admin, Util.SecurityLevel.Admin));
+            ConfigurationProtocolFields.Add("P1C_C", new ProtocolFieldsHelper.F30Double(this, 0x19, Util.SecurityLevel.Admin, Util.SecurityLevel.Admin));
+            ConfigurationProtocolFields.Add("P1B_D", new ProtocolFieldsHelper.F30Double(this, 0x1C, Util.SecurityLevel.Admin, Util.SecurityLevel.Admin));
+            ConfigurationProtocolFields.Add("P1B_C", new ProtocolFieldsHelper.F30Double(this, 0x1D, Util.SecurityLevel.Admin, Util.SecurityLevel.Admin));
+            ConfigurationProtocolFields.Add("abdt", new ProtocolFieldsHelper.F30Double(this, 0x63, Util.SecurityLevel.Admin, Util.SecurityLevel.Admin));
         }
 
         /// <summary>
