@@ -195,11 +195,11 @@ namespace Garviza.IO.Devices.Types
             {
                 channels.Add(channelP.Name, channelP);
             }
-            ConfigurationProtocolFields.Add("P1D_C", new F30Double(this, 21, SecurityLevel.Admin, SecurityLevel.Normal));
-            ConfigurationProtocolFields.Add("P1C_C", new F30Double(this, 25, SecurityLevel.Admin, SecurityLevel.Normal));
-            ConfigurationProtocolFields.Add("P1B_D", new F30Double(this, 28, SecurityLevel.Admin, SecurityLevel.Normal));
-            ConfigurationProtocolFields.Add("P1B_C", new F30Double(this, 29, SecurityLevel.Admin, SecurityLevel.Normal));
-            ConfigurationProtocolFields.Add("abdt", new F30Double(this, 99, SecurityLevel.Admin, SecurityLevel.Normal));
+            ConfigurationProtocolFields.Add("P1D_C", new F30Double(this, 21, SecurityLevel.Admin, SecurityLevel.Admin));
+            ConfigurationProtocolFields.Add("P1C_C", new F30Double(this, 25, SecurityLevel.Admin, SecurityLevel.Admin));
+            ConfigurationProtocolFields.Add("P1B_D", new F30Double(this, 28, SecurityLevel.Admin, SecurityLevel.Admin));
+            ConfigurationProtocolFields.Add("P1B_C", new F30Double(this, 29, SecurityLevel.Admin, SecurityLevel.Admin));
+            ConfigurationProtocolFields.Add("abdt", new F30Double(this, 99, SecurityLevel.Admin, SecurityLevel.Admin));
         }
 
         /// <summary>

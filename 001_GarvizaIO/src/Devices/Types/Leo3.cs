@@ -218,11 +218,11 @@ namespace Garviza.IO.Devices.Types
 
             // These five keys are the only inputs to GenerateHash. Renaming one makes the hash
             // lookup throw, and the fingerprint silently becomes empty.
-            ConfigurationProtocolFields.Add("P1D_C", new F30Double(this, 21, SecurityLevel.Admin, SecurityLevel.Normal));
-            ConfigurationProtocolFields.Add("P1C_C", new F30Double(this, 25, SecurityLevel.Admin, SecurityLevel.Normal));
-            ConfigurationProtocolFields.Add("P1B_D", new F30Double(this, 28, SecurityLevel.Admin, SecurityLevel.Normal));
-            ConfigurationProtocolFields.Add("P1B_C", new F30Double(this, 29, SecurityLevel.Admin, SecurityLevel.Normal));
-            ConfigurationProtocolFields.Add("abdt", new F30Double(this, 99, SecurityLevel.Admin, SecurityLevel.Normal));
+            ConfigurationProtocolFields.Add("P1D_C", new F30Double(this, 21, SecurityLevel.Admin, SecurityLevel.Admin));
+            ConfigurationProtocolFields.Add("P1C_C", new F30Double(this, 25, SecurityLevel.Admin, SecurityLevel.Admin));
+            ConfigurationProtocolFields.Add("P1B_D", new F30Double(this, 28, SecurityLevel.Admin, SecurityLevel.Admin));
+            ConfigurationProtocolFields.Add("P1B_C", new F30Double(this, 29, SecurityLevel.Admin, SecurityLevel.Admin));
+            ConfigurationProtocolFields.Add("abdt", new F30Double(this, 99, SecurityLevel.Admin, SecurityLevel.Admin));
         }
 
         /// <summary>
