@@ -6,10 +6,13 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using Garviza.IO.Devices;
+using Garviza.IO.Devices.Channels;
 using Garviza.IO.Measurement;
 using Garviza.IO.Measurement.OldMeasurement;
 using Garviza.IO.Measurement.OldMeasurement.Export;
 using Garviza.IO.UserSystem;
+using Garviza.IO.Util;
 using Microsoft.CSharp;
 using Xunit;
 
@@ -71,6 +74,12 @@ namespace Garviza.IO.Tests
                 WaitFor(() => mc.Running && measurement.MostRecentData == first);
                 measurement.Stop();
                 WaitFor(() => !mc.Running);
+
+                // a stop at once after the start stops the measurement too
+                measurement.Start();
+                measurement.Stop();
+                Thread.Sleep(500);
+                Assert.False(mc.Running);
             }
         }
 
@@ -78,13 +87,14 @@ namespace Garviza.IO.Tests
         // program, while the test host (legacy exception policy) outlives it.
         public static class WithoutSavePath
         {
-            public static void Measure()
+            public static void Measure(string savePath)
             {
                 using (var bus = new DemoBus(DemoBus.Device("DemoLeoRecordMemory.txt")))
                 {
                     var mc = new MeasureConfig { MeasureInterval = TimeSpan.FromMilliseconds(20) };
                     mc.addChannel(DeviceTests.Build(bus).Channels["P1"]);
                     mc.Settings.Set("EnableSaving", true);
+                    mc.Settings.Set("SavePath", savePath);
 
                     mc.StartMeasure();
                     // a saver starts and writes its header within this time
@@ -97,18 +107,47 @@ namespace Garviza.IO.Tests
             }
         }
 
-        [Fact]
-        public void MeasurementWithoutSavePathGoesOn()
+        [Theory]
+        [InlineData("")]
+        [InlineData("no such folder/m.cc3")]
+        public void MeasurementWithoutSavePathOrWithAnUnwritableOneGoesOn(string savePath)
         {
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MeasureWithoutSavePath.exe");
             var compiled = new CSharpCodeProvider().CompileAssemblyFromSource(
                 new CompilerParameters(new[] { typeof(MeasurementTests).Assembly.Location }, exe) { GenerateExecutable = true },
-                "class P { static void Main() { Garviza.IO.Tests.MeasurementTests.WithoutSavePath.Measure(); } }");
+                "class P { static void Main() { Garviza.IO.Tests.MeasurementTests.WithoutSavePath.Measure(\"" + savePath + "\"); } }");
             Assert.False(compiled.Errors.HasErrors);
 
             var run = Process.Start(Type.GetType("Mono.Runtime") == null ? new ProcessStartInfo(exe) : new ProcessStartInfo("mono", exe));
             Assert.True(run.WaitForExit(30000));
             Assert.Equal(0, run.ExitCode);
+        }
+
+        [Fact]
+        public void SaveIntoAMissingFolderFails()
+        {
+            var mc = new MeasureConfig();
+            mc.Settings.Set("SavePath", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "m.cc3"));
+
+            Assert.ThrowsAny<IOException>(() => new CcsMeasurePersistent(mc).Save());
+        }
+
+        [Fact]
+        public void MergedConfigTakesBackARemovedChannel()
+        {
+            var channel = new PChannel(new Device()) { Number = 1 };
+            var mc = new MeasureConfig();
+            mc.addChannel(channel);
+            mc.AddMeasure(channel, new MeasureData(DateTime.Now.AddMinutes(-1), 1.0));
+            mc.removeChannel(channel);
+            var other = new MeasureConfig();
+            other.addChannel(channel);
+            other.AddMeasure(channel, new MeasureData(DateTime.Now, 2.0));
+
+            mc.addMeasureConfig(other);
+
+            Assert.Same(channel, mc.Connections.Single());
+            Assert.Equal(new[] { 1.0, 2.0 }, mc.Data[channel].Where(d => !double.IsNaN(d.Value)).Select(d => d.Value));
         }
 
         [Fact]
@@ -180,13 +219,38 @@ namespace Garviza.IO.Tests
         }
 
         [Fact]
+        public void AutoSaveMovedToAnotherFileWritesItsHeaderThere()
+        {
+            var first = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cc3");
+            var second = Path.ChangeExtension(first, ".moved.cc3");
+            using (var bus = new DemoBus(DemoBus.Device("DemoLeoRecordMemory.txt")))
+            {
+                var mc = new MeasureConfig();
+                mc.addChannel(DeviceTests.Build(bus).Channels["P1"]);
+                mc.AddMeasure(mc.Connections[0], new MeasureData(DateTime.Now, 1.5));
+                mc.Settings.Set("SavePath", first);
+                mc.Settings.Set("EnableSaving", true);
+                var saver = new CcsMeasurePersistent(mc);
+
+                saver.StartAutoSave();
+                WaitFor(() => new FileInfo(first).Length > 0);
+                mc.Settings.Set("SavePath", second);
+                saver.updateConfig();
+                saver.EndAutoSave();
+
+                WaitFor(() => TryOpen(second)?.countMeasures() == 1);
+            }
+        }
+
+        [Fact]
         public void RecoveredMeasurementKeepsItsChannelNames()
         {
-            // keys without their xml type: the header does not deserialize, so opening recovers it
+            // keys without their xml type: the header does not deserialize, so opening recovers it;
+            // its declaration says utf-16, as older headers did, though the bytes are UTF-8
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cc3");
             using (var writer = new BinaryWriter(File.Create(file)))
             {
-                writer.Write(Encoding.UTF8.GetBytes("<MeasureConfig><ConnectionsDict>"
+                writer.Write(Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-16\"?><MeasureConfig><ConnectionsDict>"
                     + "<DictionaryEntry><Key>123456:P1 Min</Key><Value>0</Value></DictionaryEntry>"
                     + "<DictionaryEntry><Key>123456:P1 Max</Key><Value>1</Value></DictionaryEntry>"
                     + "</ConnectionsDict></MeasureConfig>"));
@@ -203,6 +267,19 @@ namespace Garviza.IO.Tests
             var csv = Path.ChangeExtension(file, ".csv");
             ExportCsv.Export(csv, recovered);
             Assert.Contains(":P1 Max bar;", File.ReadAllLines(csv)[5]);
+
+            // the Excel header names the unit its converted values are in
+            var txt = Path.ChangeExtension(file, ".txt");
+            UnitCalculator.Instance.SelectedUnit = new Unit("mbar", 1000);
+            try
+            {
+                ExportExcel.Export(txt, ".", recovered);
+            }
+            finally
+            {
+                UnitCalculator.Instance.SelectedUnit = new Unit("bar", 1);
+            }
+            Assert.Contains(":P1 Max mbar\t", File.ReadAllLines(txt)[5]);
         }
     }
 }

@@ -44,8 +44,7 @@ namespace Garviza.IO.Measurement.OldMeasurement
 
         /// <summary>
         /// Makes up to 10 attempts, 50 ms apart, to create the file, overwriting any existing one.
-        /// If every attempt fails, no exception leaves this method and the writers keep their
-        /// previous values.
+        /// If every attempt fails, the last failure leaves this method and the writers stay unset.
         /// </summary>
         private void openFile()
         {
@@ -63,6 +62,7 @@ namespace Garviza.IO.Measurement.OldMeasurement
                 catch (Exception)
                 {
                     counter++;
+                    if (counter == 10) throw;
                     Thread.Sleep(50);
                 }
             } //while            
@@ -92,7 +92,16 @@ namespace Garviza.IO.Measurement.OldMeasurement
         {
             if (mc.Settings.GetBool("EnableSaving", false))
             {
-                openFile();
+                try
+                {
+                    openFile();
+                }
+                catch (Exception e)
+                {
+                    // The measurement goes on unsaved: a file that did not open gets no writer thread.
+                    Util.LogEntries.Instance.log(Util.LogLevel.error, "CCSMeasurePersistent.StartAutoSave(): " + e.GetType() + "->" + e.Message);
+                    return;
+                }
                 run = true;
                 // Writing runs on a pool thread until EndAutoSave clears run. That thread then
                 // writes one last batch and closes the file in its finally block.
@@ -110,7 +119,8 @@ namespace Garviza.IO.Measurement.OldMeasurement
             try
             {
                 var nextRun = DateTime.Now;
-                saveHeader();
+                // updateConfig swaps the file on the caller's thread, so each write holds lastSave
+                lock (lastSave) saveHeader();
                 // Each target time is the previous target plus SaveInterval (default 5 s in
                 // ticks), so time spent writing does not add drift. The wait polls every 200 ms,
                 // so EndAutoSave takes effect within about that time.
@@ -120,17 +130,17 @@ namespace Garviza.IO.Measurement.OldMeasurement
                     nextRun = nextRun.AddTicks(mc.Settings.GetLong("SaveInterval",
                         TimeSpan.FromSeconds(5).Ticks));
                     //do work
-                    saveValues();
+                    lock (lastSave) saveValues();
                     //wait to next
                     while ((DateTime.Now < nextRun) && run)
                         Thread.Sleep(200);
                 } //while
                 //save last values
-                saveValues();
+                lock (lastSave) saveValues();
             }
             finally
             {
-                closeFile();
+                lock (lastSave) closeFile();
             }
         }
 
@@ -139,8 +149,8 @@ namespace Garviza.IO.Measurement.OldMeasurement
         /// </summary>
         public void Save()
         {
-            // Writes the whole measurement once into a new file. Any error is swallowed, and the
-            // file is still closed.
+            // Writes the whole measurement once into a new file. Any error reaches the caller once
+            // the file is closed.
             try
             {
                 openFile();
@@ -149,6 +159,7 @@ namespace Garviza.IO.Measurement.OldMeasurement
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {
@@ -168,6 +179,8 @@ namespace Garviza.IO.Measurement.OldMeasurement
             var lst = new List<MeasureData>();
             var log = Util.LogEntries.Instance;
 
+            // no file (updateConfig failed to create the new one): the samples wait in mc.Data
+            if (fs == null) return;
             foreach (var conn in mc.Connections)
             {
                 // The record stores the connection's position in mc.Connections, so readers must
@@ -210,6 +223,8 @@ namespace Garviza.IO.Measurement.OldMeasurement
 
         private void saveHeader()
         {
+            // A file takes one header: none without a file, none again after updateConfig's.
+            if (fs == null || fs.Position > 0) return;
             var hdr = createHeader();
             // The text must be flushed before the marker is written, because both writers share fs
             // and the marker has to land after the XML.
@@ -235,21 +250,25 @@ namespace Garviza.IO.Measurement.OldMeasurement
         }
 
         /// <summary>
-        /// Re-reads SavePath. An open file is closed and a new one is created at that path, and the
-        /// counts are reset so all samples are written again.
+        /// Re-reads SavePath. An open file is closed and a new one with its header is created at
+        /// that path, and the counts are reset so all samples are written again.
         /// </summary>
         public void updateConfig()
         {
-            fileName = mc.Settings.GetStr("SavePath", "");
-            if (fs != null)
+            lock (lastSave)
             {
-                closeFile();
-                openFile();
-            }
-            lastSave.Clear();
-            foreach (var c in mc.Connections)
-            {
-                lastSave.Add(c, 0);
+                fileName = mc.Settings.GetStr("SavePath", "");
+                if (fs != null)
+                {
+                    closeFile();
+                    openFile();
+                    saveHeader();
+                }
+                lastSave.Clear();
+                foreach (var c in mc.Connections)
+                {
+                    lastSave.Add(c, 0);
+                }
             }
         }
 
@@ -311,7 +330,8 @@ namespace Garviza.IO.Measurement.OldMeasurement
                 {
                     var memstr = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml.ToString()));
                     var serialiser = new XmlSerializer(typeof(MeasureConfig));
-                    mc = (MeasureConfig)serialiser.Deserialize(memstr);
+                    // read as UTF-8 text: older headers declare utf-16 for their UTF-8 bytes
+                    mc = (MeasureConfig)serialiser.Deserialize(new StreamReader(memstr));
                     mc.finishXmlDeserialisation();
                     mc.Settings.Set("SavePath", path);
                     recover = true;
@@ -446,7 +466,8 @@ namespace Garviza.IO.Measurement.OldMeasurement
 
                 //read header
                 var srt = new MemoryStream(srtmsk);
-                xml.Load(srt);
+                // read as UTF-8 text: older headers declare utf-16 for their UTF-8 bytes
+                xml.Load(new StreamReader(srt));
                 var nl = xml.SelectNodes("/MeasureConfig/ConnectionsDict/DictionaryEntry");
                 var nds = new Dictionary<int, Devices.Channels.Channel>();
                 var devs = new Dictionary<string, Devices.Device>();
@@ -489,8 +510,8 @@ namespace Garviza.IO.Measurement.OldMeasurement
                     log.log(Util.LogLevel.normal, n.ChildNodes[0].Name + " " + n.ChildNodes[0].InnerText);
                     log.log(Util.LogLevel.normal, n.ChildNodes[1].Name + " " + n.ChildNodes[1].InnerText);
                 } //foreach
-                // Channels are added in ascending index order, leaving out gaps, so stored record
-                // indices map to the same channels as when they were written.
+                // Channels are added in ascending index order, leaving out gaps; records find their
+                // channel by its stored index, so a gap shifts no record onto a later channel.
                 for (var i = 0; i < (nl.Count + 10); i++)
                 {
                     if (nds.ContainsKey(i))
@@ -514,7 +535,7 @@ namespace Garviza.IO.Measurement.OldMeasurement
                     var dt = DateTime.FromBinary(brw.ReadInt64());
                     var val = brw.ReadDouble();
                     var md = new MeasureData(dt, val);
-                        mc.Data[mc.Connections[cn]].Add(md);
+                        mc.Data[nds[cn]].Add(md);
                     }
                     catch (Exception)
                     {
