@@ -89,18 +89,9 @@ namespace Datasuite.ViewModels.DeviceConfig
         private void SetZero()
         {
             var model = (DeviceCalibrationConfigModel)ConfigModel;
-            // The success notice is shown only if SetToZero returns without throwing; a device
-            // that does not answer gets an error notice instead of ending the program.
-            try
-            {
-                model.SetToZero();
-            }
-            catch (Exception e)
-            {
-                Logger.Warn(e, "Calibration could not be set to zero");
-                _notificationService.ShowError(Resources.Error_ErrorWhileWritingToDevice);
+            // The success notice is shown only if SetToZero returns without throwing.
+            if (!WroteToDevice(model.SetToZero, "Calibration could not be set to zero"))
                 return;
-            }
             Logger.Info("Calbibration set to zero");
             _notificationService.ShowSuccess(Resources.Notification_DeviceZeroSuccessful);
         }
@@ -108,21 +99,30 @@ namespace Datasuite.ViewModels.DeviceConfig
         private void ResetToFactorySettings()
         {
             var model = (DeviceCalibrationConfigModel)ConfigModel;
-            // The success notice is shown only if ResetToFactorySettings returns without
-            // throwing; a device that does not answer gets an error notice instead of ending the
-            // program.
+            // The success notice is shown only if ResetToFactorySettings returns without throwing.
+            if (!WroteToDevice(model.ResetToFactorySettings, "Calibration could not be reset to factory settings"))
+                return;
+            Logger.Info("Calbibration set to factory settings");
+            _notificationService.ShowSuccess(Resources.Notification_CalibrationFactorySettingsSuccesful);
+        }
+
+        /// <summary>
+        /// Runs a write to the device. A device that does not answer gets an error notice instead
+        /// of ending the program, and false is returned.
+        /// </summary>
+        private bool WroteToDevice(Action write, string failure)
+        {
             try
             {
-                model.ResetToFactorySettings();
+                write();
+                return true;
             }
             catch (Exception e)
             {
-                Logger.Warn(e, "Calibration could not be reset to factory settings");
+                Logger.Warn(e, failure);
                 _notificationService.ShowError(Resources.Error_ErrorWhileWritingToDevice);
-                return;
+                return false;
             }
-            Logger.Info("Calbibration set to factory settings");
-            _notificationService.ShowSuccess(Resources.Notification_CalibrationFactorySettingsSuccesful);
         }
     }
 }
