@@ -157,10 +157,6 @@ namespace Garviza.IO.Measurement.OldMeasurement
                 saveHeader();
                 saveValues();
             }
-            catch (Exception)
-            {
-                throw;
-            }
             finally
             {
                 closeFile();
